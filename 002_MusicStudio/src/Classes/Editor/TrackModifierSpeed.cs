@@ -1,0 +1,69 @@
+using System;
+
+namespace MusicStudio.Classes.Editor {
+    /// <summary>
+    /// Speed modifier with a constant factor over its span, where 1 is normal speed.
+    /// </summary>
+    public class TrackModifierSpeed : ITrackModifierSpeed {
+       
+        public TrackModifierSpeed()
+        {
+            SpeedFactor = 1;
+        }
+
+        //1 is normal speed
+
+        public static TrackModifierSpeed createSpeedModifier(double fSpeedFactor, Track parentTrack) {
+            var modifier = new TrackModifierSpeed() {
+                SpeedFactor = fSpeedFactor,
+                Duration = parentTrack.SourceEndTime - parentTrack.SourceStartTime,
+                Timestamp = parentTrack.SourceStartTime
+            };
+
+            return modifier;
+        }
+
+
+        #region ITrackModifier Members
+
+        public double Timestamp { get; set; }
+        public double Duration { get; set; }
+        public double SpeedFactor { get; set; }
+        #endregion
+
+        #region ITrackModifier Members
+
+
+        public ITrackModifier CutAt(double fAtTimeStamp)
+        {
+            // Only a cut strictly inside the span splits the modifier; otherwise null is returned.
+            if (Timestamp >= fAtTimeStamp || ((Timestamp + Duration) <= fAtTimeStamp))
+                return null;
+
+            var trackModifierFadeCut = (TrackModifierSpeed)this.Clone();
+            trackModifierFadeCut.Timestamp = fAtTimeStamp;
+
+            double fOldDuration = Duration;
+            // The first part ends at the cut and the clone covers the remainder, so the two
+            // durations add up to the original.
+            Duration = fAtTimeStamp - Timestamp;
+            trackModifierFadeCut.Duration = trackModifierFadeCut.Duration - Duration;
+
+            trackModifierFadeCut.SpeedFactor = this.SpeedFactor;
+
+            return trackModifierFadeCut;
+        }
+
+
+        #endregion
+
+        #region ICloneable Members
+
+        public object Clone()
+        {
+            return new TrackModifierSpeed { SpeedFactor = this.SpeedFactor, Duration = this.Duration, Timestamp = this.Timestamp };
+        }
+
+        #endregion
+    }
+}

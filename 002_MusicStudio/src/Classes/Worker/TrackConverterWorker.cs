@@ -1,0 +1,38 @@
+using System.Windows.Forms;
+using Peru;
+using CueSheet.Interop;
+
+using CueSheet.Interop.Classes;
+using MusicStudio.Interop.Classes;
+using MusicStudio.Interop;
+using MusicStudio.Interfaces;
+
+namespace MusicStudio.Classes.Worker
+{
+	/// <summary>
+	/// Background worker that holds one TrackConverter.
+	/// </summary>
+	public class TrackConverterWorker : Common.ZallaLio
+	{
+        public TrackConverterWorker()
+            : base()
+        {
+	        base.WorkerSupportsCancellation = true;
+        }
+		
+
+        /// <summary>
+        /// This constructor does not chain to the parameterless one, so WorkerSupportsCancellation
+        /// stays at its default here.
+        /// </summary>
+        public TrackConverterWorker(TrackConverter converter)
+        {
+			this.TrackConverter = converter;
+        }
+
+		/// <summary>
+		/// The TrackConverter-object
+		/// </summary>
+		public TrackConverter TrackConverter { get; set; }
+	}
+}
