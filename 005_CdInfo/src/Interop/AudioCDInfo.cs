@@ -146,7 +146,7 @@ namespace CdInfo.Interop
                         }
                         catch (System.Exception ex)
                         {
-                            Debug.WriteLine(ex.Message);
+                            System.Diagnostics.Debug.WriteLine(ex.Message);
                         }
                     }
                 }
