@@ -140,11 +140,12 @@ namespace Adav2.Interop
         }
 
         /// <summary>
-        /// Reads the drive state again; the next access to Disc reads the disc anew.
+        /// Reads the drive state again; the next access to Disc reads the disc anew. A Disc taken
+        /// before stays usable for whoever still holds it.
         /// </summary>
         public void Reload()
         {
-            releaseDisc();
+            disc = null;
             ADAVException.ThrowOnError(ADAV_Drive_Reload(Instance));
         }
 
@@ -166,17 +167,12 @@ namespace Adav2.Interop
 
         public override void Dispose()
         {
-            releaseDisc();
-            base.Dispose();
-        }
-
-        private void releaseDisc()
-        {
             if (disc != null)
             {
                 disc.Dispose();
                 disc = null;
             }
+            base.Dispose();
         }
 
         private Disc disc = null;
