@@ -821,7 +821,7 @@ namespace Peru
     /// <summary>The process-wide log: passes each entry at or above its own MinLogLevel on to every added log.</summary>
     public class LogManager : Log
     {
-        public static LogManager Instance { get; } = new LogManager();
+        public static new LogManager Instance { get; } = new LogManager();
 
         private readonly List<Log> m_logs = new List<Log>();
 
@@ -842,6 +842,158 @@ namespace Peru
                 try { l.log(level, component, text); } catch (IOException) { }
             }
         }
+    }
+}
+
+namespace Peru
+{
+    /// <summary>A file or folder of the file system.</summary>
+    public class FileObject : IDisposable
+    {
+        private readonly Uri m_uri;
+
+        internal FileObject(Uri uri)
+        {
+            m_uri = uri;
+        }
+
+        public Uri GetURI() => m_uri;
+
+        /// <summary>The URI to load the item's icon from: the item itself.</summary>
+        public Uri GetIconURI(bool bOpen) => m_uri;
+
+        /// <summary>The display name: the file or folder name, or the drive path for a root.</summary>
+        public string GetName()
+        {
+            string name = m_uri.IsFolder ? m_uri.EscapedPath.TrimEnd('/') : m_uri.EscapedPath;
+            name = global::System.Uri.UnescapeDataString(name.Substring(name.LastIndexOf('/') + 1));
+            return name.Length > 0 ? name : Pathes.UriToNativePath(m_uri);
+        }
+
+        public void Dispose() { }
+    }
+
+    /// <summary>Walks the entries of a folder: sub-folders first, then files, each in name order.</summary>
+    public class FileObjectCursor : IDisposable
+    {
+        private readonly List<Uri> m_entries = new List<Uri>();
+        private int m_index = -1;
+
+        internal FileObjectCursor(string folder)
+        {
+            var dirs = new List<string>(Directory.GetDirectories(folder));
+            var files = new List<string>(Directory.GetFiles(folder));
+            dirs.Sort(StringComparer.CurrentCultureIgnoreCase);
+            files.Sort(StringComparer.CurrentCultureIgnoreCase);
+            foreach (string d in dirs) m_entries.Add(Pathes.NativePathToUri(d + global::System.IO.Path.DirectorySeparatorChar));
+            foreach (string f in files) m_entries.Add(Pathes.NativePathToUri(f));
+        }
+
+        public bool Next() => ++m_index < m_entries.Count;
+
+        public bool IsFolder() => m_entries[m_index].IsFolder;
+
+        /// <summary>Every real folder may hold real files.</summary>
+        public bool MightContainNonVirtualItems() => IsFolder();
+
+        public Uri GetURI() => m_entries[m_index];
+
+        public Uri GetIconURI(bool bOpen) => new FileObject(GetURI()).GetIconURI(bOpen);
+
+        public string GetName() => new FileObject(GetURI()).GetName();
+
+        public void Dispose() { }
+    }
+
+    /// <summary>
+    /// The drives and folders. Volume change notifications are a device service the stand-in does
+    /// not provide: listeners are kept but never called.
+    /// </summary>
+    public static class FileSystemManager
+    {
+        private static readonly List<Interfaces.IFileSystemVolumeListener> s_listeners = new List<Interfaces.IFileSystemVolumeListener>();
+
+        public static bool AddVolumeListener(Interfaces.IFileSystemVolumeListener listener)
+        {
+            lock (s_listeners) s_listeners.Add(listener);
+            return true;
+        }
+
+        public static bool RemoveVolumeListener(Interfaces.IFileSystemVolumeListener listener)
+        {
+            lock (s_listeners) return s_listeners.Remove(listener);
+        }
+
+        /// <summary>The roots of the ready drives.</summary>
+        public static Enum GetRootURIEnum()
+        {
+            var roots = new List<Uri>();
+            foreach (DriveInfo drive in DriveInfo.GetDrives())
+            {
+                try
+                {
+                    if (drive.IsReady && drive.DriveType != DriveType.Ram && drive.DriveType != DriveType.Unknown)
+                        roots.Add(Pathes.NativePathToUri(drive.RootDirectory.FullName.TrimEnd('/', '\\') + "/"));
+                }
+                catch (Exception) { }
+            }
+            return new Enum(roots);
+        }
+
+        public static Uri GetNextRootURI(Enum en) => (Uri)en.NextObject();
+
+        /// <summary>The file or folder at uri, or null when there is none.</summary>
+        public static FileObject GetFileObject(Uri uri)
+        {
+            if (uri == null || !(System.FileExists(uri) || System.FolderExists(uri))) return null;
+            return new FileObject(uri);
+        }
+
+        /// <summary>A cursor over the folder's entries, or null when uri is no readable folder.</summary>
+        public static FileObjectCursor CreateVirtualFolderContentsCursor(Uri uri)
+        {
+            if (!System.FolderExists(uri)) return null;
+            try { return new FileObjectCursor(Pathes.UriToNativePath(uri)); }
+            catch (UnauthorizedAccessException) { return null; }
+            catch (IOException) { return null; }
+        }
+    }
+
+    /// <summary>Maps shell URIs to file: URIs. The stand-in hands out only file: URIs, so only those map.</summary>
+    public class FileSystemWin32 : IDisposable
+    {
+        public Uri ToFileUri(Uri uri)
+        {
+            return uri != null && "file".Equals(uri.Scheme, StringComparison.OrdinalIgnoreCase) ? uri : null;
+        }
+
+        public void Dispose() { }
+    }
+
+    /// <summary>A decoded image (Bgra32 pixels). Icons are drawn by the engine, which the stand-in does not have: LoadIcon loads nothing.</summary>
+    public class PeruImageObject : BaseObject
+    {
+        private PeruImageObject() : base(IntPtr.Zero) { }
+
+        public static PeruImageObject LoadIcon(Uri uri, global::System.Drawing.Size size) => null;
+
+        public int GetWidth() => 0;
+
+        public int GetHeight() => 0;
+
+        public int GetStride() => 0;
+
+        public IntPtr GetBuffer() => instance;
+    }
+}
+
+namespace Peru.Interfaces
+{
+    public interface IFileSystemVolumeListener
+    {
+        void OnVolumeAdded(string sAddedUri);
+
+        void OnVolumeRemoved(string sRemovedUri);
     }
 }
 
