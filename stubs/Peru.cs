@@ -997,5 +997,123 @@ namespace Peru.Interfaces
     }
 }
 
+namespace Peru
+{
+    public static class Utils
+    {
+        /// <summary>Removes control characters; with allowMultiLine line breaks and tabs stay.</summary>
+        public static string StripControlCharacters(string text, bool allowMultiLine = false)
+        {
+            if (text == null) return null;
+            var sb = new StringBuilder(text.Length);
+            foreach (char c in text)
+                if (!char.IsControl(c) || (allowMultiLine && (c == '\r' || c == '\n' || c == '\t')))
+                    sb.Append(c);
+            return sb.ToString();
+        }
+
+        /// <summary>Peru time counts milliseconds since 1900-01-01 00:00 UTC; the result is local time.</summary>
+        public static DateTime getDateTimeFromPeruTime(long peruTime)
+        {
+            return DateTime.FromFileTime(peruTime * 10000 + 94354848000000000);
+        }
+    }
+
+    /// <summary>A running process.</summary>
+    public class ProcessInformation : IDisposable
+    {
+        internal ProcessInformation(int processId, string executableName)
+        {
+            ProcessId = processId;
+            ExecutableName = executableName;
+        }
+
+        public int ProcessId { get; }
+
+        public string ExecutableName { get; }
+
+        /// <summary>Parent links are not known to the stand-in: -1.</summary>
+        public int ParentProcessId => -1;
+
+        /// <summary>Parent links are not known to the stand-in: no children.</summary>
+        public TypedEnum<ProcessInformation> GetChildProcesses() => new TypedEnum<ProcessInformation>(new List<ProcessInformation>());
+
+        public void Dispose() { }
+    }
+
+    public static class SystemInformation
+    {
+        /// <summary>The first running process the predicate accepts, or null.</summary>
+        public static ProcessInformation FindProcessFor(Func<ProcessInformation, bool> predicate)
+        {
+            foreach (var process in global::System.Diagnostics.Process.GetProcesses())
+            {
+                using (process)
+                {
+                    var info = new ProcessInformation(process.Id, process.ProcessName + ".exe");
+                    if (predicate(info)) return info;
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>A file type registered with the system (Windows registry, classes root).</summary>
+    public class FileType : IDisposable
+    {
+        public string DisplayName { get; internal set; }
+
+        public string AssociatedApplicationName { get; internal set; }
+
+        public Uri AssociatedApplicationUri { get; internal set; }
+
+        public void Dispose() { }
+    }
+
+    public static class FileTypesManager
+    {
+        /// <summary>The registered type of an extension ("m3u" or ".m3u"), or null when none is registered or there is no registry.</summary>
+        public static FileType GetFileTypeFromExtension(string extension)
+        {
+            if (!OperatingSystem.IsWindows() || string.IsNullOrEmpty(extension)) return null;
+            if (!extension.StartsWith(".")) extension = "." + extension;
+            var root = Microsoft.Win32.Registry.ClassesRoot;
+            string progId;
+            using (var extKey = root.OpenSubKey(extension))
+                progId = extKey?.GetValue(null) as string;
+            if (string.IsNullOrEmpty(progId)) return null;
+            var type = new FileType();
+            using (var progKey = root.OpenSubKey(progId))
+            {
+                if (progKey == null) return null;
+                type.DisplayName = progKey.GetValue(null) as string ?? progId;
+                using (var command = progKey.OpenSubKey(@"shell\open\command"))
+                {
+                    string exe = ExecutableOf(command?.GetValue(null) as string);
+                    if (exe != null)
+                    {
+                        type.AssociatedApplicationUri = Pathes.NativePathToUri(exe);
+                        try { type.AssociatedApplicationName = global::System.Diagnostics.FileVersionInfo.GetVersionInfo(exe).FileDescription; } catch (Exception) { }
+                        if (string.IsNullOrEmpty(type.AssociatedApplicationName)) type.AssociatedApplicationName = global::System.IO.Path.GetFileNameWithoutExtension(exe);
+                    }
+                }
+            }
+            return type;
+        }
+
+        private static string ExecutableOf(string command)
+        {
+            if (string.IsNullOrWhiteSpace(command)) return null;
+            command = Environment.ExpandEnvironmentVariables(command.Trim());
+            if (command.StartsWith("\"")) { int end = command.IndexOf('"', 1); return end > 1 ? command.Substring(1, end - 1) : null; }
+            int exe = command.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+            return exe > 0 ? command.Substring(0, exe + 4) : command.Split(' ')[0];
+        }
+    }
+}
+
 // Namespaces the project imports without taking anything from them.
 namespace Peru.Interop { internal static class NamespaceMarker { } }
+namespace Peru.Collections { internal static class NamespaceMarker { } }
+namespace Peru.FileSystems { internal static class NamespaceMarker { } }
+namespace Peru.Classes { internal static class NamespaceMarker { } }
