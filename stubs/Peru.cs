@@ -257,6 +257,11 @@ namespace Peru
 
         public bool IsFolder => EscapedPath.EndsWith("/");
 
+        /// <summary>The top folder of a file system ("file:///", "file:///C:/").</summary>
+        public bool IsRoot => EscapedPath == "/" || (EscapedPath.Length == 4 && IsDrive(EscapedPath.Substring(0, 3)) && EscapedPath[3] == '/');
+
+        public bool HasFileExtension => FileExtension.Length > 0;
+
         public string Filename
         {
             get { string p = EscapedPath; return global::System.Uri.UnescapeDataString(p.Substring(p.LastIndexOf('/') + 1)); }
