@@ -237,9 +237,9 @@ namespace Playlist.Interop
 
         private static string WriteXml(PlaylistFile playlist, bool wpl)
         {
-            var sb = new StringBuilder();
+            var stream = new MemoryStream();
             var settings = new XmlWriterSettings { Indent = true, OmitXmlDeclaration = wpl, Encoding = new UTF8Encoding(false) };
-            using (var w = XmlWriter.Create(new StringWriter(sb), settings))
+            using (var w = XmlWriter.Create(stream, settings))
             {
                 if (wpl)
                 {
@@ -273,7 +273,7 @@ namespace Playlist.Interop
                 }
                 w.WriteEndDocument();
             }
-            return sb.ToString();
+            return Encoding.UTF8.GetString(stream.ToArray());
         }
 
         /// <summary>Entries are the elements named element: their attribute (wpl) or child element (xspf) named field holds the location.</summary>
