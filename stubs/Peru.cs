@@ -515,10 +515,17 @@ namespace Peru
             string path = Native(uri);
             if (!File.Exists(path)) return false;
             if (OperatingSystem.IsWindows())
-                Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(path, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+                SendToRecycleBin(path);
             else
                 File.Delete(path);
             return true;
+        }
+
+        /// <summary>Kept apart so that only Windows loads the desktop assembly it needs.</summary>
+        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SendToRecycleBin(string path)
+        {
+            Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(path, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
         }
 
         public static bool DeleteNonEmptyFolder(Uri uri)
