@@ -83,16 +83,11 @@ namespace Peru
         public static void WriteLine(string text) => global::System.Diagnostics.Debug.WriteLine(text);
     }
 
-    /// <summary>Peru's pending-error slot. The stand-in's own functions throw at once, so nothing is ever pending.</summary>
+    /// <summary>Peru's pending-error slot. The stand-in's own functions throw at once, so no error is ever pending.</summary>
     public static class Error
     {
-        [ThreadStatic] private static Exception s_last;
-
         public static void ThrowLastIfAvailable()
         {
-            var ex = s_last;
-            s_last = null;
-            if (ex != null) throw ex;
         }
     }
 
