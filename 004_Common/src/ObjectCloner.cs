@@ -27,7 +27,7 @@ namespace Common
                 return default(T);
             }
 
-            DataContractSerializer serializer = new DataContractSerializer(source.GetType(), null, int.MaxValue, false, true, null);
+            DataContractSerializer serializer = new DataContractSerializer(source.GetType(), new DataContractSerializerSettings { MaxItemsInObjectGraph = int.MaxValue, IgnoreExtensionDataObject = false, PreserveObjectReferences = true });
             using (Stream stream = new MemoryStream())
             {
                 serializer.WriteObject(stream, source);

@@ -45,7 +45,7 @@ namespace Common
             return (List<Uri>)obj.GetValue(CurrentThemeDictionariesProperty);
         }
 
-        public static void SetCurrentThemeDictionaries(DependencyObject obj, Uri value)
+        public static void SetCurrentThemeDictionaries(DependencyObject obj, List<Uri> value)
         {
             obj.SetValue(CurrentThemeDictionariesProperty, value);
         }

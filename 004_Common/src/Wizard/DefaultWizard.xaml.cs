@@ -104,7 +104,7 @@ namespace Common.Wizard
 		/// Buttons are set in three passes: defaults from the page links, then caption overrides,
 		/// then enable overrides. Later assignments win, so the order matters.
 		/// </summary>
-		private void wizardBase_PageChanged(object sender, Interfaces.IWizardPage page)
+		private void wizardBase_PageChanged(object sender, IWizardPage page)
 		{
 			m_navigationControl.PreviousButtonEnabled = CurrentPage.Prev != null;
 
@@ -245,7 +245,7 @@ namespace Common.Wizard
 			}
 		}
 
-		public Interfaces.IWizardPage CurrentPage
+		public IWizardPage CurrentPage
 		{
 			get
 			{

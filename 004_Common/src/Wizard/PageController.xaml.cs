@@ -23,7 +23,7 @@ namespace Common.Wizard
 		/// after its transition.
 		/// </summary>
 		private MouseButtonEventHandler m_previewMouseButtonEventHandler; 
-		protected Interfaces.IWizardPage m_CurrentPage = null;
+		protected IWizardPage m_CurrentPage = null;
 		protected Storyboard m_SbNextIn = null;
 		protected Storyboard m_SbNextOut = null;
 		protected Storyboard m_SbPrevIn = null;
@@ -34,7 +34,7 @@ namespace Common.Wizard
 		/// </summary>
 		private bool m_bIsStoryboardRunning = false;
 
-		public delegate void PageChangedEventHandler(object sender, Interfaces.IWizardPage page);
+		public delegate void PageChangedEventHandler(object sender, IWizardPage page);
 		public event RoutedEventHandler FinishClick;
 		public event PageChangedEventHandler PageChanged;
 
@@ -104,7 +104,7 @@ namespace Common.Wizard
 			}
 		}
 
-		public Interfaces.IWizardPage CurrentPage
+		public IWizardPage CurrentPage
 		{
 			get
 			{
@@ -120,7 +120,7 @@ namespace Common.Wizard
 		/// Synchronized takes a lock on this instance for the duration of the call.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		private void setCurrentPage(Interfaces.IWizardPage value)
+		private void setCurrentPage(IWizardPage value)
 		{
             if (value != null)
             {
@@ -155,7 +155,7 @@ namespace Common.Wizard
 		/// Adding Scale, Skew, Rotate and Translate in that order puts Translate at index 3. Only
 		/// an identity transform is replaced; a page's own transform is left as it is.
 		/// </summary>
-		public void checkPageDefaultStoryboardDependencies(Interfaces.IWizardPage page)
+		public void checkPageDefaultStoryboardDependencies(IWizardPage page)
 		{
 			if (!(page is UserControl))
 				return;
@@ -185,7 +185,7 @@ namespace Common.Wizard
 
                 if (CurrentPage.Next != null)
 				{
-					Interfaces.IWizardPage nextPage = CurrentPage.Next;
+					IWizardPage nextPage = CurrentPage.Next;
 					
                     // The next page is entered before the outgoing animation starts, while still
                     // hidden. OnEntered follows only after its incoming animation.
@@ -233,7 +233,7 @@ namespace Common.Wizard
 		    if (CurrentPage.Prev == null)
                 return;
 
-		    Interfaces.IWizardPage prevPage = CurrentPage.Prev;
+		    IWizardPage prevPage = CurrentPage.Prev;
 		    CurrentPage.OnLeave(false);
 		    prevPage.OnEnter(false);
 
@@ -261,12 +261,12 @@ namespace Common.Wizard
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		private void runStoryBoard(Storyboard sbOut, Storyboard sbIn, Interfaces.IWizardPage page, bool nextPage)
+		private void runStoryBoard(Storyboard sbOut, Storyboard sbIn, IWizardPage page, bool nextPage)
 		{
             // Both storyboards are cloned so Completed handlers attach to a copy. The shared
             // storyboards then do not collect handlers across transitions.
             Storyboard sbTarget = sbOut.Clone(); 
-		    Interfaces.IWizardPage localPage = page;
+		    IWizardPage localPage = page;
             // With a null target page nothing happens, and the running flag stays false.
             if (localPage != null)
             {

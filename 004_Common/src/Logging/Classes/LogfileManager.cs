@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using Peru;
 using Common.Logging.Interfaces;
+using String = System.String;
 
 namespace Common.Logging.Classes
 {
