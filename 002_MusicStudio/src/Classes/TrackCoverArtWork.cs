@@ -107,7 +107,7 @@ namespace MusicStudio.Classes
                 oOpenFileDialog.Filter = Utils.makeImageFilterStringForCoverArtsDialog();
                 oOpenFileDialog.RestoreDirectory = true;
                 // set initial directory to last used
-                string sLastDir = AppInfo.ValueStore.LoadString(Classes.Constants.Registry_Pages_CoverImage_OpenFilePath, String.Empty);
+                string sLastDir = AppInfo.ValueStore.LoadString(Constants.Registry_Pages_CoverImage_OpenFilePath, String.Empty);
                 // The stored folder is used as the start directory only if it still exists.
                 // Otherwise the dialog falls back to its own default.
                 if (!String.IsNullOrWhiteSpace(sLastDir) && Peru.System.FileExists(Peru.Pathes.NativePathToUri(sLastDir)))
@@ -127,7 +127,7 @@ namespace MusicStudio.Classes
                         {
                             string sFolder = uri.ParentFolderURI.ToString();
                             // save last used directory
-                            AppInfo.ValueStore.StoreString(Classes.Constants.Registry_Pages_CoverImage_OpenFilePath, sFolder);
+                            AppInfo.ValueStore.StoreString(Constants.Registry_Pages_CoverImage_OpenFilePath, sFolder);
                         }
                     }
                     sCoverPath = oOpenFileDialog.FileNames[0];
@@ -461,7 +461,7 @@ namespace MusicStudio.Classes
                 // It is then cached until SetImage replaces it or Dispose drops it.
                 if (m_imageThumb == null && m_data != null)
                 {
-                    this.m_imageThumb = ImageHelper.byteArrayToBitmap(this.m_data, Classes.Constants.MAX_TAG_LOADED_COVER_SIZE);
+                    this.m_imageThumb = ImageHelper.byteArrayToBitmap(this.m_data, Constants.MAX_TAG_LOADED_COVER_SIZE);
                 }
                 return this.m_imageThumb;
             }

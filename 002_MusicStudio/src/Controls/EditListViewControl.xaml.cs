@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Media.TextFormatting;
-using Codeman;
 
 namespace MusicStudio.Controls
 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using Constants = MusicStudio.Classes.Constants;
 using Utils = MusicStudio.Classes.Utils;
 
 namespace MusicStudio.Controls

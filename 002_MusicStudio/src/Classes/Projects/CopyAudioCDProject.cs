@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using MusicStudio.Interfaces;
-using Codeman;
 using MusicStudio.Pages;
 using Ash_Lang2.Interop;
 using Adav2.Interop;

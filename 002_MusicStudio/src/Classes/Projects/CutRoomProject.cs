@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Linq;
 using MusicStudio.Interfaces;
-using Codeman;
 using MusicStudio.Pages;
 using Ash_Lang2.Interop;
 using Adav2.Interop;

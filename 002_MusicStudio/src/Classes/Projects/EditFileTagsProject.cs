@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using MusicStudio.Interfaces;
-using Codeman;
 using MusicStudio.Pages;
 using Ash_Lang2.Interop;
 using System.Runtime.CompilerServices;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 using MusicStudio.Interfaces;
-using Codeman;
 using MusicStudio.Pages;
 using Ash_Lang2.Interop;
 using System.Runtime.CompilerServices;
