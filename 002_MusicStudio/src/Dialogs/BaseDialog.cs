@@ -1,6 +1,5 @@
 using Ash_Lang2.Interop;
 using Common;
-using Common.Classes;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using System;
@@ -305,7 +304,7 @@ namespace MusicStudio.Dialogs
                 m_helpButton.Visibility = Visibility.Visible;
                 m_helpButton.Click += HelpButton_Click;
             }
-            else 
+            else if (m_helpButton != null)
             {
                 m_helpButton.Visibility = Visibility.Collapsed;
             }
@@ -313,7 +312,7 @@ namespace MusicStudio.Dialogs
 
             //get the shortcut button from the template and fire an event when it is clicked
             if (m_showShortcutsButton != null)
-                m_showShortcutsButton.Click -= m_okButton_MouseButtonUp;
+                m_showShortcutsButton.Click -= M_showShortcutsButton_Click;
 
             m_showShortcutsButton = this.Template.FindName("ShortcutsButton", this) as Button;
             if (m_showShortcutsButton != null)

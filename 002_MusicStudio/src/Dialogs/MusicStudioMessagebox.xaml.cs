@@ -35,6 +35,14 @@ namespace MusicStudio.Dialogs
         }
 
         /// <summary>
+        /// Shows a modal box with only the OK button.
+        /// </summary>
+        public static bool ShowMessage(Window owner, string sCaption, string sMessage)
+        {
+            return ShowMessage(owner, sCaption, sMessage, false);
+        }
+
+        /// <summary>
         /// Always shows the Abort button; when the countdown reaches zero the dialog closes with
         /// bAutoCloseResult.
         /// </summary>
