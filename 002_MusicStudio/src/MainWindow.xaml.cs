@@ -93,7 +93,7 @@ namespace MusicStudio
 
             AppInfo.MainWindowTitleControl = WizardTitleCtrl;
             AppInfo.Wizard = new DefaultWizard();
-            AppInfo.Wizard.NavigationControl = new WizardNavigationControl();
+            AppInfo.Wizard.NavigationControl = AppInfo.WizardNavigation = new Controls.WizardNavigationControl();
             AppInfo.Wizard.HideNavigationControl(false);
             AppInfo.Wizard.HideTitle(false);
 
@@ -347,18 +347,18 @@ namespace MusicStudio
                         if (AppInfo.ValueStore.LoadBool(Constants.Registry_VerboseLogging, false))
                         {
                             AppInfo.ValueStore.StoreBool(Constants.Registry_VerboseLogging, false);
-                            app.LogLevelOverrideForRelease = LogLevel.LevelDebug;
-                            LogManager.Instance.MinLogLevel = Log.LogLevel.LogLevelDebug;
-                            MusicStudio.Interop.MusicStudio.SetLogManagerMinLogLevel(Log.LogLevel.LogLevelDebug);
+                            app.LogLevelOverrideForRelease = LogLevel.DEBUG;
+                            LogManager.Instance.MinLogLevel = Log.LogLevel.DEBUG;
+                            MusicStudio.Interop.MusicStudio.SetLogManagerMinLogLevel(Log.LogLevel.DEBUG);
                         }
 
                         // The log manager is initialized only after the log folder and the
                         // optional debug override are set, so both take effect for this session.
                         app.InitializeLogManager();
 
-                        if (app.LogLevelOverrideForRelease == LogLevel.LevelDebug)
+                        if (app.LogLevelOverrideForRelease == LogLevel.DEBUG)
                         {
-                            log.Warning("Verbose logging activated - set LogLevel.LevelDebug");
+                            log.Warning("Verbose logging activated - set LogLevel.DEBUG");
                         }
                     }
 
@@ -435,23 +435,19 @@ namespace MusicStudio
 
             var cfaSTate = ((App)Application.Current).GetControlledFolderAccessState();
 
-            // The reported state is checked again against a real write to the Music folder: ON
-            // with no write access becomes BLOCKED, BLOCKED with write access becomes ALLOWED.
-            if (cfaSTate == AshApplication.CFAState.DEFENDER_ON || cfaSTate == AshApplication.CFAState.DEFENDER_BLOCKED)
+            // The reported state is checked again against a real write to the Music folder: an
+            // active protection that still lets the program write counts as allowed.
+            if (cfaSTate == AshApplication.CFAState.cfa_activated)
             {
                 // AN EXTRA TRY FOR DEFENDER CFA STATE
                 var writeAccessToFolder = Utils.IsDirectoryWritable(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), false);
-                if (cfaSTate == AshApplication.CFAState.DEFENDER_ON && !writeAccessToFolder)
+                if (writeAccessToFolder)
                 {
-                    cfaSTate = AshApplication.CFAState.DEFENDER_BLOCKED;
-                }
-                if ((cfaSTate == AshApplication.CFAState.DEFENDER_BLOCKED) & writeAccessToFolder)
-                {
-                    cfaSTate = AshApplication.CFAState.DEFENDER_ALLOWED;
+                    cfaSTate = AshApplication.CFAState.cfa_deactivated_forprog;
                 }
             }
 
-            if (cfaSTate == AshApplication.CFAState.DEFENDER_BLOCKED &&
+            if (cfaSTate == AshApplication.CFAState.cfa_activated &&
                 AppInfo.DoShowMessageDialog(Constants.Registry_ShowMessage_ControlledFolderAccess))
             {
                 var headerString = Lang._("MusicStudio.Messages.Information.Caption", "Information");
@@ -1028,7 +1024,7 @@ namespace MusicStudio
                 mn.IsCheckable = true;
                 // Shown as checked when a restart with extended logging is pending or debug
                 // logging is already active.
-                mn.IsChecked = AppInfo.ValueStore.LoadBool(Constants.Registry_VerboseLogging, false) || LogManager.Instance.MinLogLevel == Log.LogLevel.LogLevelDebug;
+                mn.IsChecked = AppInfo.ValueStore.LoadBool(Constants.Registry_VerboseLogging, false) || LogManager.Instance.MinLogLevel == Log.LogLevel.DEBUG;
                 mn.Checked += MenuItem_VerboseLogging_Checked;
                 mn.Unchecked += MenuItem_VerboseLogging_Unchecked;
                 cm.Items.Add(mn);
@@ -1079,8 +1075,8 @@ namespace MusicStudio
             }
 
             AshApplication app = (AshApplication)System.Windows.Application.Current;
-            app.LogLevelOverrideForRelease = LogLevel.LevelTrace;
-            LogManager.Instance.MinLogLevel = Log.LogLevel.LogLevelTrace;
+            app.LogLevelOverrideForRelease = LogLevel.INFO;
+            LogManager.Instance.MinLogLevel = Log.LogLevel.INFO;
             AppInfo.ValueStore.StoreBool(Constants.Registry_VerboseLogging, false);
         }
         private void MenuItem_VerboseLogging_Checked(object sender, RoutedEventArgs e)
@@ -1094,9 +1090,9 @@ namespace MusicStudio
             if(MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Error.AskForContinue.Caption", "Do you want to continue?"), Lang._("MusicStudio.Question.ActivateVerboseLogging", "Do you really want to enable extended logging and try restarting the application?"), true))
             {
                 AshApplication app = (AshApplication)System.Windows.Application.Current;
-                app.LogLevelOverrideForRelease = LogLevel.LevelDebug;
-                LogManager.Instance.MinLogLevel = Log.LogLevel.LogLevelDebug;
-                MusicStudio.Interop.MusicStudio.SetLogManagerMinLogLevel(Log.LogLevel.LogLevelDebug);
+                app.LogLevelOverrideForRelease = LogLevel.DEBUG;
+                LogManager.Instance.MinLogLevel = Log.LogLevel.DEBUG;
+                MusicStudio.Interop.MusicStudio.SetLogManagerMinLogLevel(Log.LogLevel.DEBUG);
                 AppInfo.ValueStore.StoreBool(Constants.Registry_VerboseLogging, true);
 
                 // Relaunches the executable through a hidden cmd.exe that waits 5 seconds (choice
@@ -1121,7 +1117,7 @@ namespace MusicStudio
 
         private void AboutDialog_OnLinkClicked(AboutDialog.LinkType type)
         {
-            if (type == AboutDialog.LinkType.OPEN_UNINSTALL_INSTRUCTIONS)
+            if (type == AboutDialog.LinkType.UninstallInstructions)
             {
                 ((App)Application.Current).ShowHelp(Constants.HelpTopic_UninstallInstructions);
             }

@@ -6,13 +6,11 @@ using System.Windows.Media.Animation;
 using MusicStudio.Classes;
 using MusicStudio.Classes.Projects;
 using System.Timers;
-using Amms2;
 using MusicStudio.Pages.Editor;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using Common.Dialog.Interop;
 using MusicStudio.Interfaces;
-using Types;
+using static MusicStudio.Types;
 using Common.Wizard;
 using IWizardPage = Common.IWizardPage;
 
@@ -86,6 +84,7 @@ namespace MusicStudio.Pages
             }
 
             String sVideoMusicText = Lang._("MusicStudio.MainWindow.Button.Video2Music", "Video-2-Music");
+            BtnVideo2Music.Content = sVideoMusicText;
         }
 
         /// <summary>
@@ -145,7 +144,7 @@ namespace MusicStudio.Pages
             BeginStoryboard((Storyboard)Resources["showButtonBar"]);
         }
 
-        [PageButtonEnableOverride(PageButtonEnableOverride.PageButtonTypeEnum.HOME)]
+        [PageButtonEnableOverride(PageButtonEnableOverride.PageButtonTypeEnum.ButtonAbort)]
         public bool HomeButtonEnabled { get { return false; } }
 
         /// <summary>
@@ -547,16 +546,16 @@ namespace MusicStudio.Pages
         /// Every transition uses the 1 ms storyboard, so entering and leaving the menu happens
         /// without a visible animation.
         /// </summary>
-        [Common.Wizard.PageTransitionOverride(Common.Wizard.PageTransitionOverride.TransitionTypeEnum.PREV_OUT)]
+        [Common.Wizard.PageTransitionOverride(Common.Wizard.PageTransitionOverride.TransitionTypeEnum.FadeOutPrevPage)]
         public Storyboard PrevOutStoryboard { get { return NextOutStoryboard; } }
 
-        [Common.Wizard.PageTransitionOverride(Common.Wizard.PageTransitionOverride.TransitionTypeEnum.PREV_IN)]
+        [Common.Wizard.PageTransitionOverride(Common.Wizard.PageTransitionOverride.TransitionTypeEnum.FadeInPrevPage)]
         public Storyboard PrevInStoryboard { get { return NextOutStoryboard; } }
 
-        [Common.Wizard.PageTransitionOverride(Common.Wizard.PageTransitionOverride.TransitionTypeEnum.NEXT_IN)]
+        [Common.Wizard.PageTransitionOverride(Common.Wizard.PageTransitionOverride.TransitionTypeEnum.FadeInNextPage)]
         public Storyboard NextInStoryboard { get { return NextOutStoryboard; } }
 
-        [Common.Wizard.PageTransitionOverride(Common.Wizard.PageTransitionOverride.TransitionTypeEnum.NEXT_OUT)]
+        [Common.Wizard.PageTransitionOverride(Common.Wizard.PageTransitionOverride.TransitionTypeEnum.FadeOutNextPage)]
         public Storyboard NextOutStoryboard { get { return GetDummyAnimation(); } }
 
         /// <summary>
