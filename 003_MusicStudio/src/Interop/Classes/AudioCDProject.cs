@@ -14,7 +14,7 @@ namespace MusicStudio.Interop.Classes
         private static extern IntPtr MUSICSTUDIO_CreateAudioCDProject();
 
         [DllImport("musicstudio_shared.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        private static extern IntPtr MUSICSTUDIO_AudioCDProject_AddTrackFromAudioSource(IntPtr pAudioProject, IntPtr pAudioSource, int nIndex);
+        private static extern IntPtr MUSICSTUDIO_AudioCDProject_AddTrackFromAudioSource(IntPtr pAudioProject, IntPtr pAudioSource, int nIndex, double fPreferredPauseSeconds);
 
         [DllImport("musicstudio_shared.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         private static extern IntPtr MUSICSTUDIO_AudioCDProject_AddTrackFromURI(IntPtr pAudioProject, [MarshalAs(UnmanagedType.LPWStr)] string sURI, int nIndex);
@@ -29,11 +29,11 @@ namespace MusicStudio.Interop.Classes
 
         /// <summary>
         /// Each add uses the current index and then increments it, so the first track is 0, the
-        /// second 1, and so on.
+        /// second 1, and so on; each track gets the usual 2-second pause.
         /// </summary>
         public void AddTrack(AudioSource audioSource)
         {
-            MUSICSTUDIO_AudioCDProject_AddTrackFromAudioSource(this.instance, audioSource.Instance, index);
+            MUSICSTUDIO_AudioCDProject_AddTrackFromAudioSource(this.instance, audioSource.Instance, index, 2.0);
             index++;
         }
 

@@ -282,7 +282,7 @@ namespace MusicStudio.Interop.Classes
         /// synchronized call on the same object.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected void DisposeInstance()
+        protected override void DisposeInstance()
         {
             // Closes an open source before the base releases the handle, so the native object is
             // not freed while open.

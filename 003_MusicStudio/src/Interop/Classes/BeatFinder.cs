@@ -24,7 +24,8 @@ namespace MusicStudio.Interop.Classes
         #endregion
 
         /// <summary>
-        /// Negative start time and duration are passed through as -1.0 defaults. The progress
+        /// Negative start time and duration are passed through as -1.0 defaults; the native side
+        /// takes an end time, so a duration is counted from the start (0 when negative). The progress
         /// callback is not stored here, so the caller must keep it alive while analysis may call
         /// it.
         /// </summary>
@@ -32,7 +33,7 @@ namespace MusicStudio.Interop.Classes
             : base(IntPtr.Zero)
         {
             // A null source throws NullReferenceException before any native call.
-            instance = MUSICSTUDIO_CreateBeatFinderFromAudioSource(source.Instance, fStartTime, fDuration, progressCallback, bStoreBeatPositions );
+            instance = MUSICSTUDIO_CreateBeatFinderFromAudioSource(source.Instance, fStartTime, fDuration < 0 ? fDuration : Math.Max(0, fStartTime) + fDuration, progressCallback, bStoreBeatPositions );
         }
 
         public delegate bool BeatFinderProgressHandler(Double progressPercentage);

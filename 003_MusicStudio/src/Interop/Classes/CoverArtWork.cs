@@ -62,7 +62,7 @@ namespace MusicStudio.Interop.Classes
 
         /// <summary>
         /// Takes an existing native handle; no null check is made, and the property getters pass it
-        /// straight to native code.
+        /// straight to native code; only a cover built by the constructor below has a zero handle.
         /// </summary>
         public CoverArtWork(IntPtr instancePtr)
             :base( instancePtr )
@@ -70,16 +70,33 @@ namespace MusicStudio.Interop.Classes
 
         }
 
-        public bool WasCorrected { get { if( MUSICSTUDIO_CoverArt_WasCorrected(instance) == 1 ) return true; else return false; } }
-        public String MimeType { get { var ptrStr = MUSICSTUDIO_CoverArt_GetMimeType(instance);
+        private Types type;
+        private String mimeType;
+        private byte[] data;
+        private bool wasCorrected;
+
+        /// <summary>
+        /// A cover read by FileTag: it holds its values itself and has no native handle.
+        /// </summary>
+        internal CoverArtWork(Types type, String mimeType, byte[] data, bool wasCorrected)
+            :base( IntPtr.Zero )
+        {
+            this.type = type;
+            this.mimeType = mimeType;
+            this.data = data;
+            this.wasCorrected = wasCorrected;
+        }
+
+        public bool WasCorrected { get { if (instance == IntPtr.Zero) return wasCorrected; if( MUSICSTUDIO_CoverArt_WasCorrected(instance) == 1 ) return true; else return false; } }
+        public String MimeType { get { if (instance == IntPtr.Zero) return mimeType; var ptrStr = MUSICSTUDIO_CoverArt_GetMimeType(instance);
                                  if( ptrStr == IntPtr.Zero ) return "";
                                  return Peru.String.getString( ptrStr ); } }
         /// <summary>
         /// Enum.Parse of the numeric string accepts any integer, so a code outside the listed
         /// members still yields a Types value rather than an error.
         /// </summary>
-        public Types Type { get { return (Types)Enum.Parse( typeof(Types), MUSICSTUDIO_CoverArt_GetType(instance).ToString() ); } }
-        public byte[] Data { get { return Peru.MemoryBlock.toByteArray(MUSICSTUDIO_CoverArt_GetData(instance)); } }
+        public Types Type { get { if (instance == IntPtr.Zero) return type; return (Types)Enum.Parse( typeof(Types), MUSICSTUDIO_CoverArt_GetType(instance).ToString() ); } }
+        public byte[] Data { get { if (instance == IntPtr.Zero) return data; return Peru.MemoryBlock.toByteArray(MUSICSTUDIO_CoverArt_GetData(instance)); } }
 
         public static byte[] loadImageData( Peru.Uri imgUri )
         {
