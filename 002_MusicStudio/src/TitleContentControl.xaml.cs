@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using Ash_Lang2.Interop;
 using MusicStudio;
 using MusicStudio.Classes;
-using MusicStudio.Wizards;
 
 namespace MusicStudio
 {
