@@ -977,14 +977,15 @@ namespace MusicStudio
                 {
                     // Every value whose name contains the show-message id is reset to true, so all
                     // dialogs hidden with "ignore" appear again.
-                    var user = Registry.CurrentUser.OpenSubKey(Codeman.WindowsRegistryKey, false);
-                    user.GetValueNames().ToList().ForEach(entryName =>
+                    var names = AppInfo.ValueStore.GetValueNameEnum();
+                    while (names.HasMore())
                     {
+                        var entryName = names.GetNext();
                         if (entryName.Contains(Constants.Registry_ShowMessage_ID))
                         {
                             AppInfo.ValueStore.StoreBool(entryName, true);
                         }
-                    });
+                    }
                 };
 
                 cm.Items.Add(mn);
