@@ -158,7 +158,7 @@ namespace MusicStudio.Controls {
 				return;
 
 			MusicStudio.Dialogs.ShowShortcutsDialog dialog = new MusicStudio.Dialogs.ShowShortcutsDialog(hostingWindow,
-				hostingWindow.GetShortCuts(null));
+				hostingWindow.GetShortCuts());
 			dialog.HandleShowModal();
 		}
 	}
