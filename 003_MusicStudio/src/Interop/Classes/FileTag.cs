@@ -219,10 +219,8 @@ namespace MusicStudio.Interop.Classes
             if (nIndex < 0 || nIndex >= pictures.Length) return null;
 
             IPicture picture = pictures[nIndex];
-            byte[] data = picture.Data.Data;
-            string mime = imageMimeType(data);
-            bool corrected = mime != null && !string.Equals(mime, picture.MimeType, StringComparison.OrdinalIgnoreCase);
-            return new CoverArtWork(coverType(picture.Type), corrected ? mime : picture.MimeType, data, corrected);
+            string mime = corrected(picture);
+            return new CoverArtWork(coverType(picture.Type), mime ?? picture.MimeType, picture.Data.Data, mime != null);
         }
 
         /// <summary>
@@ -278,16 +276,9 @@ namespace MusicStudio.Interop.Classes
         public void RepairAutoCorrectedCoverArtWorks()
         {
             Tag tag = getInstance().Tag;
-            IPicture[] pictures = tag.Pictures;
-            bool repaired = false;
-            for (int i = 0; i < pictures.Length; i++) {
-                string mime = imageMimeType(pictures[i].Data.Data);
-                if (mime != null && !string.Equals(mime, pictures[i].MimeType, StringComparison.OrdinalIgnoreCase)) {
-                    pictures[i] = new Picture(pictures[i]) { MimeType = mime };
-                    repaired = true;
-                }
+            if (tag.Pictures.Any(p => corrected(p) != null)) {
+                tag.Pictures = tag.Pictures.Select(p => corrected(p) == null ? p : new Picture(p) { MimeType = corrected(p) }).ToArray();
             }
-            if (repaired) tag.Pictures = pictures;
         }
 
         public override void Dispose()
@@ -385,6 +376,15 @@ namespace MusicStudio.Interop.Classes
             if (type >= CoverArtWork.Types.COVERARTTYPE_FRONTCOVER && type < CoverArtWork.Types.COVERARTTYPE_LEAFLETPAGE) return pictureTypes[(int)type];
             if (type >= CoverArtWork.Types.COVERARTTYPE_LEAFLETPAGE && type <= CoverArtWork.Types.COVERARTTYPE_PUBLISHERLOGO) return (PictureType)(int)type;
             return PictureType.Other;
+        }
+
+        /// <summary>
+        /// The MIME type the picture's data shows when the stored one differs from it, else null.
+        /// </summary>
+        private static string corrected(IPicture picture)
+        {
+            string mime = imageMimeType(picture.Data.Data);
+            return mime != null && !string.Equals(mime, picture.MimeType, StringComparison.OrdinalIgnoreCase) ? mime : null;
         }
 
         /// <summary>
