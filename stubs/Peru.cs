@@ -83,16 +83,11 @@ namespace Peru
         public static void WriteLine(string text) => global::System.Diagnostics.Debug.WriteLine(text);
     }
 
-    /// <summary>Peru's pending-error slot. The stand-in's own functions throw at once, so nothing is ever pending.</summary>
+    /// <summary>Peru's pending-error slot. The stand-in's own functions throw at once, so no error is ever pending.</summary>
     public static class Error
     {
-        [ThreadStatic] private static Exception s_last;
-
         public static void ThrowLastIfAvailable()
         {
-            var ex = s_last;
-            s_last = null;
-            if (ex != null) throw ex;
         }
     }
 
@@ -256,6 +251,11 @@ namespace Peru
         public string Fragment => global::System.Uri.UnescapeDataString(EscapedFragment);
 
         public bool IsFolder => EscapedPath.EndsWith("/");
+
+        /// <summary>The top folder of a file system ("file:///", "file:///C:/").</summary>
+        public bool IsRoot => EscapedPath == "/" || (EscapedPath.Length == 4 && IsDrive(EscapedPath.Substring(0, 3)) && EscapedPath[3] == '/');
+
+        public bool HasFileExtension => FileExtension.Length > 0;
 
         public string Filename
         {
@@ -510,10 +510,17 @@ namespace Peru
             string path = Native(uri);
             if (!File.Exists(path)) return false;
             if (OperatingSystem.IsWindows())
-                Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(path, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+                SendToRecycleBin(path);
             else
                 File.Delete(path);
             return true;
+        }
+
+        /// <summary>Kept apart so that only Windows loads the desktop assembly it needs.</summary>
+        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SendToRecycleBin(string path)
+        {
+            Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(path, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
         }
 
         public static bool DeleteNonEmptyFolder(Uri uri)
@@ -821,7 +828,7 @@ namespace Peru
     /// <summary>The process-wide log: passes each entry at or above its own MinLogLevel on to every added log.</summary>
     public class LogManager : Log
     {
-        public static LogManager Instance { get; } = new LogManager();
+        public static new LogManager Instance { get; } = new LogManager();
 
         private readonly List<Log> m_logs = new List<Log>();
 
@@ -845,5 +852,275 @@ namespace Peru
     }
 }
 
+namespace Peru
+{
+    /// <summary>A file or folder of the file system.</summary>
+    public class FileObject : IDisposable
+    {
+        private readonly Uri m_uri;
+
+        internal FileObject(Uri uri)
+        {
+            m_uri = uri;
+        }
+
+        public Uri GetURI() => m_uri;
+
+        /// <summary>The URI to load the item's icon from: the item itself.</summary>
+        public Uri GetIconURI(bool bOpen) => m_uri;
+
+        /// <summary>The display name: the file or folder name, or the drive path for a root.</summary>
+        public string GetName()
+        {
+            string name = m_uri.IsFolder ? m_uri.EscapedPath.TrimEnd('/') : m_uri.EscapedPath;
+            name = global::System.Uri.UnescapeDataString(name.Substring(name.LastIndexOf('/') + 1));
+            return name.Length > 0 ? name : Pathes.UriToNativePath(m_uri);
+        }
+
+        public void Dispose() { }
+    }
+
+    /// <summary>Walks the entries of a folder: sub-folders first, then files, each in name order.</summary>
+    public class FileObjectCursor : IDisposable
+    {
+        private readonly List<Uri> m_entries = new List<Uri>();
+        private int m_index = -1;
+
+        internal FileObjectCursor(string folder)
+        {
+            var dirs = new List<string>(Directory.GetDirectories(folder));
+            var files = new List<string>(Directory.GetFiles(folder));
+            dirs.Sort(StringComparer.CurrentCultureIgnoreCase);
+            files.Sort(StringComparer.CurrentCultureIgnoreCase);
+            foreach (string d in dirs) m_entries.Add(Pathes.NativePathToUri(d + global::System.IO.Path.DirectorySeparatorChar));
+            foreach (string f in files) m_entries.Add(Pathes.NativePathToUri(f));
+        }
+
+        public bool Next() => ++m_index < m_entries.Count;
+
+        public bool IsFolder() => m_entries[m_index].IsFolder;
+
+        /// <summary>Every real folder may hold real files.</summary>
+        public bool MightContainNonVirtualItems() => IsFolder();
+
+        public Uri GetURI() => m_entries[m_index];
+
+        public Uri GetIconURI(bool bOpen) => new FileObject(GetURI()).GetIconURI(bOpen);
+
+        public string GetName() => new FileObject(GetURI()).GetName();
+
+        public void Dispose() { }
+    }
+
+    /// <summary>
+    /// The drives and folders. Volume change notifications are a device service the stand-in does
+    /// not provide: listeners are kept but never called.
+    /// </summary>
+    public static class FileSystemManager
+    {
+        private static readonly List<Interfaces.IFileSystemVolumeListener> s_listeners = new List<Interfaces.IFileSystemVolumeListener>();
+
+        public static bool AddVolumeListener(Interfaces.IFileSystemVolumeListener listener)
+        {
+            lock (s_listeners) s_listeners.Add(listener);
+            return true;
+        }
+
+        public static bool RemoveVolumeListener(Interfaces.IFileSystemVolumeListener listener)
+        {
+            lock (s_listeners) return s_listeners.Remove(listener);
+        }
+
+        /// <summary>The roots of the ready drives.</summary>
+        public static Enum GetRootURIEnum()
+        {
+            var roots = new List<Uri>();
+            foreach (DriveInfo drive in DriveInfo.GetDrives())
+            {
+                try
+                {
+                    if (drive.IsReady && drive.DriveType != DriveType.Ram && drive.DriveType != DriveType.Unknown)
+                        roots.Add(Pathes.NativePathToUri(drive.RootDirectory.FullName.TrimEnd('/', '\\') + "/"));
+                }
+                catch (Exception) { }
+            }
+            return new Enum(roots);
+        }
+
+        public static Uri GetNextRootURI(Enum en) => (Uri)en.NextObject();
+
+        /// <summary>The file or folder at uri, or null when there is none.</summary>
+        public static FileObject GetFileObject(Uri uri)
+        {
+            if (uri == null || !(System.FileExists(uri) || System.FolderExists(uri))) return null;
+            return new FileObject(uri);
+        }
+
+        /// <summary>A cursor over the folder's entries, or null when uri is no readable folder.</summary>
+        public static FileObjectCursor CreateVirtualFolderContentsCursor(Uri uri)
+        {
+            if (!System.FolderExists(uri)) return null;
+            try { return new FileObjectCursor(Pathes.UriToNativePath(uri)); }
+            catch (UnauthorizedAccessException) { return null; }
+            catch (IOException) { return null; }
+        }
+    }
+
+    /// <summary>Maps shell URIs to file: URIs. The stand-in hands out only file: URIs, so only those map.</summary>
+    public class FileSystemWin32 : IDisposable
+    {
+        public Uri ToFileUri(Uri uri)
+        {
+            return uri != null && "file".Equals(uri.Scheme, StringComparison.OrdinalIgnoreCase) ? uri : null;
+        }
+
+        public void Dispose() { }
+    }
+
+    /// <summary>A decoded image (Bgra32 pixels). Icons are drawn by the engine, which the stand-in does not have: LoadIcon loads nothing.</summary>
+    public class PeruImageObject : BaseObject
+    {
+        private PeruImageObject() : base(IntPtr.Zero) { }
+
+        public static PeruImageObject LoadIcon(Uri uri, global::System.Drawing.Size size) => null;
+
+        public int GetWidth() => 0;
+
+        public int GetHeight() => 0;
+
+        public int GetStride() => 0;
+
+        public IntPtr GetBuffer() => instance;
+    }
+}
+
+namespace Peru.Interfaces
+{
+    public interface IFileSystemVolumeListener
+    {
+        void OnVolumeAdded(string sAddedUri);
+
+        void OnVolumeRemoved(string sRemovedUri);
+    }
+}
+
+namespace Peru
+{
+    public static class Utils
+    {
+        /// <summary>Removes control characters; with allowMultiLine line breaks and tabs stay.</summary>
+        public static string StripControlCharacters(string text, bool allowMultiLine = false)
+        {
+            if (text == null) return null;
+            var sb = new StringBuilder(text.Length);
+            foreach (char c in text)
+                if (!char.IsControl(c) || (allowMultiLine && (c == '\r' || c == '\n' || c == '\t')))
+                    sb.Append(c);
+            return sb.ToString();
+        }
+
+        /// <summary>Peru time counts milliseconds since 1900-01-01 00:00 UTC; the result is local time.</summary>
+        public static DateTime getDateTimeFromPeruTime(long peruTime)
+        {
+            return DateTime.FromFileTime(peruTime * 10000 + 94354848000000000);
+        }
+    }
+
+    /// <summary>A running process.</summary>
+    public class ProcessInformation : IDisposable
+    {
+        internal ProcessInformation(int processId, string executableName)
+        {
+            ProcessId = processId;
+            ExecutableName = executableName;
+        }
+
+        public int ProcessId { get; }
+
+        public string ExecutableName { get; }
+
+        /// <summary>Parent links are not known to the stand-in: -1.</summary>
+        public int ParentProcessId => -1;
+
+        /// <summary>Parent links are not known to the stand-in: no children.</summary>
+        public TypedEnum<ProcessInformation> GetChildProcesses() => new TypedEnum<ProcessInformation>(new List<ProcessInformation>());
+
+        public void Dispose() { }
+    }
+
+    public static class SystemInformation
+    {
+        /// <summary>The first running process the predicate accepts, or null.</summary>
+        public static ProcessInformation FindProcessFor(Func<ProcessInformation, bool> predicate)
+        {
+            foreach (var process in global::System.Diagnostics.Process.GetProcesses())
+            {
+                using (process)
+                {
+                    var info = new ProcessInformation(process.Id, process.ProcessName + ".exe");
+                    if (predicate(info)) return info;
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>A file type registered with the system (Windows registry, classes root).</summary>
+    public class FileType : IDisposable
+    {
+        public string DisplayName { get; internal set; }
+
+        public string AssociatedApplicationName { get; internal set; }
+
+        public Uri AssociatedApplicationUri { get; internal set; }
+
+        public void Dispose() { }
+    }
+
+    public static class FileTypesManager
+    {
+        /// <summary>The registered type of an extension ("m3u" or ".m3u"), or null when none is registered or there is no registry.</summary>
+        public static FileType GetFileTypeFromExtension(string extension)
+        {
+            if (!OperatingSystem.IsWindows() || string.IsNullOrEmpty(extension)) return null;
+            if (!extension.StartsWith(".")) extension = "." + extension;
+            var root = Microsoft.Win32.Registry.ClassesRoot;
+            string progId;
+            using (var extKey = root.OpenSubKey(extension))
+                progId = extKey?.GetValue(null) as string;
+            if (string.IsNullOrEmpty(progId)) return null;
+            var type = new FileType();
+            using (var progKey = root.OpenSubKey(progId))
+            {
+                if (progKey == null) return null;
+                type.DisplayName = progKey.GetValue(null) as string ?? progId;
+                using (var command = progKey.OpenSubKey(@"shell\open\command"))
+                {
+                    string exe = ExecutableOf(command?.GetValue(null) as string);
+                    if (exe != null)
+                    {
+                        type.AssociatedApplicationUri = Pathes.NativePathToUri(exe);
+                        try { type.AssociatedApplicationName = global::System.Diagnostics.FileVersionInfo.GetVersionInfo(exe).FileDescription; } catch (Exception) { }
+                        if (string.IsNullOrEmpty(type.AssociatedApplicationName)) type.AssociatedApplicationName = global::System.IO.Path.GetFileNameWithoutExtension(exe);
+                    }
+                }
+            }
+            return type;
+        }
+
+        private static string ExecutableOf(string command)
+        {
+            if (string.IsNullOrWhiteSpace(command)) return null;
+            command = Environment.ExpandEnvironmentVariables(command.Trim());
+            if (command.StartsWith("\"")) { int end = command.IndexOf('"', 1); return end > 1 ? command.Substring(1, end - 1) : null; }
+            int exe = command.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+            return exe > 0 ? command.Substring(0, exe + 4) : command.Split(' ')[0];
+        }
+    }
+}
+
 // Namespaces the project imports without taking anything from them.
 namespace Peru.Interop { internal static class NamespaceMarker { } }
+namespace Peru.Collections { internal static class NamespaceMarker { } }
+namespace Peru.FileSystems { internal static class NamespaceMarker { } }
+namespace Peru.Classes { internal static class NamespaceMarker { } }
