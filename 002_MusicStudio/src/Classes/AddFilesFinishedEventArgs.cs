@@ -25,7 +25,7 @@ namespace MusicStudio.Classes
             if (worker == null)
                 return;
 
-            this.aAddedFiles.AddRange(worker.AddedFiles);
+            this.aAddedFiles.AddRange(worker.AddedFiles.ConvertAll(track => track.SourceURI?.ToString()));
             this.aFailedFiles.AddRange(worker.FailedFiles);
             this.aRefusedFiles.AddRange(worker.RefusedFiles);
         }

@@ -12,13 +12,14 @@ namespace MusicStudio.Classes
     {
         List<String> failedFiles = new List<String>();
         List<MusicTrack> addedFiles = new List<MusicTrack>();
+        List<String> refusedFiles = new List<String>();
 
         public AddFilesWorker()
         {
             WorkerSupportsCancellation = true;
         }
 
-        public Uri RootURI { get; set; }
+        public Peru.Uri RootURI { get; set; }
 
         /// <summary>
         /// Both lists start empty and can be replaced as a whole through the setters.
@@ -32,6 +33,17 @@ namespace MusicStudio.Classes
             set
             {
                 failedFiles = value;
+            }
+        }
+
+        /// <summary>
+        /// Files that loaded but were turned down by the project.
+        /// </summary>
+        public List<string> RefusedFiles
+        {
+            get
+            {
+                return refusedFiles;
             }
         }
 
