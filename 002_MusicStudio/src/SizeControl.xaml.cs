@@ -63,7 +63,7 @@ namespace MusicStudio
             {
                 updateDuration((sender as IMusicTracks).CompleteDuration);
             }
-            else if(e.PropertyName=="EstimatedFileSize")
+            else if(e.PropertyName=="EstimatedSize")
             {
                 updateFileSize((sender as IMusicTracks).EstimatedSize);
             }
