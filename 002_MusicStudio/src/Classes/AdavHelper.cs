@@ -11,7 +11,7 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Interfaces;
 using Peru;
-using MusicStudio.Classes.Utils;
+using static MusicStudio.Classes.Utils;
 
 namespace MusicStudio.Classes
 {
@@ -50,7 +50,7 @@ namespace MusicStudio.Classes
 
                 // The source URI combines the drive URI with the 1-based track number, so track
                 // numbering must match the one passed to SetTrackNumber.
-                this.SourceURI = Utils.Utils.makeTrackURI(driveUri, trackNumber);
+                this.SourceURI = Utils.makeTrackURI(driveUri, trackNumber);
             }
             public TrackOnCd()
             {

@@ -26,7 +26,7 @@ namespace MusicStudio.Classes
                            string sTitle = null, string sAlbum = null, string sArtist = null)
         {
             this.m_sUri = sUri;
-            m_uri = Utils.Utils.PeruUriFromString(sUri, false);
+            m_uri = Utils.PeruUriFromString(sUri, false);
             this.m_fSourceStartOffset = fSourceStartOffset;
             this.m_fDuration = fDuration;
             this.m_sTitle = sTitle;
@@ -41,8 +41,8 @@ namespace MusicStudio.Classes
         /// </summary>
         public AddFileInfo(Peru.Uri uri)
         {
-            m_uri = Utils.Utils.ClonePeruUri(uri);
-            this.m_sUri = Utils.Utils.PeruUriToString(uri);
+            m_uri = Utils.ClonePeruUri(uri);
+            this.m_sUri = Utils.PeruUriToString(uri);
         }
 
         public Peru.Uri Uri

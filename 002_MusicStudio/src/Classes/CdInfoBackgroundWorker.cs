@@ -1,11 +1,11 @@
 using Adav2.Interop;
-using AdavHelper;
+using static MusicStudio.Classes.AdavHelper;
 using Ash_Lang2.Interop;
 using CdInfo.Interop;
-using DiscInfoHelper;
+using static MusicStudio.Classes.DiscInfoHelper;
 using MusicStudio.Interfaces;
 using Peru;
-using Peru.Log;
+using static Peru.Log;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -183,14 +183,14 @@ namespace MusicStudio.Classes
 
                 if (!res) // Error or no result, try again?
                 {
-                    m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "No Retriever results. Checking for errors...");
+                    m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "No Retriever results. Checking for errors...");
                     int httpCode = cdInfoRetriever.HttpCode;
                     // Only 408 (request timeout) and 504 (gateway timeout) are retried, and only
                     // once, after a 500 ms pause; any other failure goes straight on to the status
                     // check below.
                     if (httpCode == 408 || httpCode == 504)
                     {
-                        m_listener?.OnCdInfoLogEntry(LogLevel.Warning, "CdInfo", "DiscInfoRetriever returned error " + httpCode + ". Retry after 500ms...");
+                        m_listener?.OnCdInfoLogEntry(LogLevel.WARNING, "CdInfo", "DiscInfoRetriever returned error " + httpCode + ". Retry after 500ms...");
 
                         // It's a timeout, try once more.
                         Thread.Sleep(500);
@@ -214,7 +214,7 @@ namespace MusicStudio.Classes
                         // instead of throwing.
                         if (httpCode != 200)
                         {
-                            m_listener?.OnCdInfoLogEntry(LogLevel.Error, "CdInfo", "DiscInfoRetriever returned error " + httpCode + ". Abort...");
+                            m_listener?.OnCdInfoLogEntry(LogLevel.ERROR, "CdInfo", "DiscInfoRetriever returned error " + httpCode + ". Abort...");
                             // The exception surfaces in LoadCdInfo_WorkerCompleted through
                             // e.Error, where it is wrapped as "CdInfo search failed." and handed
                             // to the listener.
@@ -224,7 +224,7 @@ namespace MusicStudio.Classes
                 }
 
                 // Get results if any
-                m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "DiscInfoRetriever finished (" + res + "). GetResults...");
+                m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "DiscInfoRetriever finished (" + res + "). GetResults...");
 #pragma warning disable CS8600 // Converting null literal or possible null value to non-nullable type.
                 AudioCDInfoList? results = cdInfoRetriever.GetResults();
                 AudioCDTrackMetaData? cdText = trackData?.DiscMetaData;
@@ -233,7 +233,7 @@ namespace MusicStudio.Classes
                 // If we have CD-TEXT information, put that first
                 if (results?.IsValid == true && cdText != null)
                 {
-                    m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Building AudioCDInfo for CD-TEXT data...");
+                    m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Building AudioCDInfo for CD-TEXT data...");
                     AudioCDInfo? cdTextInfoItem = null;
 
                     Dictionary<string, string> songArtistMapping = new Dictionary<string, string>();
@@ -266,7 +266,7 @@ namespace MusicStudio.Classes
 
                     if (cdTextInfoItem != null)
                     {
-                        m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Adding CD-TEXT data to result list...");
+                        m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Adding CD-TEXT data to result list...");
                         if (results.Count > 0)
                         {
                             // Inserting at index 0 puts the CD-TEXT entry ahead of the database
@@ -285,12 +285,12 @@ namespace MusicStudio.Classes
                 // else if we got some results we're not broken. Filter is only needed if we have more than one result
                 if (results?.Count > 1)
                 {
-                    m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Starting AudioCDInfoListFilter...");
+                    m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Starting AudioCDInfoListFilter...");
                     // Run result cleanup (remove doubles, prune junk, sort results)
                     using (AudioCDInfoListFilter filter = AudioCDInfoListFilter.CreateCombining())
                     {
                         res = filter.Run(results, m_listener != null ? new OnLogEntryHandler(m_listener.OnCdInfoLogEntry) : null);
-                        m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Finished AudioCDInfoListFilter...");
+                        m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Finished AudioCDInfoListFilter...");
                         if (worker.CancellationPending)
                         {
                             // Results are released before the early return, because on cancel
@@ -302,7 +302,7 @@ namespace MusicStudio.Classes
                         // if filtering succeeded, use the results
                         if (res)
                         {
-                            m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Updating result list...");
+                            m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Updating result list...");
                             // The unfiltered list is released before it is replaced by the
                             // filter's output; if filtering fails, the original list stays in use.
                             results?.Dispose();
@@ -310,7 +310,7 @@ namespace MusicStudio.Classes
                         }
                         else
                         {
-                            m_listener?.OnCdInfoLogEntry(LogLevel.Warning, "CdInfo", "Filtering audio cd results failed. Using retrieved results...");
+                            m_listener?.OnCdInfoLogEntry(LogLevel.WARNING, "CdInfo", "Filtering audio cd results failed. Using retrieved results...");
                         }
                     }
                 }
@@ -318,7 +318,7 @@ namespace MusicStudio.Classes
                 // if we have an result, fill result list with it
                 if (results?.Count > 0)
                 {
-                    m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Building final result list...");
+                    m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Building final result list...");
                     List<AudioCdInfo> results2 = new List<AudioCdInfo>();
 
                     List<AudioCDInfo> resultInfos = results.toList();
@@ -333,7 +333,7 @@ namespace MusicStudio.Classes
                     // apply additional cd text information
                     if (cdText != null)
                     {
-                        m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Updating CD-TEXT information in result list...");
+                        m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Updating CD-TEXT information in result list...");
                         // Results2 always holds at least one entry here, because results had Count
                         // > 0 and each entry was copied.
                         AudioCdInfo firstInfo = results2[0];
@@ -368,7 +368,7 @@ namespace MusicStudio.Classes
             }
             discInfo.Dispose();
             discInfo = null;
-            m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Finished LoadCdInfo...");
+            m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Finished LoadCdInfo...");
             // Forces a collection with finalizers so that native objects released by this run are
             // freed before the worker thread ends.
             GC.Collect();
@@ -377,13 +377,13 @@ namespace MusicStudio.Classes
 
         private void LoadCdInfo_WorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
         {
-            m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Finalizing LoadCdInfo...");
+            m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Finalizing LoadCdInfo...");
             // Clearing the worker before the event is set makes CancellationPending report true
             // and lets a new Start go ahead without waiting again.
             m_CdInfoWorker = null;
             m_CdInfoWorkerFinishedEvent?.Set();
 
-            m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Checking for errors...");
+            m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Checking for errors...");
             Exception? exp = e.Error;
             if (e.Cancelled)
             {
@@ -398,7 +398,7 @@ namespace MusicStudio.Classes
 
             if (exp == null)
             {
-                m_listener?.OnCdInfoLogEntry(LogLevel.Info, "CdInfo", "Loading results...");
+                m_listener?.OnCdInfoLogEntry(LogLevel.INFO, "CdInfo", "Loading results...");
                 List<AudioCdInfo> loadedResults = e.Result as List<AudioCdInfo>;
                 if (loadedResults != null)
                 {
@@ -636,7 +636,7 @@ namespace MusicStudio.Classes
             {
                 // This runs before the null check on drive below, so the track list is fetched
                 // even when drive is null.
-                TrackList = AdavHelper.AdavHelper.GetTrackListFromDrive(drive);
+                TrackList = AdavHelper.GetTrackListFromDrive(drive);
 
                 if (drive != null && drive.BaseDrive != null && drive.BaseDrive.HasDisc)
                 {

@@ -3,7 +3,7 @@ using Ash_Lang2.Interop;
 using FreeDB.Interop;
 using MusicStudio.Interfaces;
 using Peru;
-using Peru.Log;
+using static Peru.Log;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -263,11 +263,11 @@ namespace MusicStudio.Classes
                         {
                             if (retriever.HasError)
                             {
-                                m_listener.OnFreeDBLogEntry(LogLevel.Error, "FreeDBBackgroundWorker", "Error while searching in FreeDB.\nMessage: " + retriever.ErrorDescription);
+                                m_listener.OnFreeDBLogEntry(LogLevel.ERROR, "FreeDBBackgroundWorker", "Error while searching in FreeDB.\nMessage: " + retriever.ErrorDescription);
                             }
                             else
                             {
-                                m_listener.OnFreeDBLogEntry(LogLevel.Error, "FreeDBBackgroundWorker", "Error: Searching in FreeDB failed.");
+                                m_listener.OnFreeDBLogEntry(LogLevel.ERROR, "FreeDBBackgroundWorker", "Error: Searching in FreeDB failed.");
                             }
                         }
                         return;

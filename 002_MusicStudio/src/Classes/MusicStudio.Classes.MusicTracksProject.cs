@@ -10,7 +10,6 @@ namespace MusicStudio.Classes.Projects {
     using Common.Logging.Interfaces;
     using Common.Logging.Classes;
     using Ash_Lang2.Interop;
-    using Peru;
     using MusicStudio.Interfaces;
     using MusicStudio.Interop;
     using MusicStudio.Interop.Classes;

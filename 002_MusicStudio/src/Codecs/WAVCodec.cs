@@ -2,7 +2,7 @@ using System;
 using System.Windows.Controls;
 using MusicStudio.Codecs;
 using MusicStudio.Interfaces;
-using MusicStudio.Types;
+using static MusicStudio.Types;
 
 namespace MusicStudio.Codecs
 {

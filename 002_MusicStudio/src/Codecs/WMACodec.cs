@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using MusicStudio.Codecs;
 using MusicStudio.Codecs.WMA;
 using MusicStudio.Interfaces;
-using MusicStudio.Types;
+using static MusicStudio.Types;
 
 namespace MusicStudio.Codecs
 {

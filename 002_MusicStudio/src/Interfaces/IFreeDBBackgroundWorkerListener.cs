@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FreeDB.Interop;
-using Peru.Log;
+using static Peru.Log;
 using MusicStudio.Classes;
 
 namespace MusicStudio.Interfaces

@@ -3,7 +3,7 @@ using Common;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 using MusicStudio.Interop.Exceptions;
-using MusicStudio.Types;
+using static MusicStudio.Types;
 using Peru;
 using System;
 using System.IO;

@@ -5,7 +5,7 @@ using MusicStudio.Classes.Projects;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 using MusicStudio.Interop.Exceptions;
-using MusicStudio.Types;
+using static MusicStudio.Types;
 using Peru;
 using System;
 using System.Collections.Generic;
