@@ -1234,6 +1234,7 @@ namespace MusicStudio.Classes.Projects
             if (AudioInDevice != null)
             {
                 AppInfo.ValueStore.StoreString(baseID.Replace("%SETTING%", Constants.Registry_Recording_Selected_AudioSource), AudioInDevice.DeviceID);
+                AppInfo.ValueStore.StoreString(Constants.Registry_Recording_Selected_Device, AudioInDevice.Name);
                 AppInfo.ValueStore.StoreInt(baseID.Replace("%SETTING%", Constants.Registry_Recording_Selected_MediaApi), (int)AudioInDevice.MediaAPI);
             }
             else
