@@ -5,7 +5,7 @@ using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 using Peru;
 using Ash_Lang2.Interop;
-using static MusicStudio.Types;
+using MusicStudio.Types;
 using Peru.Media;
 using Ash_Inet;
 using Ash_Inet2.Interop;
