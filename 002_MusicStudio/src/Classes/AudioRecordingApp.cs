@@ -59,7 +59,7 @@ namespace MusicStudio.Classes
         /// A source excluded by the user starts hidden, with its own name recorded as the matching
         /// rule.
         /// </summary>
-        public AudioRecordingApp(string sName, AudioDeviceState state, bool bIsPlayingSound, bool bExcludedByUser = false) : base(sName, MediaAPI.WASAPI, state)
+        public AudioRecordingApp(string sName, AudioDeviceState state, bool bIsPlayingSound, bool bExcludedByUser = false) : base(sName, MediaAPI.MA_WASAPI, state)
         {
             IsPlayingSound = bIsPlayingSound;
             if (AppInfo.Features.EnableAppRecordingBlacklist)
@@ -69,6 +69,42 @@ namespace MusicStudio.Classes
                 m_matchingUserExcludeRules.Add(sName);
                 IsHiddenByUser = true;
             }
+        }
+
+        /// <summary>
+        /// A running application's audio session. Its name and icon come from the process that
+        /// owns the audio (a helper exe is mapped to its player), artist and title from that
+        /// process's window titles.
+        /// </summary>
+        public AudioRecordingApp(AudioProcess process, List<string> excludeRules) : base(process.DisplayName, MediaAPI.MA_PROCESS, AudioDeviceState.Active)
+        {
+            m_process = process;
+            m_pid = process.ID;
+            m_nMediaPID = process.MediaProcessID;
+            ProcessExeName = process.ExeName;
+            ProcessName = process.DisplayName;
+            m_sDeviceId = string.IsNullOrEmpty(process.ExePath) ? process.ExeName : process.ExePath;
+            m_ppid = GetMappedParentProcessId(ProcessExeName);
+            m_mainWindowTitleHandler = AudioRecordingAppTitle.GetByExeName(ProcessExeName);
+            MaybeSupportsNameChange = m_mainWindowTitleHandler?.IsKnownToHaveChangingTitles ?? false;
+            DoChangeFileOnTitleChangeOnly = MaybeSupportsNameChange;
+
+            int nTitlePid = (m_ppid > 0) ? m_ppid : m_pid;
+            LoadProcessProperties(nTitlePid, process.ExePath);
+            m_processWindowTitleHook = new ProcessWindowTitleHook(nTitlePid);
+            if (m_mainWindowTitleHandler?.IsBrowser == true)
+            {
+                m_processWindowTitleHook.OnBeforeTitleListSort += processWindowTitleHook_OnBeforeTitleListSort;
+            }
+            m_processWindowTitleHook.OnCurrentTitleChanged += processWindowTitleHook_OnCurrentTitleChanged;
+
+            UpdateProperties();
+            m_fInitialWhatYouHearVolume = m_fWhatYouHearVolume;
+            m_bInitialWhatYouHearMuteState = m_bIsWhatYouHearMuted;
+
+            if (AppInfo.Features.EnableAppRecordingBlacklist)
+                ShowHideVisibility = Visibility.Visible;
+            updateMatchingUserExcludeRules(excludeRules);
         }
 
         ~AudioRecordingApp()
