@@ -222,7 +222,7 @@ namespace MusicStudio.Classes.Projects
 					return false;
 				}
 				// Only CD-R and CD-RW pass as targets, after the base checks have passed.
-				if (drive.Disc.MediumType != Types.MediumType.CDR && drive.Disc.MediumType != Types.MediumType.CDRW) {
+				if (drive.Disc.MediumType != Adav2.Interop.Types.MediumType.CdR && drive.Disc.MediumType != Adav2.Interop.Types.MediumType.CdRw) {
 					return false;
 				}
 			}
@@ -257,7 +257,7 @@ namespace MusicStudio.Classes.Projects
 			get {
 				double seconds = 0;
 				foreach (MusicTrack track in Tracks) {
-					if (track.IsSelected) {
+					if (track.IsChecked) {
 						seconds += track.Length;
 						// Each selected track adds a 2 second pause only when trackPause is set;
 						// unselected tracks add nothing, so an empty selection still yields the 10
