@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Adav2.Interop;
-using Adav2.Interop.Interfaces;
 using Adav2.Interop.Types;
 using Ash_Lang2.Interop;
 using Common.Logging.Classes;

@@ -8,7 +8,7 @@ using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 using Common;
 using System.Windows;
-using MusicStudio.Interop.Types;
+using static MusicStudio.Interop.Types;
 using Peru;
 
 namespace MusicStudio.Classes

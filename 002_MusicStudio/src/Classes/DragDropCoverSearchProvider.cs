@@ -1,5 +1,4 @@
 using MusicStudio.Interop.Classes;
-using Ash_Inet2.Interop;
 using System;
 using System.Windows.Media;
 using System.Runtime.CompilerServices;

@@ -12,7 +12,6 @@ using Adav2.Interop;
 
 using static Adav2.Interop.ADAV;
 using Peru;
-using Adav2.Interop.Xml;
 using Adav2.Interop.Types;
 
 namespace MusicStudio.Classes

@@ -7,7 +7,6 @@ using Common.Logging;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 
-using MusicStudio.Interop.Core;
 using MusicStudio.Interop.Classes;
 
 namespace MusicStudio.Classes

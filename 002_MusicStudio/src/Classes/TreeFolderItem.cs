@@ -1,4 +1,3 @@
-using MusicStudio.Interop.Core;
 using System.Collections.Generic;
 
 namespace MusicStudio.Classes

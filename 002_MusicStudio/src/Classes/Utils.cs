@@ -9,7 +9,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using Ash_Lang2.Interop;
 using CdInfo.Interop;
-using Common.CueSheets;
 using MusicStudio.Classes.Editor;
 using MusicStudio.Controls;
 using MusicStudio.Interfaces;

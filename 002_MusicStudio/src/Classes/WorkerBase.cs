@@ -1,4 +1,3 @@
-using Common.CueSheets;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Interfaces;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using MusicStudio.InProcess.Player2;
 
 
 namespace MusicStudio.Classes.Editor

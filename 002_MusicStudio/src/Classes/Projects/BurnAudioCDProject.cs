@@ -1,6 +1,5 @@
 using System.IO;
 using System.Windows;
-using Ash_Inet2.Interop;
 using Adav2.Interop;
 using Peru.Interop;
 using Ash_Lang2.Interop;

@@ -1,5 +1,4 @@
 using System.Windows;
-using Ash_Inet2.Interop;
 using Adav2.Interop;
 using Ash_Lang2.Interop;
 using LangID2.Interop;

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Collections.ObjectModel;
 using System.Windows;
-using Ash_Inet2.Interop;
 using Adav2.Interop;
 using Peru.Interop;
 using MusicStudio.Dialogs;

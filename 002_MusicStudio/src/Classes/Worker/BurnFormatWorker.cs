@@ -7,13 +7,13 @@ using MusicStudio.Interfaces;
 using MusicStudio.Interop;
 using MusicStudio.Interop.Classes;
 using MusicStudio.Interop.Exceptions;
-using MusicStudio.Models;
 using Adav2.Interop.Types;
 using System.Runtime.InteropServices;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using Ash_Lang2.Interop;
 using Peru;
+using String = System.String;
 
 namespace MusicStudio.Classes.Worker
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Peru;
+using String = System.String;
 using MusicStudio.Classes.Projects;
 using MusicStudio.Interop;
 using MusicStudio.Interop.Classes;

@@ -8,6 +8,7 @@ using MusicStudio.Interfaces;
 using Ash_Lang2.Interop;
 using CueSheet.Interop.Classes;
 using Peru;
+using String = System.String;
 using Peru.Classes;
 using CueSheet.Interop;
 using MusicStudio.Classes;

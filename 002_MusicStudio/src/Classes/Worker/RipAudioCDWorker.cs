@@ -12,6 +12,7 @@ using Ash_Lang2.Interop;
 using Playlist.Interop;
 using System.IO;
 using Peru;
+using String = System.String;
 using MusicStudio.Interop;
 
 namespace MusicStudio.Classes.Worker

@@ -3,7 +3,6 @@ using Common.Logging.Interfaces;
 using CueSheet.Interop;
 using MusicStudio.Classes.Editor;
 using MusicStudio.Classes.Projects;
-using MusicStudio.Classes.UserInfoData;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 using Peru;

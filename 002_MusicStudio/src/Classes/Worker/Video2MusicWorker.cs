@@ -1,7 +1,6 @@
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes.Projects;
-using MusicStudio.Classes.UserInfoData;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 using Peru;
