@@ -34,7 +34,7 @@ namespace MusicStudio.Pages.Editor
 		/// Non-null only while a load is running; showProgress sets it and hideProgress clears it,
 		/// and a second showProgress replaces it without blurring the background again.
 		/// </summary>
-		private ProgressWindow m_progressWindow;
+		private MusicStudio.Dialogs.ProgressWindow m_progressWindow;
 		/// <summary>
 		/// Set by the abort link or by closing the main window; worker_loadItemsBackgroundProgress
 		/// returns its inverse, so the worker stops at its next progress report.
@@ -112,7 +112,7 @@ namespace MusicStudio.Pages.Editor
 		/// Pausing re-enables mute toggling just like a stop. The update is queued because the
 		/// player event may arrive off the UI thread.
 		/// </summary>
-		private bool Player_PauseButtonClick(Player sender)
+		private bool Player_PauseButtonClick(MusicStudio.Controls.Player sender)
 		{
 			// same as stop
 			Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
@@ -123,7 +123,7 @@ namespace MusicStudio.Pages.Editor
 			return true;
 		}
 
-		private void Player_PlayerStopped(Player sender)
+		private void Player_PlayerStopped(MusicStudio.Controls.Player sender)
 		{
 			// Read without dispatching. The assignment itself is marshalled synchronously onto the
 			// UI thread.
@@ -204,7 +204,7 @@ namespace MusicStudio.Pages.Editor
 			}
 		}
 		
-		private bool Player_RepeatSectionButtonClick(Player sender)
+		private bool Player_RepeatSectionButtonClick(MusicStudio.Controls.Player sender)
 		{
 			TracksEditor.Control.OnRepeatSectionButtonClick();
 
@@ -215,7 +215,7 @@ namespace MusicStudio.Pages.Editor
 		/// Toggling mute is locked while playing, because updateAudioSource would stop playback to
 		/// rebuild the source.
 		/// </summary>
-		private bool Player_PlayButtonClick(Player sender)
+		private bool Player_PlayButtonClick(MusicStudio.Controls.Player sender)
 		{
 			MuteCutRegions.IsEnabled = false;
 
@@ -224,7 +224,7 @@ namespace MusicStudio.Pages.Editor
 			return true;
 		}
 
-		private void Player_PlayerPosition(Player sender, double fCurrentPosition, double fDuration)
+		private void Player_PlayerPosition(MusicStudio.Controls.Player sender, double fCurrentPosition, double fDuration)
 		{
 			// Uses the state carried by the last player event, not a fresh query, so the decision
 			// matches this position report.
@@ -625,7 +625,7 @@ namespace MusicStudio.Pages.Editor
 				m_progressWindow.HideWindow();
 			}
 
-			m_progressWindow = new ProgressWindow(AppInfo.MainWindow);
+			m_progressWindow = new MusicStudio.Dialogs.ProgressWindow(AppInfo.MainWindow);
 
 			AppInfo.Wizard.NavigationControl.NextButtonEnabled = false;
 			AppInfo.Wizard.NavigationControl.PreviousButtonEnabled = false;
