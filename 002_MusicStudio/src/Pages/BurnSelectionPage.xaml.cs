@@ -4,7 +4,7 @@ using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using System.Windows.Controls;
 using MusicStudio.Classes;
-using MusicStudio.Classes.BurnAudioCD;
+using MusicStudio.Classes.Projects;
 using MusicStudio.Interfaces;
 
 
@@ -77,8 +77,8 @@ namespace MusicStudio.Pages
         {
             AppInfo.Project = new BurnAudioCDProject();
 
-            var musicSelectionPage = new SelectFilesPage(true, false);
-            var driveSelectionPage = new DriveSelectionPage();
+            var musicSelectionPage = new SelectFilesPage(true, true, false);
+            var driveSelectionPage = new DriveSelectionPage(Types.DriveType.WRITE);
             var progressPage = new ProgressPage();
             var resultPage = new ResultPage();
 
@@ -123,8 +123,8 @@ namespace MusicStudio.Pages
             AppInfo.Project = new BurnFormatProject(codec);
 
             var codecPage = new CodecPage(codec);
-            var musicSelectionPage = new SelectFilesPage(true, true);
-            var driveSelectionPage = new DriveSelectionPage();
+            var musicSelectionPage = new SelectFilesPage(true, true, true);
+            var driveSelectionPage = new DriveSelectionPage(Types.DriveType.WRITE);
             var progressPage = new ProgressPage();
             var resultPage = new ResultPage();
 
@@ -153,8 +153,8 @@ namespace MusicStudio.Pages
             // A null codec marks the mixed format project, which skips the codec page.
             AppInfo.Project = new BurnFormatProject(null);
 
-            var musicSelectionPage = new SelectFilesPage(true, false);
-            var driveSelectionPage = new DriveSelectionPage();
+            var musicSelectionPage = new SelectFilesPage(true, true, false);
+            var driveSelectionPage = new DriveSelectionPage(Types.DriveType.WRITE);
             var progressPage = new ProgressPage();
             var resultPage = new ResultPage();
 

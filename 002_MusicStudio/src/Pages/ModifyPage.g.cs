@@ -34,8 +34,8 @@ namespace MusicStudio.Pages {
         }
         
         private void ConvertAudioButton_Click(object sender, System.EventArgs e) {
-            AppInfo.Project = new MusicStudio.Classes.ConvertAudioProject();
-            Common.IWizardPage page2 = new SelectFilesPage(true, false);
+            AppInfo.Project = new MusicStudio.Classes.Projects.ConvertAudioProject();
+            Common.IWizardPage page2 = new SelectFilesPage(true, true, false);
             Common.IWizardPage page3 = new CodecPage(null);
             Common.IWizardPage page4 = new OutputFormatPage();
             Common.IWizardPage page5 = new ProgressPage();
@@ -57,8 +57,8 @@ namespace MusicStudio.Pages {
         }
         
         private void EditFileTagsButton_Click(object sender, System.EventArgs e) {
-            AppInfo.Project = new MusicStudio.Classes.EditFileTagsProject();
-            Common.IWizardPage page2 = new SelectFilesPage(false, false);
+            AppInfo.Project = new MusicStudio.Classes.Projects.EditFileTagsProject();
+            Common.IWizardPage page2 = new SelectFilesPage(false, true, false);
             Common.IWizardPage page3 = new ProgressPage();
             Common.IWizardPage page4 = new ResultPage();
             
@@ -78,7 +78,7 @@ namespace MusicStudio.Pages {
         }
         
         private void EditFilesButton_Click(object sender, System.EventArgs e) {
-            AppInfo.Project = new MusicStudio.Classes.EditTracksProject();
+            AppInfo.Project = new MusicStudio.Classes.Projects.EditTracksProject();
             Common.IWizardPage page2 = new MusicStudio.Pages.Editor.EditTracksPage(MusicStudio.Pages.Editor.EditTracksPage.DialogModeEnum.NormalEditorMode);
             Common.IWizardPage page3 = new CodecPage(null);
             Common.IWizardPage page4 = new OutputPage();
@@ -117,8 +117,8 @@ namespace MusicStudio.Pages {
         }
         
         private void NormalizeButton_Click(object sender, System.EventArgs e) {
-            AppInfo.Project = new MusicStudio.Classes.NormalizeProject();
-            Common.IWizardPage page2 = new SelectFilesPage(false, false);
+            AppInfo.Project = new MusicStudio.Classes.Projects.NormalizeProject();
+            Common.IWizardPage page2 = new SelectFilesPage(false, true, false);
             Common.IWizardPage page3 = new CodecPage(null);
             Common.IWizardPage page4 = new OutputFormatPage();
             Common.IWizardPage page5 = new ProgressPage();

@@ -18,12 +18,7 @@ using MusicStudio.Interop;
 using MusicStudio.Interop.Classes;
 using Ash_Lang2.Interop;
 
-using Types = Common.Classes.Types;
-using TagLib = Common.TagLib;
 
-using Common.Classes;
-using Common.Classes.GUI;
-using Common.Dialogs;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 
@@ -93,10 +88,10 @@ namespace MusicStudio.Pages
                 // kept even when the folder is gone, and CanLeavePage checks it again.
                 if (project.SelectedFolder != null)
                 {
-                    Peru.Uri folderUri = Utils.SystemUriToPeruUri(project.SelectedFolder);
+                    Peru.Uri folderUri = Utils.PeruUriFromString(project.SelectedFolder.ToString());
                     if (Peru.System.FolderExists(folderUri))
                     {
-                        SelectedFolder.Text = project.SelectedFolder.LocalPath;
+                        SelectedFolder.Text = Peru.Pathes.UriToNativePath(project.SelectedFolder);
                     }
                     // The Peru URI is disposed by hand on each path that creates one.
                     folderUri.Dispose();
@@ -205,7 +200,7 @@ namespace MusicStudio.Pages
 
                 // The folder is checked again because it may have been removed since it was
                 // chosen.
-                Peru.Uri selectedFolderUri = Utils.SystemUriToPeruUri(project.SelectedFolder);
+                Peru.Uri selectedFolderUri = Utils.PeruUriFromString(project.SelectedFolder.ToString());
 
                 if (Peru.System.FolderExists(selectedFolderUri) == false)
                 {
@@ -302,9 +297,9 @@ namespace MusicStudio.Pages
                 {
                     // A stale path is not passed to the dialog, so it falls back to its default
                     // start folder.
-                    if (System.IO.Directory.Exists(project.SelectedFolder.LocalPath) == true)
+                    if (System.IO.Directory.Exists(Peru.Pathes.UriToNativePath(project.SelectedFolder)) == true)
                     {
-                        folderBrowser.SelectedPath = project.SelectedFolder.LocalPath;
+                        folderBrowser.SelectedPath = Peru.Pathes.UriToNativePath(project.SelectedFolder);
                     }
                 }
 
@@ -330,7 +325,7 @@ namespace MusicStudio.Pages
                     folder = folder.Replace(@"\", "/");
 
                     // create project uri
-                    project.SelectedFolder = new Uri(folder);
+                    project.SetSelectedFolder(folder);
                 }
             }
         }
