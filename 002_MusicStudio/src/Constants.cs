@@ -17,6 +17,8 @@ namespace MusicStudio
         public const string HelpTopic_CutStartEndEditorPage = "CutStartEndEditorPage";
         public const string HelpTopic_DragDropCoverSearchDialog = "DragDropCoverSearchDialog";
         public const string HelpTopic_DriveSelectionPage = "DriveSelectionPage";
+        public const string HelpTopic_EditTracksPage = "EditTracksPage";
+        public const string HelpTopic_EqualizerDialog = "EqualizerDialog";
         public const string HelpTopic_MainMenuPage = "MainMenuPage";
         public const string HelpTopic_ModifyPage = "ModifyPage";
         public const string HelpTopic_OutputFilePage = "OutputFilePage";
@@ -25,6 +27,7 @@ namespace MusicStudio
         public const string HelpTopic_OutputSelectionPage = "OutputSelectionPage";
         public const string HelpTopic_PlaylistFormatPage = "PlaylistFormatPage";
         public const string HelpTopic_ProgressPage = "ProgressPage";
+        public const string HelpTopic_RecordPage = "RecordPage";
         public const string HelpTopic_ResultPage = "ResultPage";
         public const string HelpTopic_RipAudioCDPage = "RipAudioCDPage";
         public const string HelpTopic_SelectAudioInputDevicePage = "SelectAudioInputDevicePage";
