@@ -25,8 +25,7 @@ namespace MusicStudio.Dialogs {
     /// <summary>
     /// RecordDialog
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    public class RecordDialog : Common.ChromelessWindow, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
+    public partial class RecordDialog : Common.ChromelessWindow, System.ComponentModel.INotifyPropertyChanged {
         
         private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
         
@@ -39,22 +38,6 @@ namespace MusicStudio.Dialogs {
         private MusicStudio.Interop.Classes.AudioSource.RecordingVolumeCallbackHandler recordingVolumeCallback;
         
         private bool m_bResultOk = true;
-        
-        #line hidden
-        
-        #line 91 "..\..\..\..\Dialogs\RecordDialog.xaml"
-        internal System.Windows.Controls.Image onAirImage;
-        
-        #line default
-        #line hidden
-        
-        #line 92 "..\..\..\..\Dialogs\RecordDialog.xaml"
-        internal MusicStudio.Dialogs.DigitalTimeControl digitalTimeControl;
-        
-        #line default
-        #line hidden
-        
-        private bool _contentLoaded;
         
         public RecordDialog(Window owner) {
             this.InitializeComponent();
@@ -129,50 +112,5 @@ namespace MusicStudio.Dialogs {
         
         public event PropertyChangedEventHandler PropertyChanged;
         
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/MusicStudio;component/dialogs/recorddialog.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\..\Dialogs\RecordDialog.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            this.onAirImage = ((System.Windows.Controls.Image)(target));
-            return;
-            case 2:
-            this.digitalTimeControl = ((MusicStudio.Dialogs.DigitalTimeControl)(target));
-            return;
-            case 3:
-            ((Common.ImageButton)(target)).Click += new System.EventHandler(this.Ok_Click);
-            return;
-            case 4:
-            ((Common.ImageButton)(target)).Click += new System.EventHandler(this.Stop_Click);
-            return;
-            }
-            this._contentLoaded = true;
-        }
     }
 }
