@@ -184,7 +184,7 @@ namespace MusicStudio.Pages
         /// The Next button stays disabled here, so leaving this page only happens through one of
         /// the disc buttons.
         /// </summary>
-        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.Next)]
+        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext)]
         public bool NextButtonEnabled
         {
             get { return false; }

@@ -109,7 +109,7 @@ namespace MusicStudio.Pages {
                 return Constants.HelpTopic_ModifyPage;
             }
         }
-        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.Next)]
+        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext)]
         public bool NextButtonEnabled {
             get {
                 return false;

@@ -14,7 +14,6 @@ using Ash_Lang2.Interop;
 
 using LogfileManager = Common.Logging.Classes.LogfileManager;
 using ILog = Common.Logging.Interfaces.ILog;
-using MusicStudio.Classes.Tools;
 
 namespace MusicStudio.Pages
 {
@@ -174,7 +173,7 @@ namespace MusicStudio.Pages
         /// The result page disables back, home and next, so the user leaves it through its own
         /// buttons.
         /// </summary>
-        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.PrevButton)]
+        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.ButtonPrev)]
         public bool PrevButtonEnabled
         {
             get
@@ -183,7 +182,7 @@ namespace MusicStudio.Pages
             }
         }
 
-        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.HomeButton)]
+        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.ButtonAbort)]
         public bool HomeButtonEnabled
         {
             get
@@ -192,7 +191,7 @@ namespace MusicStudio.Pages
             }
         }
 
-        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.NextButton)]
+        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext)]
         public bool NextButtonEnabled
         {
             get

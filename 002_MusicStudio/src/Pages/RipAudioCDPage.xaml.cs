@@ -11,7 +11,6 @@ using MusicStudio.Classes;
 using MusicStudio.Interfaces;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using MusicStudio.Classes.Helpers;
 using Peru;
 using Ash_Lang2.Interop;
 using MusicStudio.Dialogs;
@@ -366,7 +365,7 @@ namespace MusicStudio.Pages
             }
         }
 
-        private AdavDrive GetAdavDriveByPath(String sPath)
+        private AdavDrive GetAdavDriveByPath(string sPath)
         {
             // Null or empty paths never match a drive.
             if (sPath == null || sPath.Length < 1)
@@ -470,7 +469,7 @@ namespace MusicStudio.Pages
 
         private void OpenTrayClicked_CommandExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            AdavDrive oDrive = GetAdavDriveByPath(e.Parameter as String);
+            AdavDrive oDrive = GetAdavDriveByPath(e.Parameter as string);
             if (oDrive != null && oDrive.BaseDrive != null)
             {
                 if (oDrive.IsOpen() == true)
@@ -504,7 +503,7 @@ namespace MusicStudio.Pages
             e.Handled = true;
             e.CanExecute = false;
 
-            AdavDrive oDrive = GetAdavDriveByPath(e.Parameter as String);
+            AdavDrive oDrive = GetAdavDriveByPath(e.Parameter as string);
             if (oDrive != null)
             {
                 e.CanExecute = true;

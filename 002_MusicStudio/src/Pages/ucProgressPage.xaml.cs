@@ -134,19 +134,19 @@ namespace MusicStudio.Pages
             }
         }
 
-        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.Prev)]
+        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.ButtonPrev)]
         public bool PrevButtonEnabled
         {
             get { return false; }
         }
 
-        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.Home)]
+        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.ButtonAbort)]
         public bool HomeButtonEnabled
         {
             get { return false; }
         }
 
-        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.Next)]
+        [Common.Wizard.PageButtonEnableOverride(Common.Wizard.PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext)]
         public bool NextButtonEnabled
         {
             get { return false; }

@@ -16,7 +16,7 @@ using Common;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Interop.Classes;
-using MusicStudio.Interop.Player;
+using PlayerState = MusicStudio.Interop.Player.PlayerState;
 
 namespace MusicStudio.Pages.Editor
 {
@@ -232,10 +232,10 @@ namespace MusicStudio.Pages.Editor
         private void Player_PlayerPosition(MusicStudio.Controls.Player sender, double fCurrentPosition, double fDuration)
         {
             PlayerState eState = Player.LastEventPlayerState;
-            if ((eState == PlayerState.PS_NONE) || !Utils.IsDoubleEqual(TracksEditor.Control.PlayerMarker, fCurrentPosition))
+            if ((eState == PlayerState.PLAYING) || !Utils.IsDoubleEqual(TracksEditor.Control.PlayerMarker, fCurrentPosition))
             {
                 TracksEditor.Control.PlayerMarker = fCurrentPosition;
-                if ((eState != PlayerState.PS_PAUSED) && TracksEditor.Control.PlayerMarkerReachedPlaybackLoopEnd())
+                if ((eState != PlayerState.PAUSED) && TracksEditor.Control.PlayerMarkerReachedPlaybackLoopEnd())
                 {
                     Player.SkipToTime(TracksEditor.Control.GetPlaybackLoopStartPosition());
                 }

@@ -12,7 +12,7 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Classes;
 using MusicStudio.Classes.Editor;
-using MusicStudio.Classes.Editor.History;
+using Track = MusicStudio.Classes.Editor.Track;
 using MusicStudio.Classes.Projects;
 using MusicStudio.Controls;
 using MusicStudio.Dialogs;
@@ -231,13 +231,13 @@ namespace MusicStudio.Pages.Editor
 			Interop.Player.PlayerState eCurrentPlayerState = Player.LastEventPlayerState;
 
 			// Move marker if Player is playing or marker moved externally
-			if (eCurrentPlayerState == Interop.Player.PlayerState.Playing
+			if (eCurrentPlayerState == Interop.Player.PlayerState.PLAYING
 			    || Utils.IsDoubleEqual(TracksEditor.Control.PlayerMarker, fCurrentPosition) == false)
 			{
 				TracksEditor.Control.PlayerMarker = fCurrentPosition;
 
 				// if Player Position has Reached the End
-				if (eCurrentPlayerState != Interop.Player.PlayerState.Paused
+				if (eCurrentPlayerState != Interop.Player.PlayerState.PAUSED
 				    && TracksEditor.Control.PlayerMarkerReachedPlaybackLoopEnd())
 				{
 					Player.SkipToTime(TracksEditor.Control.GetPlaybackLoopStartPosition());
@@ -344,7 +344,7 @@ namespace MusicStudio.Pages.Editor
 			CutEndButton.IsEnabled = bHasTracks;
 			// Mute toggling stays disabled during playback, because changing it would rebuild and
 			// stop the source.
-			MuteCutRegions.IsEnabled = bHasTracks && (AppInfo.Player == null || AppInfo.Player.State != Interop.Player.PlayerState.Playing);
+			MuteCutRegions.IsEnabled = bHasTracks && (AppInfo.Player == null || AppInfo.Player.State != Interop.Player.PlayerState.PLAYING);
 			ZoomInButton.IsEnabled = bHasTracks;
 			ZoomOutButton.IsEnabled = bHasTracks;
 			ZoomAllButton.IsEnabled = bHasTracks;

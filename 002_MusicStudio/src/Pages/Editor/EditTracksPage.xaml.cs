@@ -15,6 +15,7 @@ using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
 using MusicStudio.Pages.Editor.Dialogs;
 using Peru;
+using Range = MusicStudio.Classes.Editor.Range;
 using Uri = Peru.Uri;
 
 namespace MusicStudio.Pages.Editor
