@@ -1,0 +1,221 @@
+using System.Windows;
+using System.Windows.Input;
+using Ash_Lang2.Interop;
+using Common.Logging.Classes;
+using Common.Logging.Interfaces;
+using MusicStudio.Classes;
+using MusicStudio.Classes.Projects;
+using MusicStudio.Controls;
+using MusicStudio.Dialogs;
+
+namespace MusicStudio.Pages
+{
+    /// <summary>
+    /// The page of Record and Record playback: the recording sources, start and stop, and the
+    /// recordings folder with the files recorded into it.
+    /// </summary>
+    public partial class RecordPage : WizardPage
+    {
+        private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
+
+        private readonly RecordProject m_project;
+
+        public RecordPage()
+        {
+            InitializeComponent();
+
+            HelpTopic = Constants.HelpTopic_RecordPage;
+            m_project = AppInfo.GetProjectAs<RecordProject>();
+
+            if (m_project != null && m_project.IsLoopBackProject)
+            {
+                PageTitle = Lang._("MusicStudio.Pages.RecordPage.Loopback.Title", "Record what your computer plays");
+            }
+            else
+            {
+                PageTitle = Lang._("MusicStudio.Pages.RecordPage.Title", "Select the recording source and record");
+            }
+
+            // The project saves these options only for loopback recording with file changes.
+            if (m_project == null || !m_project.IsLoopBackProject || !AppInfo.Features.EnableRecordingFileChange)
+            {
+                FileChangeOptionsPanel.Visibility = Visibility.Collapsed;
+            }
+
+            DataContext = m_project;
+
+            TrackListView.AllowEditTracks = false;
+            TrackListView.AllowDeleteTracks = false;
+            TrackListView.AllowUnCheckTracks = false;
+            TrackListView.AllowReorder = false;
+
+            player.Project = m_project;
+            player.DoPlayCheckedTracksOnly = false;
+            player.PlayerChangedProjectTrack += TrackListView.OnPlayerChangedTrack;
+        }
+
+        #region IWizardPage
+
+        public override void OnEntered(bool nextPage)
+        {
+            base.OnEntered(nextPage);
+
+            AudioDeviceListView.updateSelection(AppInfo.Project);
+            updateFolderLabel();
+        }
+
+        public override void OnLeave(bool nextPage)
+        {
+            base.OnLeave(nextPage);
+
+            // A running recording is finished and its file kept.
+            stopRecording();
+            AudioDeviceListView.updateSelection(null);
+
+            player.Stop();
+            player.ReleasePlayer();
+
+            if (m_project != null)
+            {
+                if (m_project.AudioInDevice != null)
+                {
+                    log.Info("Recording device: [" + m_project.AudioInDevice.MediaAPI + "] " + m_project.AudioInDevice.Name);
+                }
+                m_project.Store(null);
+            }
+        }
+
+        #endregion
+
+        #region recording
+
+        private void RecordButton_Click(object sender, RoutedEventArgs e)
+        {
+            AudioRecordingDevice device = m_project?.AudioInDevice;
+            if (device != null && device.IsRecording)
+            {
+                stopRecording();
+            }
+            else
+            {
+                startRecording(device);
+            }
+            RecordButton.IsChecked = (m_project?.AudioInDevice?.IsRecording == true);
+        }
+
+        /// <summary>
+        /// The Record button of a source in the list (or a double click on it).
+        /// </summary>
+        private void AudioDeviceListView_DoStartRecording(object sender, RoutedPropertyChangedEventArgs<AudioRecordingDevice> e)
+        {
+            if (e.NewValue == null || m_project == null)
+            {
+                return;
+            }
+
+            if (e.NewValue.IsRecording)
+            {
+                stopRecording();
+            }
+            else
+            {
+                startRecording(e.NewValue);
+            }
+            RecordButton.IsChecked = (m_project.AudioInDevice?.IsRecording == true);
+        }
+
+        private void startRecording(AudioRecordingDevice device)
+        {
+            if (m_project == null)
+            {
+                return;
+            }
+
+            if (device == null)
+            {
+                MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), Lang._("MusicStudio.Projects.RecordProject.Message.NoAudioSourceSelected.Text", "Please select a recording source."), false);
+                return;
+            }
+
+            // Selecting another source stops the one recording before.
+            m_project.AudioInDevice = device;
+
+            if (!device.CanRecord || !device.StartRecording(m_project))
+            {
+                string sMessage = device.LastLocalizedRecordingErrorMessage;
+                if (string.IsNullOrEmpty(sMessage))
+                {
+                    sMessage = Lang._("MusicStudio.AudioRecordingSource.Error.InternalError.Text",
+                        "An error occurred while recording from '%DEVICENAME%'. Please try another audio source. If this happens again, ask the user support for further assistance.").Replace("%DEVICENAME%", device.Name ?? "");
+                }
+                MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), sMessage, false);
+                return;
+            }
+
+            m_project.CloseAppWithoutMessage = false;
+            log.Info("Recording started: [" + device.MediaAPI + "] " + device.Name);
+        }
+
+        private void stopRecording()
+        {
+            AudioRecordingDevice device = m_project?.AudioInDevice;
+            if (device != null && device.IsRecording)
+            {
+                device.DontAddFile = false;
+                device.StopRecording(true);
+                log.Info("Recording stopped: " + device.Name);
+            }
+        }
+
+        #endregion
+
+        #region recordings folder and playback
+
+        private void ChangeFolderButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (m_project == null)
+            {
+                return;
+            }
+
+            using (System.Windows.Forms.FolderBrowserDialog dlg = new System.Windows.Forms.FolderBrowserDialog())
+            {
+                if (m_project.SelectedFolder != null)
+                {
+                    dlg.SelectedPath = Peru.Pathes.UriToNativePath(m_project.SelectedFolder);
+                }
+
+                if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    // The track list and the folder watcher follow the new folder.
+                    m_project.SetSelectedFolder(dlg.SelectedPath, true);
+                    updateFolderLabel();
+                }
+            }
+        }
+
+        private void updateFolderLabel()
+        {
+            FolderLabel.Text = (m_project?.SelectedFolder == null) ? "" : Utils.PeruUriToDisplayPath(m_project.SelectedFolder, true, true);
+        }
+
+        private void PlayTrackClicked_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            MusicTrack track = e.Parameter as MusicTrack;
+            if (track != null && player.SetProjectTrack(track))
+            {
+                player.Play();
+            }
+        }
+
+        private void TrackListView_OnItemDoubleClick(TrackListView sender, int itemIndex)
+        {
+            if (player.SetProjectTrack(itemIndex))
+            {
+                player.Play();
+            }
+        }
+
+        #endregion
+    }
+}
