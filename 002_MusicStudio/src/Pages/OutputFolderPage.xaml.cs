@@ -39,7 +39,7 @@ namespace MusicStudio.Pages
       // The default pattern is Artist\Album and the subfolder option defaults to off when nothing
       // is stored for this project.
       PageProperties.SubFolderFormat = AppInfo.ValueStore.LoadString(sRegPath.Replace("%SETTING%", Constants.Registry_Output_Setting_CustomFolder), @"%ARTIST%\%ALBUM%");
-      PageProperties.DoCreateSubFolder = AppInfo.ValueStore.LoadBool(sRegPath.Replace("%SETTING%", Constants.Registry_Output_Setting_CustomFolderUsed), false);
+      PageProperties.DoCreateSubFolder = AppInfo.ValueStore.LoadBool(sRegPath.Replace("%SETTING%", Constants.Registry_Output_Setting_CreateSubfolder), false);
 
       // Grab the output settings of the project and initialize the page data
       AppInfo.Project.Load(sRegPath);
@@ -260,7 +260,7 @@ namespace MusicStudio.Pages
       AppInfo.Project.Store(sRegPath);
 
       AppInfo.ValueStore.StoreString(sRegPath.Replace("%SETTING%", Constants.Registry_Output_Setting_CustomFolder), PageProperties.SubFolderFormat);
-      AppInfo.ValueStore.StoreBool(sRegPath.Replace("%SETTING%", Constants.Registry_Output_Setting_CustomFolderUsed), PageProperties.DoCreateSubFolder);
+      AppInfo.ValueStore.StoreBool(sRegPath.Replace("%SETTING%", Constants.Registry_Output_Setting_CreateSubfolder), PageProperties.DoCreateSubFolder);
     }
 
     /// <summary>Called when the selectfolder button is clicked.</summary>
