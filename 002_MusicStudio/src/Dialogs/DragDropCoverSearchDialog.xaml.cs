@@ -109,7 +109,7 @@ namespace MusicStudio.Dialogs
                                     log.Exception(internalException);
                                 }
                                 log.Error("Abort cover search, because browser did not open.");
-                                MusicStudioMessagebox.ShowMessage(this.FindAnchestor<Window>(),
+                                MusicStudioMessagebox.ShowMessage(MusicStudio.Classes.Utils.FindAnchestor<Window>(this),
                                     Lang._("MusicStudio.Messages.Information.Caption", "Information"),
                                     Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.InvalidSearchString", "Could not search for cover artwork. This may happen if the entered query text contains invalid characters. Please rephrase your query and try again."), false);
                                 GC.Collect();
