@@ -355,10 +355,10 @@ namespace MusicStudio
         /// A 1 ms storyboard effectively disables the page animation, which the separate overlay
         /// window could not follow.
         /// </summary>
-        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.Custom)]
-        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.Next)]
-        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.Prev)]
-        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.NextToMainMenu)]
+        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.FadeInNextPage)]
+        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.FadeOutNextPage)]
+        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.FadeOutPrevPage)]
+        [PageTransitionOverride(PageTransitionOverride.TransitionTypeEnum.FadeInPrevPage)]
         public System.Windows.Media.Animation.Storyboard TransitionOverride
         {
             get
@@ -370,7 +370,7 @@ namespace MusicStudio
             }
         }
 
-        [PageButtonEnableOverride(PageButtonEnableOverride.PageButtonTypeEnum.Next)]
+        [PageButtonEnableOverride(PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext)]
         public bool NextButtonEnabledOverride
         {
             get

@@ -16,7 +16,7 @@ using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 
-using Peru.Log;
+using LogLevel = Peru.Log.LogLevel;
 
 namespace MusicStudio.Controls
 {
@@ -461,9 +461,9 @@ namespace MusicStudio.Controls
             string sMessage = (sComponent != null && sComponent.Length > 0 ? sComponent : "CdInfoRetriever") + ": " + sText;
             switch (nLogLevel)
             {
-                case LogLevel.Debug: log.Debug(sMessage); break;
-                case LogLevel.Info: log.Info(sMessage); break;
-                case LogLevel.Warning: log.Warning(sMessage); break;
+                case LogLevel.DEBUG: log.Debug(sMessage); break;
+                case LogLevel.INFO: log.Info(sMessage); break;
+                case LogLevel.WARNING: log.Warning(sMessage); break;
                 default: log.Error(sMessage); break;
             }
         }

@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using Ash_Lang2.Interop;
 
 using MusicStudio.Classes;
-using MusicStudio.UIElements;
 using MusicStudio.Interfaces;
 
 namespace MusicStudio.Controls

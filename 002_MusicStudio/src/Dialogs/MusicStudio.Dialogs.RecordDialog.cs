@@ -14,11 +14,9 @@ namespace MusicStudio.Dialogs {
     using Common.Logging.Interfaces;
     using Common.Logging.Classes;
     using Ash_Lang2.Interop;
-    using Peru;
     using MusicStudio;
     using MusicStudio.Classes;
     using MusicStudio.Interfaces;
-    using MusicStudio.Interop;
     using MusicStudio.Interop.Exceptions;
     
     

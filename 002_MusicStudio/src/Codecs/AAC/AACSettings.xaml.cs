@@ -1,7 +1,6 @@
 using Ash.Sounds;
 using MusicStudio.Controls.Codec;
 using System.Windows.Controls;
-using Lang = MusicStudio.Lang.MusicStudio;
 
 namespace MusicStudio.Codecs.AAC
 {
