@@ -4,14 +4,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Adav2.Interop;
-using Adav2.Interop.Interfaces;
 using Adav2.Interop.Types;
 using Ash_Lang2.Interop;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Interfaces;
 using Peru;
-using MusicStudio.Classes.Utils;
+using static MusicStudio.Classes.Utils;
 
 namespace MusicStudio.Classes
 {
@@ -50,7 +49,7 @@ namespace MusicStudio.Classes
 
                 // The source URI combines the drive URI with the 1-based track number, so track
                 // numbering must match the one passed to SetTrackNumber.
-                this.SourceURI = Utils.Utils.makeTrackURI(driveUri, trackNumber);
+                this.SourceURI = Utils.makeTrackURI(driveUri, trackNumber);
             }
             public TrackOnCd()
             {
