@@ -34,7 +34,7 @@ namespace MusicStudio
         public static MainWindow MainWindow { get; set; }
         public static TitleContentControl MainWindowTitleControl { get; set; }
         public static DefaultWizard Wizard { get; set; }
-        public static WizardNavigationControl WizardNavigation { get; set; }
+        public static Controls.WizardNavigationControl WizardNavigation { get; set; }
         public static IWizardPage MainPage { get; set; }
 
         public static IProject Project { get; set; }

@@ -348,8 +348,8 @@ namespace MusicStudio
                         {
                             AppInfo.ValueStore.StoreBool(Constants.Registry_VerboseLogging, false);
                             app.LogLevelOverrideForRelease = LogLevel.DEBUG;
-                            LogManager.Instance.MinLogLevel = Log.LogLevel.DEBUG;
-                            MusicStudio.Interop.MusicStudio.SetLogManagerMinLogLevel(Log.LogLevel.DEBUG);
+                            LogManager.Instance.MinLogLevel = Peru.Log.LogLevel.DEBUG;
+                            MusicStudio.Interop.MusicStudio.SetLogManagerMinLogLevel(Peru.Log.LogLevel.DEBUG);
                         }
 
                         // The log manager is initialized only after the log folder and the
@@ -422,7 +422,7 @@ namespace MusicStudio
                         message = message.Replace("%APPNAME%", Codeman.ApplicationName)
                                             .Replace("%MIN_HEIGHT%", minResolutionHeight.ToString())
                                             .Replace("%MIN_WIDTH%", minResolutionWidth.ToString());
-                        var m = new MusicStudioMessagebox(AppInfo.MainWindow, false, true, String.Empty);
+                        var m = new MusicStudioMessagebox(AppInfo.MainWindow, false, true, string.Empty);
                         m.HandleShowModal(caption, message);
                         // Ticking "ignore" suppresses this warning on later starts.
                         if (m.IsIgnoredChecked)
@@ -440,7 +440,7 @@ namespace MusicStudio
             if (cfaSTate == AshApplication.CFAState.cfa_activated)
             {
                 // AN EXTRA TRY FOR DEFENDER CFA STATE
-                var writeAccessToFolder = Utils.IsDirectoryWritable(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), false);
+                var writeAccessToFolder = Classes.Utils.IsDirectoryWritable(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), false);
                 if (writeAccessToFolder)
                 {
                     cfaSTate = AshApplication.CFAState.cfa_deactivated_forprog;
@@ -692,7 +692,7 @@ namespace MusicStudio
             if (sCommand == "Help")
             {
                 var wizardPage = AppInfo.Wizard.CurrentPage as WizardPage;
-                if (wizardPage != null && (!String.IsNullOrEmpty(wizardPage.HelpTopic)))
+                if (wizardPage != null && (!string.IsNullOrEmpty(wizardPage.HelpTopic)))
                 {
                     ((App)Application.Current).ShowHelp(wizardPage.HelpTopic);
                     return true;
@@ -1025,7 +1025,7 @@ namespace MusicStudio
                 mn.IsCheckable = true;
                 // Shown as checked when a restart with extended logging is pending or debug
                 // logging is already active.
-                mn.IsChecked = AppInfo.ValueStore.LoadBool(Constants.Registry_VerboseLogging, false) || LogManager.Instance.MinLogLevel == Log.LogLevel.DEBUG;
+                mn.IsChecked = AppInfo.ValueStore.LoadBool(Constants.Registry_VerboseLogging, false) || LogManager.Instance.MinLogLevel == Peru.Log.LogLevel.DEBUG;
                 mn.Checked += MenuItem_VerboseLogging_Checked;
                 mn.Unchecked += MenuItem_VerboseLogging_Unchecked;
                 cm.Items.Add(mn);
@@ -1077,7 +1077,7 @@ namespace MusicStudio
 
             AshApplication app = (AshApplication)System.Windows.Application.Current;
             app.LogLevelOverrideForRelease = LogLevel.INFO;
-            LogManager.Instance.MinLogLevel = Log.LogLevel.INFO;
+            LogManager.Instance.MinLogLevel = Peru.Log.LogLevel.INFO;
             AppInfo.ValueStore.StoreBool(Constants.Registry_VerboseLogging, false);
         }
         private void MenuItem_VerboseLogging_Checked(object sender, RoutedEventArgs e)
@@ -1092,8 +1092,8 @@ namespace MusicStudio
             {
                 AshApplication app = (AshApplication)System.Windows.Application.Current;
                 app.LogLevelOverrideForRelease = LogLevel.DEBUG;
-                LogManager.Instance.MinLogLevel = Log.LogLevel.DEBUG;
-                MusicStudio.Interop.MusicStudio.SetLogManagerMinLogLevel(Log.LogLevel.DEBUG);
+                LogManager.Instance.MinLogLevel = Peru.Log.LogLevel.DEBUG;
+                MusicStudio.Interop.MusicStudio.SetLogManagerMinLogLevel(Peru.Log.LogLevel.DEBUG);
                 AppInfo.ValueStore.StoreBool(Constants.Registry_VerboseLogging, true);
 
                 // Relaunches the executable through a hidden cmd.exe that waits 5 seconds (choice

@@ -219,7 +219,7 @@ namespace MusicStudio.Pages
       else
       {
         Ash_Inet.Ash_Inet2.AinetResult result = Classes.AshInetHelper.ExecuteAshInetMenuID(id);
-        if (result == Ash_Inet.Ash_Inet2.AinetResult.CloseProgramm)
+        if (result == Ash_Inet.Ash_Inet2.AinetResult.AINET_RESULT_SHUTDOWN_APP)
         {
           Application.Current.Shutdown();
           return;
@@ -238,7 +238,7 @@ namespace MusicStudio.Pages
 
       Ash_Inet.Ash_Inet2.AinetResult result = Classes.AshInetHelper.ExecuteAshInetInAppMessageIndex(button.IndexOfMessage);
       // Unlike ServiceMenuButton_OnClick, NeedsRestart also shuts the application down here.
-      if (result == Ash_Inet.Ash_Inet2.AinetResult.CloseProgramm || result == Ash_Inet.Ash_Inet2.AinetResult.NeedsRestart)
+      if (result == Ash_Inet.Ash_Inet2.AinetResult.AINET_RESULT_SHUTDOWN_APP || result == Ash_Inet.Ash_Inet2.AinetResult.NeedsRestart)
         Application.Current.Shutdown();
     }
 
