@@ -358,7 +358,7 @@ namespace MusicStudio
 
                         if (app.LogLevelOverrideForRelease == LogLevel.DEBUG)
                         {
-                            log.Warning("Verbose logging activated - set LogLevel.DEBUG");
+                            log.Warning("Verbose logging activated - set LogLevel.LevelDebug");
                         }
                     }
 
