@@ -351,7 +351,7 @@ namespace MusicStudio.Classes
 				{
 					if (IsInDesignMode)
 						return "Unknown";
-					return Adav2.Interop.Utils.MediumTypeToString(Types.MediumType.NoMedium);
+					return Adav2.Interop.Utils.MediumTypeToString(Adav2.Interop.Types.MediumType.NoMedium);
 				}
 				return m_sMediumTitle;
 			}
@@ -862,7 +862,7 @@ namespace MusicStudio.Classes
 				{
 					this.TrackList = null;
 					string sMediumType = Adav2.Interop.Utils.MediumTypeToString (disc.MediumType);
-					if (disc.MediumType == Types.MediumType.NoMedium
+					if (disc.MediumType == Adav2.Interop.Types.MediumType.NoMedium
 						|| sMediumType == null || sMediumType.Length < 1)
 					{
 						this.MediumTitle = Lang._(
@@ -961,13 +961,13 @@ namespace MusicStudio.Classes
 					//Load speeds
 					ReadOnlyCollection<double> roSpeeds = null;
 					if (workerParams.DriveTypeSpeedToLoad == Types.DriveType.READ)
-						roSpeeds = drive.GetReadSpeeds (drive.Disc.MediumType, Types.DriveSpeedUnits.X);
+						roSpeeds = drive.GetReadSpeeds (drive.Disc.MediumType, Adav2.Interop.Types.DriveSpeedUnits.X);
 					else if (workerParams.DriveTypeSpeedToLoad == Types.DriveType.WRITE)
 					{
 						// Write speeds are only asked for on writable or erasable media; other
 						// discs leave the list empty.
 						if (drive.Disc.IsWritable || drive.Disc.IsErasable)
-							roSpeeds = drive.Disc.GetWriteSpeeds (Types.DriveSpeedUnits.X);
+							roSpeeds = drive.Disc.GetWriteSpeeds (Adav2.Interop.Types.DriveSpeedUnits.X);
 					}
 					if (roSpeeds != null && roSpeeds.Count > 0)
 					{

@@ -189,7 +189,7 @@ namespace MusicStudio.Classes
             {
                 AshInetManager.OpenWebTargetInBrowser("eula");
             }
-            else if (type == Common.AboutDialog.LinkType.PRIVACY)
+            else if (type == Common.AboutDialog.LinkType.PrivacyPolicy)
             {
                 AshInetManager.OpenWebTargetInBrowser("privacypolicy");
             }

@@ -5,6 +5,7 @@ using CdInfo.Interop;
 using static MusicStudio.Classes.DiscInfoHelper;
 using MusicStudio.Interfaces;
 using Peru;
+using String = System.String;
 using static Peru.Log;
 using System;
 using System.Collections.Generic;
@@ -704,7 +705,7 @@ namespace MusicStudio.Classes
                 : base(discData?.DiscMetaData?.Title?.Trim() ?? string.Empty)
             {
                 Source = AudioCDInfo.Source.Unknown;
-                Countries.Add((AudioCdCountry)Country.Unknown);
+                Countries.Add((AudioCdCountry)Country.WorldWide);
 
                 AudioCDTrackMetaData? cdText = discData?.DiscMetaData;
                 if (cdText != null)
@@ -764,7 +765,7 @@ namespace MusicStudio.Classes
                     }
                     else
                     {
-                        this.Countries.Add((AudioCdCountry)Country.Unknown);
+                        this.Countries.Add((AudioCdCountry)Country.WorldWide);
                     }
 
                     if ((cd.Tracks?.Count ?? 0) > 0)

@@ -48,43 +48,43 @@ namespace MusicStudio.Classes
             {
                 default:
                     break;
-                case CoverEditor.CoverEditorCallbackType.Windowtitle:
+                case CoverEditor.CoverEditorCallbackType.WIZARD_SET_WINDOW_TITLE:
                     if (SetWindowTitle != null)
                     {
                         SetWindowTitle.Invoke(this, getStringFromIntPtrNoFree(pData));
                     }
                     break;
-                case CoverEditor.CoverEditorCallbackType.PageTitle:
+                case CoverEditor.CoverEditorCallbackType.WIZARD_SET_PAGE_TITLE:
                     if (SetPageTitle != null)
                     {
                         SetPageTitle.Invoke(this, getStringFromIntPtrNoFree(pData));
                     }
                     break;
-                case CoverEditor.CoverEditorCallbackType.PageSubTitle:
+                case CoverEditor.CoverEditorCallbackType.WIZARD_SET_PAGE_SUBTITLE:
                     if (SetPageSubTitle != null)
                     {
                         SetPageSubTitle.Invoke(this, getStringFromIntPtrNoFree(pData));
                     }
                     break;
-                case CoverEditor.CoverEditorCallbackType.PageChanged:
+                case CoverEditor.CoverEditorCallbackType.WIZARD_ON_PAGE_CHANGED:
                     if (PageChanged != null)
                     {
                         PageChanged.Invoke(this);
                     }
                     break;
-                case CoverEditor.CoverEditorCallbackType.GotoMainMenu:
+                case CoverEditor.CoverEditorCallbackType.WIZARD_GOTO_MAIN_MENU:
                     if (GotoMainMenu != null)
                     {
                         GotoMainMenu.Invoke(this);
                     }
                     break;
-                case CoverEditor.CoverEditorCallbackType.HelpTopic:
+                case CoverEditor.CoverEditorCallbackType.WIZARD_SHOW_HELPTOPIC:
                     if (ShowHelpTopic != null)
                     {
                         ShowHelpTopic.Invoke(this, getStringFromIntPtrNoFree(pData));
                     }
                     break;
-                case CoverEditor.CoverEditorCallbackType.LinkTarget:
+                case CoverEditor.CoverEditorCallbackType.WIZARD_RUN_LINK_TARGET:
                     if (RunLinkTarget != null)
                     {
                         RunLinkTarget.Invoke(this, getStringFromIntPtrNoFree(pData));

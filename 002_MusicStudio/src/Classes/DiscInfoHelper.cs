@@ -1,6 +1,7 @@
 using Ash_Lang2.Interop;
 using Common.Logging.Interfaces;
 using System;
+using System.Collections.Generic;
 using Common.Logging.Classes;
 using Adav2.Interop;
 using MusicStudio.Interop;
@@ -114,6 +115,24 @@ namespace MusicStudio.Classes
             }
         }
 
+
+        /// <summary>
+        /// Stand-in for the release search of the Discogs online service, which is not reached:
+        /// it finds nothing.
+        /// </summary>
+        public static List<DiscogsResult> QueryDiscogsForReleases(string sSearchString)
+        {
+            return new List<DiscogsResult>();
+        }
+
+        /// <summary>
+        /// Stand-in for loading a release cover of the Discogs online service into the local
+        /// cache: nothing is loaded, so there is no cache file (null).
+        /// </summary>
+        public static string DownloadCoverImageToCache(string sCoverUri)
+        {
+            return null;
+        }
 
         /// <summary>
         /// Cover search hit with a title and an optional online image location.

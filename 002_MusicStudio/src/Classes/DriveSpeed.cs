@@ -11,7 +11,7 @@ namespace MusicStudio.Classes
     public class DriveSpeed : BaseBindingItem
     {
         private string formatedText;
-        private Adav2.Interop.Types.DriveSpeedUnits driveSpeedUnit = Adav2.Interop.Types.DriveSpeedUnits.MULTIPLICATOR;
+        private Adav2.Interop.Types.DriveSpeedUnits driveSpeedUnit = Adav2.Interop.Types.DriveSpeedUnits.X;
 
         public DriveSpeed(double speed, Adav2.Interop.Types.DriveSpeedUnits driveSpeedUnit)
         {
@@ -44,7 +44,7 @@ namespace MusicStudio.Classes
                 return formatedText;
             }
 
-            if (driveSpeedUnit == Adav2.Interop.Types.DriveSpeedUnits.MULTIPLICATOR)
+            if (driveSpeedUnit == Adav2.Interop.Types.DriveSpeedUnits.X)
             {
                 // At most one decimal: 48.0 gives "48x", 2.5 gives "2.5x".
                 return string.Format("{0:0.#}x", Speed);

@@ -4,6 +4,7 @@ using MusicStudio.Interop;
 using MusicStudio.Interop.Classes;
 using MusicStudio.Interop.Exceptions;
 using Peru;
+using String = System.String;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -472,7 +472,7 @@ namespace MusicStudio.Classes.Projects {
                     tag = new TrackFileTag(track, fileUri);
                     tag.Load(false);
                 }
-                catch (FileTagException tagException) {
+                catch (global::MusicStudio.Interop.Exceptions.FileTagException tagException) {
                     log.Exception(tagException);
                     return null;
                 }

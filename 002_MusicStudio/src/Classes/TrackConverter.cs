@@ -432,7 +432,7 @@ namespace MusicStudio.Classes
                     {
                         //delete empty file
                         log.Info("AudioRecordingDevice: Delete empty recorded file: " + sFinishedFileUri);
-                        if (!Peru.System.DeleteFile(sFinishedFileUri))
+                        if (!Peru.System.DeleteFile(new Peru.Uri(sFinishedFileUri)))
                         {
                             throw new System.Exception("Cannot delete empty recorded file '" + sFinishedFileUri + "'");
                         }

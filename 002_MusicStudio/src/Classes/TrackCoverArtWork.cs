@@ -102,7 +102,7 @@ namespace MusicStudio.Classes
             string sCoverPath = null;
             using (System.Windows.Forms.OpenFileDialog oOpenFileDialog = new System.Windows.Forms.OpenFileDialog())
             {
-                oOpenFileDialog.Title = DorbeLix.Interop.Lang._("MusicStudio.Controls.CoverImageControl.SelectNewCover.Title", "Select new cover image");
+                oOpenFileDialog.Title = Ash_Lang2.Interop.Lang._("MusicStudio.Controls.CoverImageControl.SelectNewCover.Title", "Select new cover image");
                 oOpenFileDialog.Multiselect = false;
                 oOpenFileDialog.Filter = Utils.makeImageFilterStringForCoverArtsDialog();
                 oOpenFileDialog.RestoreDirectory = true;
@@ -160,7 +160,7 @@ namespace MusicStudio.Classes
                 {
                     sInitialSearch += " " + dataProvider.AlbumName;
                 }
-                if (coverType != MusicStudio.Interop.Classes.CoverArtWork.Types.FrontCover)
+                if (coverType != MusicStudio.Interop.Classes.CoverArtWork.Types.COVERARTTYPE_FRONTCOVER)
                 {
                     sInitialSearch += " " + GetCoverTypeDisplayName(coverType);
                 }
@@ -177,8 +177,8 @@ namespace MusicStudio.Classes
                 if (String.IsNullOrEmpty(sUriString))
                 {
                     Dialogs.MusicStudioMessagebox.ShowMessage(parentWindow,
-                        DorbeLix.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-                        DorbeLix.Interop.Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.NoCoverSelected", "Could not set cover artwork. Please try again and select a release with a valid cover image."),
+                        Ash_Lang2.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
+                        Ash_Lang2.Interop.Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.NoCoverSelected", "Could not set cover artwork. Please try again and select a release with a valid cover image."),
                         false);
                 }
                 else
@@ -206,8 +206,8 @@ namespace MusicStudio.Classes
                 if (coverArtUri == null || coverArtUri.IsEmpty || coverArtUri.IsFolder)
                 {
                     Dialogs.MusicStudioMessagebox.ShowMessage(parentWindow,
-                        DorbeLix.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-                        DorbeLix.Interop.Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.NoFileSelected", "Could not set cover artwork. Please try again and select a valid image file."),
+                        Ash_Lang2.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
+                        Ash_Lang2.Interop.Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.NoFileSelected", "Could not set cover artwork. Please try again and select a valid image file."),
                         false);
                     return null;
                 }
@@ -217,8 +217,8 @@ namespace MusicStudio.Classes
                 if (coverMimeType == null || ImageHelper.getImageFormatGuidFromMimeType(coverMimeType) == Guid.Empty)
                 {
                     Dialogs.MusicStudioMessagebox.ShowMessage(parentWindow,
-                        DorbeLix.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-                        DorbeLix.Interop.Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.WrongType", "Could not set cover artwork. The selected file is not a valid image file."),
+                        Ash_Lang2.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
+                        Ash_Lang2.Interop.Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.WrongType", "Could not set cover artwork. The selected file is not a valid image file."),
                         false);
                     return null;
                 }
@@ -229,8 +229,8 @@ namespace MusicStudio.Classes
                 if (retval == null || !retval.IsOk)
                 {
                     Dialogs.MusicStudioMessagebox.ShowMessage(parentWindow,
-                        DorbeLix.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-                        DorbeLix.Interop.Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.NoFileDataLoaded", "Could not set cover artwork. Maybe the selected file is not a valid image or corrupted."),
+                        Ash_Lang2.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
+                        Ash_Lang2.Interop.Lang._("MusicStudio.Controls.CoverImageControl.Message.ErrorLoadingCoverImage.NoFileDataLoaded", "Could not set cover artwork. Maybe the selected file is not a valid image or corrupted."),
                         false);
                     return null;
                 }
@@ -283,7 +283,7 @@ namespace MusicStudio.Classes
             this.m_data = null;
             this.m_image = null;
             this.m_imageThumb = null;
-            this.m_artWorkType = MusicStudio.Interop.Classes.CoverArtWork.Types.PleaseSelect;
+            this.m_artWorkType = MusicStudio.Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ERROR;
             this.m_mimetype = "";
             this.m_imageUri = null;
             this.HasChanged = false;
@@ -307,7 +307,7 @@ namespace MusicStudio.Classes
                 // set, and there is either raw data or a thumbnail. The thumbnail alone is enough
                 // because the copy constructor can carry one over without it being rebuilt from
                 // data.
-                return (this.m_artWorkType != MusicStudio.Interop.Classes.CoverArtWork.Types.PleaseSelect
+                return (this.m_artWorkType != MusicStudio.Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ERROR
                         && this.m_mimetype != null
                         && this.m_mimetype.Length > 0
                         && (this.m_data != null || this.m_imageThumb != null));
@@ -401,52 +401,52 @@ namespace MusicStudio.Classes
         {
             switch (coverType)
             {
-                case Interop.Classes.CoverArtWork.Types.PleaseSelect:
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ERROR:
                     // The placeholder is wrapped in angle brackets so it reads as a prompt rather
                     // than a real type.
-                    return "<" + DorbeLix.Interop.Lang._("MusicStudio.Message.PleaseSelect", "Please select") + ">";
-                case Interop.Classes.CoverArtWork.Types.FrontCover:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.FrontCover", "Front cover");
-                case Interop.Classes.CoverArtWork.Types.BackCover:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.BackCover", "Back cover");
-                case Interop.Classes.CoverArtWork.Types.Other:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.Other", "Other / Miscellaneous");
-                case Interop.Classes.CoverArtWork.Types.FileIcon:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.FileIcon", "File Icon");
-                case Interop.Classes.CoverArtWork.Types.OtherFileIcon:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.OtherFileIcon", "Big File Icon");
-                case Interop.Classes.CoverArtWork.Types.LeafletPage:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.LeafletPage", "Booklet / Leaflet");
-                case Interop.Classes.CoverArtWork.Types.Media:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.Media", "Media / Disc");
-                case Interop.Classes.CoverArtWork.Types.LeadArtist:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.LeadArtist", "Lead Artist");
-                case Interop.Classes.CoverArtWork.Types.Artist:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.Artist", "Artist");
-                case Interop.Classes.CoverArtWork.Types.Conductor:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.Conductor", "Conductor");
-                case Interop.Classes.CoverArtWork.Types.Band:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.Band", "Band");
-                case Interop.Classes.CoverArtWork.Types.Composer:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.Composer", "Composer");
-                case Interop.Classes.CoverArtWork.Types.Lyricist:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.Lyricist", "Lyricist");
-                case Interop.Classes.CoverArtWork.Types.RecordingLocation:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.RecordingLocation", "Recording Location");
-                case Interop.Classes.CoverArtWork.Types.DuringRecording:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.DuringRecording", "During Recording");
-                case Interop.Classes.CoverArtWork.Types.DuringPerformance:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.DuringPerformance", "During Performance");
-                case Interop.Classes.CoverArtWork.Types.MovieCapture:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.MovieCapture", "Movie capture");
-                case Interop.Classes.CoverArtWork.Types.ColoredFish:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.ColoredFish", "A Colored Fish");
-                case Interop.Classes.CoverArtWork.Types.Illustration:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.Illustration", "Illustration");
-                case Interop.Classes.CoverArtWork.Types.BandLogo:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.BandLogo", "Band Logo");
-                case Interop.Classes.CoverArtWork.Types.PublisherLogo:
-                    return DorbeLix.Interop.Lang._("MusicStudio.CoverArtType.PublisherLogo", "Publisher Logo");
+                    return "<" + Ash_Lang2.Interop.Lang._("MusicStudio.Message.PleaseSelect", "Please select") + ">";
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_FRONTCOVER:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.FrontCover", "Front cover");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_BACKCOVER:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.BackCover", "Back cover");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_OTHER:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.Other", "Other / Miscellaneous");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_FILEICON:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.FileIcon", "File Icon");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_OTHERFILEICON:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.OtherFileIcon", "Big File Icon");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_LEAFLETPAGE:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.LeafletPage", "Booklet / Leaflet");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_MEDIA:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.Media", "Media / Disc");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_LEADARTIST:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.LeadArtist", "Lead Artist");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ARTIST:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.Artist", "Artist");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_CONDUCTOR:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.Conductor", "Conductor");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_BAND:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.Band", "Band");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_COMPOSER:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.Composer", "Composer");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_LYRICIST:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.Lyricist", "Lyricist");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_RECORDINGLOCATION:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.RecordingLocation", "Recording Location");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_DURINGRECORDING:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.DuringRecording", "During Recording");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_DURINGPERFORMANCE:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.DuringPerformance", "During Performance");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_MOVIESCREENCAPTURE:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.MovieCapture", "Movie capture");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_COLOUREDFISH:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.ColoredFish", "A Colored Fish");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ILLUSTRATION:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.Illustration", "Illustration");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_BANDLOGO:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.BandLogo", "Band Logo");
+                case Interop.Classes.CoverArtWork.Types.COVERARTTYPE_PUBLISHERLOGO:
+                    return Ash_Lang2.Interop.Lang._("MusicStudio.CoverArtType.PublisherLogo", "Publisher Logo");
                 // Values not listed here, for example Count, get an empty display name.
                 default:
                     return "";
@@ -521,7 +521,7 @@ namespace MusicStudio.Classes
         {
             // Count is not a real cover type, so it is rejected here along with empty or folder
             // URIs. On rejection nothing is changed and HasChanged keeps its value.
-            if (imgUri == null || imgUri.IsEmpty || imgUri.IsFolder || coverType == MusicStudio.Interop.Classes.CoverArtWork.Types.Count)
+            if (imgUri == null || imgUri.IsEmpty || imgUri.IsFolder || coverType == MusicStudio.Interop.Classes.CoverArtWork.Types.COVERARTTYPE_MAX)
             {
                 return false;
             }

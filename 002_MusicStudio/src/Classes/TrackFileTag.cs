@@ -230,7 +230,7 @@ namespace MusicStudio.Classes
             if (!bLoadAllCoverArts)
             {
                 // guarantee that at least one front cover for the track is loaded
-                int nIndex = this.getCoverArtIndexForType(CoverArtWork.Types.Cover);
+                int nIndex = this.getCoverArtIndexForType(CoverArtWork.Types.COVERARTTYPE_FRONTCOVER);
                 if (nIndex >= 0)
                 {
                     TrackCoverArtWork trackCoverArtWork = this.getTrackCoverArtWork(nIndex);

@@ -14,6 +14,8 @@ using MusicStudio.Controls;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 using Peru;
+using String = System.String;
+using Enum = System.Enum;
 
 namespace MusicStudio.Classes
 {
@@ -348,7 +350,7 @@ namespace MusicStudio.Classes
 			}
 			else
 			{
-				pluginExtensions = new PluginExtensions(PluginExtensions.TypeEnum.Both);
+				pluginExtensions = new PluginExtensions(PluginExtensions.TypeEnum.VideoAudio);
 				sFilterName = Lang.@_("MusicStudio.codecfactory.AudioVideoFiles", "Audio/Video files");
 			}
 
@@ -576,7 +578,7 @@ namespace MusicStudio.Classes
 					if (lstPlaylistPaths.Any(f => (f.OriginalUri == newEntry.OriginalUri)))
 						continue;
 				}
-				else if (loadPlaylistAs == PlaylistHandling.LoadAsEnqueuedCuetracks)
+				else if (loadPlaylistAs == PlaylistHandling.LoadTracks)
 				{
 					newEntry.SourceStartOffset = plItem.SourceStartOffset;
 					newEntry.Duration = plItem.Duration;
@@ -858,7 +860,7 @@ namespace MusicStudio.Classes
 			// gives null.
 			if (fSrcDuration <= 0)
 			{
-				track = TrackUtils.createTrackFromUri(sourceUri, false);
+				track = TrackUtils.createTrackFromUri(sourceUri, false, null);
 				if (track == null || track.SourceEndTime <= fSrcStartTime)
 					return null;
 				track.SourceStartTime = fSrcStartTime;

@@ -45,8 +45,8 @@ namespace MusicStudio.Classes.DesignTimeClasses
             Comment = "We want to test test\r\nWe want to test.\n\nWurstwasser";
 
 
-            FrontCover = new TrackCoverArtWork(CoverArtWork.Types.None, false);
-            CurrentCoverType = CoverArtWork.Types.All;
+            FrontCover = new TrackCoverArtWork(CoverArtWork.Types.COVERARTTYPE_ERROR, false);
+            CurrentCoverType = CoverArtWork.Types.COVERARTTYPE_FRONTCOVER;
 
             // Milliseconds since the Unix epoch for local midnight, converted using the machine's
             // local offset.
@@ -312,7 +312,7 @@ namespace MusicStudio.Classes.DesignTimeClasses
         {
             get
             {
-                ObservableCollection<AdavDrive> ds = new ObservableCollection<AdavDrive> { new AdavDrive("D:", "Bla Bla Bla", 1234567890, "Test-CD"), new AdavDrive("E:", "Bli Bli Bli", -1, "Unbekannt (loading)", setDriveIsLoading: true),};
+                ObservableCollection<AdavDrive> ds = new ObservableCollection<AdavDrive> { new AdavDrive("D:", "Bla Bla Bla", 1234567890, "Test-CD"), new AdavDrive("E:", "Bli Bli Bli", -1, "Unbekannt (loading)", bIsLoading: true),};
                 AdavDrive d = new AdavDrive("F:", "Dummy Device", -1, "Audio");
                 List<MusicTrack> ls = new List<MusicTrack>(); MusicTrack t;
                 t = new MusicTrack();

@@ -24,7 +24,7 @@ namespace MusicStudio.Classes.Projects
         {
             // Track order matters on an audio CD, so the user may reorder and shuffle tracks.
             canReorderTracks = true;           
-            ProjectWriteMode = Adav2.Interop.Types.WriteModes.ADAV_WM_WriteModeUnknown;
+            ProjectWriteMode = Adav2.Interop.Types.WriteModes.NOT_SET;
             // Default gap of two seconds between tracks; the settings dialog can change it.
             this.TrackPauseSeconds = 2.0;
             this.AllowShuffleTracks = true;
@@ -103,8 +103,8 @@ namespace MusicStudio.Classes.Projects
                 // A drive without a disc object cannot be judged, so it is rejected.
                 if (drive == null || drive.Disc == null) return false;
 
-                if (drive.Disc.MediumType != Adav2.Interop.Types.MediumType.ADAV_MEDIUM_CD_R &&
-                    drive.Disc.MediumType != Adav2.Interop.Types.MediumType.ADAV_MEDIUM_CD_RW)
+                if (drive.Disc.MediumType != Adav2.Interop.Types.MediumType.CdR &&
+                    drive.Disc.MediumType != Adav2.Interop.Types.MediumType.CdRw)
                 {
                     return false;
                 }

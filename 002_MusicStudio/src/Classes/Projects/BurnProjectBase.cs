@@ -29,7 +29,7 @@ namespace MusicStudio.Classes.Projects
         {
             this.m_driveList = new ObservableCollection<AdavDrive>();
             this.Erase = false;
-            this.ProjectWriteMode = Adav2.Interop.Types.WriteModes.ADAV_WM_WriteModeUnknown;
+            this.ProjectWriteMode = Adav2.Interop.Types.WriteModes.NOT_SET;
         }
         #endregion
 
@@ -103,7 +103,7 @@ namespace MusicStudio.Classes.Projects
 
         #endregion
 
-        Adav2.Interop.Types.WriteModes writeMode = Adav2.Interop.Types.WriteModes.ADAV_WM_WriteModeUnknown;
+        Adav2.Interop.Types.WriteModes writeMode = Adav2.Interop.Types.WriteModes.NOT_SET;
         public Adav2.Interop.Types.WriteModes ProjectWriteMode 
         {
             get { return writeMode; }

@@ -1,6 +1,7 @@
 using System;
 using Ash_Lang2.Interop;
 using Peru;
+using String = System.String;
 using MusicStudio.Interfaces;
 using Common;
 

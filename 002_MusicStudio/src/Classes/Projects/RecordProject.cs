@@ -15,6 +15,7 @@ using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
 using MusicStudio.Classes;
 using Peru;
+using String = System.String;
 using Peru.Media;
 using Peru.Types;
 using Ash_Lang2.Interop;

@@ -1,5 +1,6 @@
 using System;
 using Peru;
+using String = System.String;
 using Ash_Lang2.Interop;
 using Adav2.Interop;
 using System.Collections.ObjectModel;

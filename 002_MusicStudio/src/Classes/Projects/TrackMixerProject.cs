@@ -109,10 +109,10 @@ namespace MusicStudio.Classes.Projects
                 if( bpmWorker != null )
                 {
                     MusicStudioMessagebox.ShowMessage( 
-                        window: AppInfo.MainWindow, 
-                        caption: Lang._( "MusicStudio.Messages.Information.Caption", "Information" ),
-                        message: Lang._( "MusicStudio.Classes.TrackMixerProject.Message.WaitForBeatDetection.text", "Determining song tempo (BPM). Please wait until all titles show a BPM value." ),  
-                        allowCancel: false
+                        owner: AppInfo.MainWindow, 
+                        sCaption: Lang._( "MusicStudio.Messages.Information.Caption", "Information" ),
+                        sMessage: Lang._( "MusicStudio.Classes.TrackMixerProject.Message.WaitForBeatDetection.text", "Determining song tempo (BPM). Please wait until all titles show a BPM value." ),  
+                        bShowAbortButton: false
                         );
                     return false;
                 }
@@ -530,10 +530,10 @@ namespace MusicStudio.Classes.Projects
                                "Could not detect the tempo (BPM) of at least one track. Please delete all tracks without a BPM value and re-add them again."
                                );
                 MusicStudioMessagebox.ShowMessage(
-                    window: AppInfo.MainWindow,
-                    caption: Lang._( "MusicStudio.Messages.Information.Caption", "Information" ),
-                    message: msg,
-                    allowCancel: false
+                    owner: AppInfo.MainWindow,
+                    sCaption: Lang._( "MusicStudio.Messages.Information.Caption", "Information" ),
+                    sMessage: msg,
+                    bShowAbortButton: false
                     );
                 return false;
             }
@@ -544,10 +544,10 @@ namespace MusicStudio.Classes.Projects
                                  "One or more tracks falls outside the acceptable tempo range as determined by the average tempo of your selected tracks. Please try to use tracks with a similar tempo (BPM) in your compilation."
                                  );
                 MusicStudioMessagebox.ShowMessage(
-                    window: AppInfo.MainWindow,
-                    caption: Lang._( "MusicStudio.Messages.Information.Caption", "Information" ),
-                    message: msg,
-                    allowCancel: false
+                    owner: AppInfo.MainWindow,
+                    sCaption: Lang._( "MusicStudio.Messages.Information.Caption", "Information" ),
+                    sMessage: msg,
+                    bShowAbortButton: false
                     );
                 return false;
             }
@@ -567,10 +567,10 @@ namespace MusicStudio.Classes.Projects
                 // The (int) cast yields the whole percentage, so 0.15 displays as "15.0".
                 msg = msg.Replace( "%SPEED_LIMIT%", string.Format( "{0:0.0#}", (int)(TRACKMIX_WARNING_SPEED_LIMIT*100.0) ) );
                 bool retVal = MusicStudioMessagebox.ShowMessage(
-                    window: AppInfo.MainWindow,
-                    caption: Lang._( "MusicStudio.Messages.Information.Caption", "Information" ),
-                    message: msg,
-                    allowCancel: bDisplayWarningAbort
+                    owner: AppInfo.MainWindow,
+                    sCaption: Lang._( "MusicStudio.Messages.Information.Caption", "Information" ),
+                    sMessage: msg,
+                    bShowAbortButton: bDisplayWarningAbort
                     );
                 if( ( bDisplayWarningAbort ) && ( !retVal ) )
                 {

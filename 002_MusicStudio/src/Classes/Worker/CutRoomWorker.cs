@@ -167,7 +167,7 @@ namespace MusicStudio.Classes.Worker
                                 // Read by the progress callback to show which file is being
                                 // converted.
                                 curTargetFile = targetUri.Filename;
-                                TrackConverter tConv = new TrackConverter(audioSourceNew, codec, targetUri);
+                                TrackConverter tConv = new TrackConverter(audioSourceNew, codec, targetUri, false);
                                 tConv.ConvertCallback = progressCallback;
                                 tConv.Execute();
 
