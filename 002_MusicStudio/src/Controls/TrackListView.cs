@@ -13,6 +13,9 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using MusicStudio.Classes;
 
+// The default styles of the controls that name their own default style key are in Themes/Generic.xaml.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
 namespace MusicStudio.Controls {
 	/// <summary>
 	/// The track list of the list pages: its TrackListViewItems show edit, delete, check and

@@ -1,4 +1,3 @@
-using Ash.Sounds;
 using MusicStudio.Controls.Codec;
 using System.Windows.Controls;
 
