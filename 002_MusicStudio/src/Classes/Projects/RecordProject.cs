@@ -15,6 +15,7 @@ using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
 using MusicStudio.Classes;
 using Peru;
+using String = System.String;
 using Peru.Media;
 using Peru.Types;
 using Ash_Lang2.Interop;
@@ -1234,6 +1235,7 @@ namespace MusicStudio.Classes.Projects
             if (AudioInDevice != null)
             {
                 AppInfo.ValueStore.StoreString(baseID.Replace("%SETTING%", Constants.Registry_Recording_Selected_AudioSource), AudioInDevice.DeviceID);
+                AppInfo.ValueStore.StoreString(Constants.Registry_Recording_Selected_Device, AudioInDevice.Name);
                 AppInfo.ValueStore.StoreInt(baseID.Replace("%SETTING%", Constants.Registry_Recording_Selected_MediaApi), (int)AudioInDevice.MediaAPI);
             }
             else

@@ -5,7 +5,7 @@ using MusicStudio.Classes.Worker;
 using MusicStudio.Interfaces;
 using MusicStudio.Interop.Classes;
 using MusicStudio.Interop.Exceptions;
-using MusicStudio.Types;
+using static MusicStudio.Types;
 using Peru;
 using System;
 using System.IO;
@@ -167,7 +167,7 @@ namespace MusicStudio.Classes.Worker
                                 // Read by the progress callback to show which file is being
                                 // converted.
                                 curTargetFile = targetUri.Filename;
-                                TrackConverter tConv = new TrackConverter(audioSourceNew, codec, targetUri);
+                                TrackConverter tConv = new TrackConverter(audioSourceNew, codec, targetUri, false);
                                 tConv.ConvertCallback = progressCallback;
                                 tConv.Execute();
 
