@@ -33,10 +33,11 @@ namespace MusicStudio.Interop.Classes
         }
 
         /// <summary>
-        /// Disposes every added audio source; the list itself is not cleared.
+        /// Frees the project, then every added audio source; the list itself is not cleared.
         /// </summary>
-        public void Dispose()
+        public override void Dispose()
         {
+            base.Dispose();
             foreach (var audioSource in audioSources) {
                 audioSource.Dispose();
             }
