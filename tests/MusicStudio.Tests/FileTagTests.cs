@@ -149,8 +149,9 @@ namespace MusicStudio.Tests
             Assert.False(FileTag.AreSupported(text));
             Assert.False(FileTag.AreSupported("noextension"));
 
-            foreach (string path in new[] { text, fakeWav, Path.Combine(folder, "missing.wav") }) {
-                using (FileTag tag = tagOf(path)) {
+            foreach (Peru.Uri uri in new[] { Peru.Pathes.NativePathToUri(text), Peru.Pathes.NativePathToUri(fakeWav),
+                                              Peru.Pathes.NativePathToUri(Path.Combine(folder, "missing.wav")), new Peru.Uri("cdda://D:/1") }) {
+                using (FileTag tag = new FileTag(uri)) {
                     Assert.Throws<FileTagException>(() => tag.Load());
                     Assert.False(tag.canHave(FileTag.Caps.Title));
                 }

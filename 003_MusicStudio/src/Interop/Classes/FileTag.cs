@@ -74,7 +74,7 @@ namespace MusicStudio.Interop.Classes
         protected TagLib.File getInstance()
         {
             if (file == null) {
-                file = open(uri == null ? null : Peru.Pathes.UriToNativePath(uri));
+                file = open(uri);
             }
             return file;
         }
@@ -112,7 +112,8 @@ namespace MusicStudio.Interop.Classes
         public bool LoadFromFile(string sFileUri)
         {
             try {
-                using (FileTag source = new FileTag(null) { file = open(nativePath(sFileUri)) }) {
+                using (Peru.Uri sourceUri = new Peru.Uri(sFileUri))
+                using (FileTag source = new FileTag(sourceUri)) {
                     if (source.Title.Length > 0) Title = source.Title;
                     if (source.Artist.Length > 0) Artist = source.Artist;
                     if (source.Album.Length > 0) Album = source.Album;
@@ -147,7 +148,8 @@ namespace MusicStudio.Interop.Classes
         public bool LoadAllCoverArtWorksFromFile(string sFileUri)
         {
             try {
-                using (TagLib.File source = open(nativePath(sFileUri))) {
+                using (Peru.Uri sourceUri = new Peru.Uri(sFileUri))
+                using (TagLib.File source = open(sourceUri)) {
                     getInstance().Tag.Pictures = source.Tag.Pictures;
                 }
                 return true;
@@ -237,7 +239,9 @@ namespace MusicStudio.Interop.Classes
         public bool setCoverArtWork(CoverArtWork.Types type, string sUri)
         {
             try {
-                return setPicture(new Picture(nativePath(sUri)) { Type = pictureType(type) });
+                using (Peru.Uri imageUri = new Peru.Uri(sUri)) {
+                    return setPicture(new Picture(Peru.Pathes.UriToNativePath(imageUri)) { Type = pictureType(type) });
+                }
             }
             catch (Exception) {
                 return false;
@@ -288,20 +292,16 @@ namespace MusicStudio.Interop.Classes
             base.Dispose();
         }
 
-        private static TagLib.File open(string path)
+        /// <summary>
+        /// Any failure (no file: URI, missing file, unknown or broken format) throws FileTagException.
+        /// </summary>
+        private static TagLib.File open(Peru.Uri fileUri)
         {
             try {
-                return TagLib.File.Create(path);
+                return TagLib.File.Create(Peru.Pathes.UriToNativePath(fileUri));
             }
             catch (Exception ex) {
-                throw new FileTagException("Could not read the tag of " + path + ": " + ex.Message);
-            }
-        }
-
-        private static string nativePath(string sUri)
-        {
-            using (Peru.Uri u = new Peru.Uri(sUri)) {
-                return Peru.Pathes.UriToNativePath(u);
+                throw new FileTagException("Could not read the tag of " + fileUri + ": " + ex.Message);
             }
         }
 
