@@ -54,6 +54,7 @@ namespace MusicStudio
                 return false;
 
             AppInfo.Features = Engine.Features;
+            PlaylistExtensionFactory.Init();
 
             AvailableThemes.Add(new Theme(DefaultThemeId, Lang._("MusicStudio.Theme.Default", "Default"), false,
                                           new System.Uri("pack://application:,,,/MusicStudio;component/src/Themes/Default/Theme.xaml")));

@@ -292,6 +292,7 @@ namespace MusicStudio.Classes.Worker
             {
                 // we also might can cancel while converting
                 this.dataProject = null;
+                this.CleanUpTempTrackFiles();
                 return;
             }
 
@@ -300,6 +301,7 @@ namespace MusicStudio.Classes.Worker
             {
                 this.LastErrorUserMessage = Lang._("MusicStudio.BurnFormatWorker.NoFilesToBurn", "There are no files to burn. Please check the Log for Details." );
                 this.dataProject = null;
+                this.CleanUpTempTrackFiles();
                 return;
             }
 
@@ -386,6 +388,8 @@ namespace MusicStudio.Classes.Worker
                 // The callback is always unregistered so later burns do not report into this
                 // worker.
                 AdavHelper.BurnProgressCallback = null;
+                // The converted temp files are burned now (or the burn failed), so they go.
+                this.CleanUpTempTrackFiles();
             }
         }
 

@@ -63,7 +63,7 @@ namespace MusicStudio.Classes.Worker
 				double dProgress = 0.0;
 				if (maxBytes > 0L)
 					dProgress = position / (double)maxBytes;
-				if (dProgress == double.NaN)
+				if (double.IsNaN(dProgress))
 				{
 					log.Warning("CopyFileProgressCallback: parameter 'progress' of type double is 'NaN'");
 					dProgress = 0.0;

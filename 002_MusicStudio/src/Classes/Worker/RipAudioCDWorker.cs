@@ -78,7 +78,7 @@ namespace MusicStudio.Classes.Worker
 				String sOutputText = Lang._("MusicStudio.RipAudioCDWorker.progresstext.WritingTrack", "Writing track %NUM% to: %FILENAME%");
 				sOutputText = sOutputText.Replace("%NUM%", String.Format("{0}", trackIndex + 1));
 				sOutputText = sOutputText.Replace("%FILENAME%", currentTargetFile);
-				if (progress == double.NaN)
+				if (double.IsNaN(progress))
 				{
 					log.Warning("AudioConvertCallbackFunc: parameter 'progress' of type double is 'NaN'");
 				}

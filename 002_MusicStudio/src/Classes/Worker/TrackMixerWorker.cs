@@ -336,7 +336,7 @@ namespace MusicStudio.Classes.Worker
 
             if (Aborted) { return; }
 
-            if (trackList.Count < 0) { return; }
+            if (trackList.Count < 1) { return; }
             
             // The first extension of the codec is appended to the project file name.
             string sFileExtension = m_project.Filename + m_project.Codec.FileExtension[0];
