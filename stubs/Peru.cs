@@ -83,16 +83,11 @@ namespace Peru
         public static void WriteLine(string text) => global::System.Diagnostics.Debug.WriteLine(text);
     }
 
-    /// <summary>Peru's pending-error slot. The stand-in's own functions throw at once, so nothing is ever pending.</summary>
+    /// <summary>Peru's pending-error slot. The stand-in's own functions throw at once, so no error is ever pending.</summary>
     public static class Error
     {
-        [ThreadStatic] private static Exception s_last;
-
         public static void ThrowLastIfAvailable()
         {
-            var ex = s_last;
-            s_last = null;
-            if (ex != null) throw ex;
         }
     }
 
@@ -515,10 +510,17 @@ namespace Peru
             string path = Native(uri);
             if (!File.Exists(path)) return false;
             if (OperatingSystem.IsWindows())
-                Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(path, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+                SendToRecycleBin(path);
             else
                 File.Delete(path);
             return true;
+        }
+
+        /// <summary>Kept apart so that only Windows loads the desktop assembly it needs.</summary>
+        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SendToRecycleBin(string path)
+        {
+            Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(path, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
         }
 
         public static bool DeleteNonEmptyFolder(Uri uri)
