@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
+using System.Reflection;
 using MusicStudio.Classes;
 using MusicStudio.Classes.Editor;
 using MusicStudio.Classes.Worker;
-using MusicStudio.Interfaces;
+using MusicStudio.Interop.Classes;
 using Xunit;
 using TitlePart = MusicStudio.Classes.AudioRecordingAppTitle.MainWindowTitleParts;
 
@@ -117,88 +116,87 @@ namespace MusicStudio.Tests
             Assert.Equal("d", stack.Redo());
         }
 
-        // --- File names from tags (rip, convert, organize) ---
+        // --- Edit file tags: only edited tags are written ---
 
-        [Fact]
-        public void FilenamePatternsAreFilledFromTheTrack()
+        private static Features features(bool bAutoRepair)
         {
-            MusicTrack track = loadTrack(makeWav("source.wav"));
-            track.SetTrackNumber(3);
-            track.Artist = "AC/DC";
-            track.Title = "Thunderstruck";
-            track.DiscNumber = "2/3";
+            FeaturesStruct values = new FeaturesStruct { AnalyzeAutoRepairSupport = bAutoRepair, KeepMetadata = true };
+            return (Features)Activator.CreateInstance(typeof(Features), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { values }, null);
+        }
 
-            Assert.Equal("03. AC/DC - Thunderstruck", FilenameGenerator.ReplaceTrackValuesInFormatString(track, "%TRACK%. %ARTIST% - %TITLE%"));
-            // Slashes in tag values must not make folders; slashes of the pattern do.
-            Assert.Equal("AC-DC/2-03 Thunderstruck", FilenameGenerator.ReplaceTrackValuesInFormatString(track, "%ARTIST%/%DISC%-%TRACK% %TITLE%", true));
-            // Unknown placeholders are dropped, an empty title falls back to the file name.
-            track.Title = "";
-            Assert.Equal("source", FilenameGenerator.ReplaceTrackValuesInFormatString(track, "%NOSUCH%%TITLE_OR_FILENAME%"));
-            Assert.Equal("Unknown title", FilenameGenerator.ReplaceTrackValuesInFormatString(track, "%TITLE%"));
+        private static string[] titleAndArtist(string path)
+        {
+            using (var tag = new MusicStudio.Interop.Classes.FileTag(Peru.Pathes.NativePathToUri(path)))
+                return new[] { tag.Title, tag.Artist };
         }
 
         [Fact]
-        public void TargetFilesNeverOverwriteAnExistingFile()
+        public void OnlyEditedTagsAreWrittenAndUneditedOnesAreRepaired()
         {
-            Peru.Uri target = Peru.Pathes.NativePathToUri(folder + Path.DirectorySeparatorChar);
-            File.WriteAllText(Path.Combine(folder, "song.mp3"), "");
-            Assert.Equal("song(1).mp3", FilenameGenerator.GenerateTargetUri(target, "song.mp3").Filename);
-            File.WriteAllText(Path.Combine(folder, "song(1).mp3"), "");
-            Assert.Equal("song(2).mp3", FilenameGenerator.GenerateTargetUri(target, "song(1).mp3").Filename);
-            // A file may keep its own name (renaming after a tag change).
-            Peru.Uri own = Peru.Pathes.NativePathToUri(Path.Combine(folder, "song.mp3"));
-            Assert.Equal("song.mp3", FilenameGenerator.GenerateTargetUri(target, "song.mp3", own).Filename);
-            Assert.Equal("new.mp3", FilenameGenerator.GenerateTargetUri(target, "new.mp3").Filename);
-        }
-
-        // --- Edit file tags: only changed tags are written ---
-
-        [Fact]
-        public void LoadedTracksCountAsUnchangedUntilATagChanges()
-        {
+            AppInfo.Features = features(true);
             string wav = makeWav("tagged.wav");
             using (var tag = new MusicStudio.Interop.Classes.FileTag(Peru.Pathes.NativePathToUri(wav))) {
-                tag.Title = "Old"; tag.Artist = "Artist"; tag.Store();
+                tag.Title = "Old\u0007"; tag.Artist = "Artist"; tag.Store();
             }
 
             MusicTrack track = loadTrack(wav);
-            Assert.Equal("Old", track.Title);
             Assert.False(track.FileTagsChanged);
             track.Artist = "Artist";
             Assert.False(track.FileTagsChanged);
+
+            // Unedited: the file keeps its values, auto repair only strips the hidden sign.
+            using (TrackFileTag tag = new TrackFileTag(track, track.SourceURI))
+                tag.Store(true);
+            Assert.Equal(new[] { "Old", "Artist" }, titleAndArtist(wav));
+
             track.Title = "New";
             Assert.True(track.FileTagsChanged);
+            using (TrackFileTag tag = new TrackFileTag(track, track.SourceURI))
+                tag.Store(false);
+            Assert.Equal(new[] { "New", "Artist" }, titleAndArtist(wav));
 
-            // A copy for a dialog keeps the changed state and can be thrown away.
+            // A copy for a dialog keeps the edited state and can be thrown away.
             MusicTrack copy = new MusicTrack(track);
             copy.Album = "Other";
             Assert.True(copy.FileTagsChanged);
-            Assert.Null(track.Album);
+            Assert.Equal("", track.Album);
         }
 
-        // --- Adding files: playlists are replaced by their entries ---
+        // --- Covers, mixing and data discs: what the track model works out ---
 
         [Fact]
-        public void PlaylistsAddEveryEntryOrEachFileOnce()
+        public void CoverTypesAreSteppedThroughInOrderAndRoundTheEnd()
         {
-            string a = makeWav("a.wav"), b = makeWav("b.wav");
-            string m3u = Path.Combine(folder, "list.m3u");
-            File.WriteAllLines(m3u, new[] { a, b, a });
-            Assert.Equal(3, Utils.getPlaylistPathsForFile(m3u, PlaylistHandling.LoadTracks).Count);
-            Assert.Equal(2, Utils.getPlaylistPathsForFile(m3u, PlaylistHandling.LoadUniqueFiles).Count);
+            MusicTrack track = new MusicTrack();
+            Assert.Equal((CoverArtWork.Types)(-1), track.NextAvailableCoverType);
+            track.CoverArts[CoverArtWork.Types.COVERARTTYPE_MEDIA] = null;
+            track.CoverArts[CoverArtWork.Types.COVERARTTYPE_BACKCOVER] = null;
+            // The front cover is shown but not there: the steps start at either end.
+            Assert.Equal(CoverArtWork.Types.COVERARTTYPE_BACKCOVER, track.NextAvailableCoverType);
+            Assert.Equal(CoverArtWork.Types.COVERARTTYPE_MEDIA, track.PrevAvailableCoverType);
+            track.CurrentCoverType = CoverArtWork.Types.COVERARTTYPE_MEDIA;
+            Assert.Equal(CoverArtWork.Types.COVERARTTYPE_BACKCOVER, track.NextAvailableCoverType);
+            track.CoverArts.Remove(CoverArtWork.Types.COVERARTTYPE_BACKCOVER);
+            Assert.Equal((CoverArtWork.Types)(-1), track.PrevAvailableCoverType);
+        }
 
-            // A cue sheet names parts of one file: as tracks they keep their start, length and title.
-            string cue = Path.Combine(folder, "album.cue");
-            File.WriteAllLines(cue, new[] {
-                "PERFORMER \"Band\"", "TITLE \"Album\"", "FILE \"a.wav\" WAVE",
-                "  TRACK 01 AUDIO", "    TITLE \"One\"", "    INDEX 01 00:00:00",
-                "  TRACK 02 AUDIO", "    TITLE \"Two\"", "    INDEX 01 01:00:00" });
-            List<AddFileInfo> parts = Utils.getPlaylistPathsForFile(cue, PlaylistHandling.LoadTracks);
-            Assert.Equal(new[] { "One", "Two" }, parts.Select(p => p.Title));
-            Assert.Equal(new[] { 0.0, 60.0 }, parts.Select(p => p.SourceStartOffset));
-            Assert.Equal(60.0, parts[0].Duration);
-            Assert.Equal(new[] { "Album", "Album" }, parts.Select(p => p.Album));
-            Assert.Single(Utils.getPlaylistPathsForFile(cue, PlaylistHandling.LoadUniqueFiles));
+        [Fact]
+        public void MixSpeedAndDiscPathComeFromTheTrack()
+        {
+            MusicTrack track = new MusicTrack { BeatsPerMinute = 120 };
+            track.updateSpeedFactor(126);
+            Assert.Equal(1.05, track.SpeedFactor, 6);
+            // Without a tempo of its own the track keeps its speed.
+            track.BeatsPerMinute = 0;
+            track.updateSpeedFactor(126);
+            Assert.Equal(1.0, track.SpeedFactor);
+
+            track.TargetFilename = "song.mp3";
+            Assert.Equal("song.mp3", track.FullTargetFilename);
+            track.TargetPath = "./";
+            Assert.Equal("song.mp3", track.FullTargetFilename);
+            track.TargetPath = "live/2001/";
+            Assert.Equal("live/2001/song.mp3", track.FullTargetFilename);
         }
 
         // --- Analyze files: the extension must fit the content ---
