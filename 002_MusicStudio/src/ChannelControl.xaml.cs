@@ -113,7 +113,7 @@ namespace MusicStudio
 
         public String DisplayName
         {
-            get { return EvmeNex2.Interop.Lang.@_("MusicStudio.controls.codec.channelcontrol.channels","Channels:"); }
+            get { return Ash_Lang2.Interop.Lang.@_("MusicStudio.controls.codec.channelcontrol.channels","Channels:"); }
         }
 
         private void Mono_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

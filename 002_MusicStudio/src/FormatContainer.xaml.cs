@@ -98,7 +98,7 @@ namespace MusicStudio
             {
                 IOutputFormat fmt = AppInfo.Project as IOutputFormat;
                 IOutputFormatControl control = sender as IOutputFormatControl;
-                fmt.OutputFormat = control.OutputFormat;
+                fmt.OutputFileFormat = control.OutputFormat;
                 foreach (IOutputFormatControl c in controls)
                 {
                     if (c != control)

@@ -61,7 +61,7 @@ namespace MusicStudio
             // Names must match exactly the strings the project raises.
             if(e.PropertyName=="CompleteDuration")
             {
-                updateDuration((sender as IMusicTracks).CompleteDuration);
+                updateDuration((int)(sender as IMusicTracks).CompleteDuration);
             }
             else if(e.PropertyName=="EstimatedSize")
             {

@@ -153,17 +153,17 @@ namespace MusicStudio.Controls
 			TrackCoverArtWork newCoverArtWork = null;
 			if (sType == "file")
 			{
-				newCoverArtWork = TrackCoverArtWork.CreateFromLoadedFile(MusicStudio.Classes.Utils.FindAnchestor<Window>(this,false), MusicStudio.Interop.Classes.CoverArtWork.Types.Front);
+				newCoverArtWork = TrackCoverArtWork.CreateFromLoadedFile(MusicStudio.Classes.Utils.FindAnchestor<Window>(this,false), MusicStudio.Interop.Classes.CoverArtWork.Types.COVERARTTYPE_FRONTCOVER);
 			}
 			else if (sType == "inet")
 			{
-				newCoverArtWork = TrackCoverArtWork.CreateFromInternetSearch(MusicStudio.Classes.Utils.FindAnchestor<Window>(this, false), CoverSearchDataProvider, MusicStudio.Interop.Classes.CoverArtWork.Types.Front);
+				newCoverArtWork = TrackCoverArtWork.CreateFromInternetSearch(MusicStudio.Classes.Utils.FindAnchestor<Window>(this, false), CoverSearchDataProvider, MusicStudio.Interop.Classes.CoverArtWork.Types.COVERARTTYPE_FRONTCOVER);
 			}
 			else if (sType == "clear")
 			{
 				// Clearing always makes an empty front cover, with false as the second argument.
 				// Assigning it raises CoverChanged like any other new cover.
-				newCoverArtWork = new TrackCoverArtWork(MusicStudio.Interop.Classes.CoverArtWork.Types.Front,false);
+				newCoverArtWork = new TrackCoverArtWork(MusicStudio.Interop.Classes.CoverArtWork.Types.COVERARTTYPE_FRONTCOVER,false);
 			}
 			if (newCoverArtWork != null)
 			{

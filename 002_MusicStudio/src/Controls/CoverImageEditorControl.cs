@@ -116,8 +116,8 @@ namespace MusicStudio.Controls
 		{
 			// None here means either there is no track or there is no other kind to move to. In
 			// both cases the current kind stays as it is.
-			Interop.Classes.CoverArtWork.Types next = Track?.PrevAvailableCoverType ?? Interop.Classes.CoverArtWork.Types.None;
-			if (next != Interop.Classes.CoverArtWork.Types.None)
+			Interop.Classes.CoverArtWork.Types next = Track?.PrevAvailableCoverType ?? Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ERROR;
+			if (next != Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ERROR)
 			{
 				Track.CurrentCoverType = next;
 			}
@@ -125,8 +125,8 @@ namespace MusicStudio.Controls
 
 		private void NextCoverButton_Click(object sender, RoutedEventArgs e)
 		{
-			Interop.Classes.CoverArtWork.Types next = Track?.NextAvailableCoverType ?? Interop.Classes.CoverArtWork.Types.None;
-			if (next != Interop.Classes.CoverArtWork.Types.None)
+			Interop.Classes.CoverArtWork.Types next = Track?.NextAvailableCoverType ?? Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ERROR;
+			if (next != Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ERROR)
 			{
 				Track.CurrentCoverType = next;
 			}
@@ -170,7 +170,7 @@ namespace MusicStudio.Controls
 						// A cover is copied back only when its kind is real, the track supports
 						// that kind, and the dialog marked it as changed. Unchanged or unsupported
 						// entries leave the track's own cover as it was.
-						if (trackCoverArtRec.Key != Interop.Classes.CoverArtWork.Types.None &&
+						if (trackCoverArtRec.Key != Interop.Classes.CoverArtWork.Types.COVERARTTYPE_ERROR &&
 							Track.SupportedCoverTypes.ContainsKey(trackCoverArtRec.Key) &&
 							trackCoverArtRec.Value != null && trackCoverArtRec.Value.HasChanged)
 						{

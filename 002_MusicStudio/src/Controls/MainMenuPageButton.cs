@@ -37,7 +37,7 @@ namespace MusicStudio.Controls
                 {
                     // A type with no stored value defaults to true, so the marker is shown until
                     // the button is first clicked.
-                    ctrl.m_bDisplayNewMarkerRegistryValue = store.LoadBool(Utils.GetMainMenuButtonTypeRegistryName(newValue), true);
+                    ctrl.m_bDisplayNewMarkerRegistryValue = store.LoadBool(Classes.Utils.GetMainMenuButtonTypeRegistryName(newValue), true);
                 }
                 ctrl.updateDisplayNewMarkerProperty();
             }
@@ -134,7 +134,7 @@ namespace MusicStudio.Controls
             {
                 using (ValueStore store = AppInfo.openSubValueStore(Constants.Registry_SubStore_MainMenu, ValueStore.Access.Write))
                 {
-                    store.StoreBool(Utils.GetMainMenuButtonTypeRegistryName(ButtonType), false);
+                    store.StoreBool(Classes.Utils.GetMainMenuButtonTypeRegistryName(ButtonType), false);
                 }
                 // The field is not cleared here, so later clicks write false again;
                 // updateDisplayNewMarkerProperty can also show the marker again until the type is
@@ -184,7 +184,7 @@ namespace MusicStudio.Controls
         {
             // The marker is shown only when the feature is on, the stored flag is true, and Hint
             // has text.
-            DisplayNewMarker = AppInfo.Features.DisplayNewMarkerInMainMenu && (m_bDisplayNewMarkerRegistryValue && (!String.IsNullOrEmpty(Hint)));
+            DisplayNewMarker = AppInfo.Features.DisplayNewMarkerInMainMenu && (m_bDisplayNewMarkerRegistryValue && (!string.IsNullOrEmpty(Hint)));
         }
 
         #endregion

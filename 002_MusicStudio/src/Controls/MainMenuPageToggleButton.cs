@@ -87,7 +87,7 @@ namespace MusicStudio.Controls
             {
                 var btn = (MainMenuPageToggleButton)d;
 
-                using (var registryStore = AppInfo.openSubValueStore(Constants.Registry_SubStore_MainMenu, ValueStore.Access.Reading))
+                using (var registryStore = AppInfo.openSubValueStore(Constants.Registry_SubStore_MainMenu, ValueStore.Access.Read))
                 {
                     btn.m_bDisplayNewMarkerRegistryValue = registryStore.LoadBool(Utils.GetMainMenuButtonTypeRegistryName(newType), true);
                 }
@@ -221,7 +221,7 @@ namespace MusicStudio.Controls
                 if (m_bDisplayNewMarkerRegistryValue)
                 {
                     //If someone pressed this button, we don't need to display the "New"-Marker anymore
-                    using (var registryStore = AppInfo.openSubValueStore(Constants.Registry_SubStore_MainMenu, ValueStore.Access.Writing))
+                    using (var registryStore = AppInfo.openSubValueStore(Constants.Registry_SubStore_MainMenu, ValueStore.Access.Write))
                     {
                         registryStore.StoreBool(Utils.GetMainMenuButtonTypeRegistryName(ButtonType), false);
                     }

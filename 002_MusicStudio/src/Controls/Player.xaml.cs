@@ -37,7 +37,7 @@ namespace MusicStudio.Controls {
             VolumeControlButton.UpdateVolumeFromInteropPlayer(1);
         }
 
-        private PlayerState m_lastEventPlayerState = PlayerState.Stopped;
+        private PlayerState m_lastEventPlayerState = PlayerState.STOPPED;
         public PlayerState LastEventPlayerState {
             get { return m_lastEventPlayerState; }
             set {
@@ -253,14 +253,14 @@ namespace MusicStudio.Controls {
             if (AppInfo.Player != null) { // time to release!
                 // The player is stopped before Dispose when not already stopped; PlayerStopped and
                 // the state change are raised only when a player really existed.
-                if (AppInfo.Player.State != PlayerState.Stopped) {
+                if (AppInfo.Player.State != PlayerState.STOPPED) {
                     AppInfo.Player.Stop();
                 }
                 AppInfo.Player?.Dispose();
                 AppInfo.Player = null;
                 setProgress(0, 0, true);
                 PlayerStopped?.Invoke(this);
-                LastEventPlayerState = PlayerState.Stopped;
+                LastEventPlayerState = PlayerState.STOPPED;
                 bRetVal = true;
             }
 
@@ -292,7 +292,7 @@ namespace MusicStudio.Controls {
 
             // Outside the Running state, progress is only written when forced, so late position
             // events after a pause or stop cannot overwrite the reset display.
-            if (bForceUpdate || LastEventPlayerState == PlayerState.Running) {
+            if (bForceUpdate || LastEventPlayerState == PlayerState.PLAYING) {
                 PlayerProperties.Duration = fMaximum;
                 PlayerProperties.CurrentTime = fValue;
             }
@@ -302,7 +302,7 @@ namespace MusicStudio.Controls {
 
             // Only the first Stopped report after another state triggers the release;
             // LastEventPlayerState is set below, so repeated Stopped callbacks skip this block.
-            if (state == PlayerState.Stopped && LastEventPlayerState != state) {
+            if (state == PlayerState.STOPPED && LastEventPlayerState != state) {
                 // The callback comes from the interop player, so disposal and the move to the next
                 // track are marshalled onto the UI thread.
                 Dispatcher.BeginInvoke((Action)(() => {
@@ -341,7 +341,7 @@ namespace MusicStudio.Controls {
             // Position callbacks while running are throttled to one UI update per 250 ms; earlier
             // ones return without touching the timestamp, so the first event after the window
             // always gets through. State changes are still recorded above, before the throttle.
-            if (state == PlayerState.Running && (DateTime.Now - m_LastEventTimestamp).TotalMilliseconds <= 250) {
+            if (state == PlayerState.PLAYING && (DateTime.Now - m_LastEventTimestamp).TotalMilliseconds <= 250) {
                 return true; // return true if the event may have been processed by a listener
             }
 
@@ -369,7 +369,7 @@ namespace MusicStudio.Controls {
                 AppInfo.Player.Stop();
                 DisposePlayerNoLock();
             }
-            LastEventPlayerState = PlayerState.Stopped;
+            LastEventPlayerState = PlayerState.STOPPED;
         }
 
         public void SkipToTime(double fPosition) {
@@ -410,7 +410,7 @@ namespace MusicStudio.Controls {
                 if (AppInfo.Player != null) { // we haven't released the player ...
                     // On a paused player, Pause acts as resume; the volume is pushed first so a
                     // change made while paused takes effect.
-                    if (AppInfo.Player.State == PlayerState.Paused) { // it is paused
+                    if (AppInfo.Player.State == PlayerState.PAUSED) { // it is paused
                         if (!(m_externalVolumeControl is null)) {
                             m_externalVolumeControl.UpdateInteropPlayerVolume();
                         } else {
@@ -419,14 +419,14 @@ namespace MusicStudio.Controls {
                         AppInfo.Player.Pause();
                         // If resume did not lead to Running, the player is treated as dead and
                         // disposed.
-                        if (AppInfo.Player.State == PlayerState.Running) { // stay on
+                        if (AppInfo.Player.State == PlayerState.PLAYING) { // stay on
                             if (!PlayPauseButton.IsChecked.GetValueOrDefault(false)) {
                                 PlayPauseButton.IsChecked = true;
                             }
                         } else { // it has been stopped
                             DisposePlayerNoLock();
                         }
-                    } else if (AppInfo.Player.State == PlayerState.Stopped) { // stopped..? -- we don't want that! we really release in this case...
+                    } else if (AppInfo.Player.State == PlayerState.STOPPED) { // stopped..? -- we don't want that! we really release in this case...
                         DisposePlayerNoLock();
                     } else { // we have to pause
                         AppInfo.Player.Pause();
@@ -488,7 +488,7 @@ namespace MusicStudio.Controls {
                     return;
                 }
 
-                if (AppInfo.Player.State == PlayerState.Stopped) {
+                if (AppInfo.Player.State == PlayerState.STOPPED) {
                     DisposePlayerNoLock();
                     PlayPauseButton.IsChecked = false;
                     return;
@@ -497,7 +497,7 @@ namespace MusicStudio.Controls {
                 AppInfo.Player.Pause();
                 // If Pause did not take the player out of Running, the button is kept checked so
                 // its state matches playback.
-                if (AppInfo.Player.State == PlayerState.Running) {
+                if (AppInfo.Player.State == PlayerState.PLAYING) {
                     if (!PlayPauseButton.IsChecked.GetValueOrDefault(false)) { // still running: so stay check
                         PlayPauseButton.IsChecked = true;
                     }
@@ -528,7 +528,7 @@ namespace MusicStudio.Controls {
             lock (AppInfo.PlayerLock) {
                 // Playback resumes on the new track only if the old one was running; a paused or
                 // stopped player leaves the new track idle.
-                bDoPlayNextTrack = AppInfo.Player != null && AppInfo.Player.State == PlayerState.Running;
+                bDoPlayNextTrack = AppInfo.Player != null && AppInfo.Player.State == PlayerState.PLAYING;
                 if (AppInfo.Player != null) { // time to release!
                     DisposePlayerNoLock();
                 }
@@ -556,7 +556,7 @@ namespace MusicStudio.Controls {
         public void GotoNextTrack() {
             bool bDoPlayNextTrack = false;
             lock (AppInfo.PlayerLock) {
-                bDoPlayNextTrack = AppInfo.Player != null && AppInfo.Player.State == PlayerState.Running;
+                bDoPlayNextTrack = AppInfo.Player != null && AppInfo.Player.State == PlayerState.PLAYING;
                 if (AppInfo.Player != null) { // time to release!
                     DisposePlayerNoLock();
                 }
@@ -608,7 +608,7 @@ namespace MusicStudio.Controls {
 
                 lock (AppInfo.PlayerLock) {
                     // Seeking is ignored when no player exists or it has stopped.
-                    if (AppInfo.Player != null && AppInfo.Player.State != PlayerState.Stopped) { // visually disabled when stopped
+                    if (AppInfo.Player != null && AppInfo.Player.State != PlayerState.STOPPED) { // visually disabled when stopped
                         AppInfo.Player.Seek(_newValue);
                     }
                 }

@@ -477,7 +477,7 @@ namespace MusicStudio.Controls
         /// <param name="worker"></param>
         public void OnCdInfoFinished(Exception error, CdInfoBackgroundWorker worker)
         {
-            OnCdInfoLogEntry(LogLevel.Debug, "CdInfo", "Updating UI (" + ((error != null) ? error.ToString() : "no errors") + ")...");
+            OnCdInfoLogEntry(LogLevel.DEBUG, "CdInfo", "Updating UI (" + ((error != null) ? error.ToString() : "no errors") + ")...");
 
             if (worker != null && error == null)
             {
@@ -663,7 +663,7 @@ namespace MusicStudio.Controls
 
                 if (coverUriObj != null)
                 {
-                    TrackCoverArtWork coverArtWork = new TrackCoverArtWork(coverUriObj, CoverArtWork.Types.CoverFront);
+                    TrackCoverArtWork coverArtWork = new TrackCoverArtWork(coverUriObj, CoverArtWork.Types.COVERARTTYPE_FRONTCOVER);
                     coverUriObj.Dispose();
 
                     if (coverArtWork != null && coverArtWork.IsOk)

@@ -132,21 +132,22 @@ namespace MusicStudio.Dialogs
         /// </summary>
         public static bool UpdateMultipleTracks(Window owner, ref List<MusicTrack> tracks, EditableTagsEnum editableTags)
         {
-            if (tracks == null || tracks.Count == 0)
+            List<MusicTrack> editedTracks = tracks;
+            if (editedTracks == null || editedTracks.Count == 0)
                 return false;
 
             MusicTrack edited = new MusicTrack();
             Dictionary<System.Reflection.PropertyInfo, object> commonValues = new Dictionary<System.Reflection.PropertyInfo, object>();
             foreach (System.Reflection.PropertyInfo property in getTagProperties(editableTags))
             {
-                object value = property.GetValue(tracks[0]);
-                if (!tracks.All(t => Equals(property.GetValue(t), value)))
+                object value = property.GetValue(editedTracks[0]);
+                if (!editedTracks.All(t => Equals(property.GetValue(t), value)))
                     value = property.PropertyType.IsValueType ? Activator.CreateInstance(property.PropertyType) : null;
                 commonValues[property] = value;
                 property.SetValue(edited, value);
             }
-            if (editableTags.HasFlag(EditableTagsEnum.FLAG_TrackCover) && tracks.All(t => t.FrontCover == tracks[0].FrontCover))
-                edited.FrontCover = tracks[0].FrontCover;
+            if (editableTags.HasFlag(EditableTagsEnum.FLAG_TrackCover) && editedTracks.All(t => t.FrontCover == editedTracks[0].FrontCover))
+                edited.FrontCover = editedTracks[0].FrontCover;
 
             EditFileTagsDialog dialog = new EditFileTagsDialog(owner, edited, editableTags, EditableTagsEnum.FLAG_None, false);
             if (!dialog.HandleShowModal())
@@ -157,13 +158,13 @@ namespace MusicStudio.Dialogs
                 object value = common.Key.GetValue(edited);
                 if (Equals(value, common.Value))
                     continue;
-                foreach (MusicTrack track in tracks)
+                foreach (MusicTrack track in editedTracks)
                     common.Key.SetValue(track, value);
             }
             if (dialog.m_bCoverChanged)
-                foreach (MusicTrack track in tracks)
+                foreach (MusicTrack track in editedTracks)
                     track.FrontCover = edited.FrontCover;
-            foreach (MusicTrack track in tracks)
+            foreach (MusicTrack track in editedTracks)
                 track.FireItSelfChanged();
             return true;
         }

@@ -27,8 +27,6 @@ namespace MusicStudio.Dialogs {
         
         private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
         
-        private IWorker worker;
-        
         private bool abort;
         
         private ZallaLio thread;
@@ -51,10 +49,6 @@ namespace MusicStudio.Dialogs {
             Peru.Media.AudioFormat desiredFormat = device.AudioInDevice.FindBestFittingAudioFormat(44100, 2, 2);
             device.AudioInDevice.Open(desiredFormat);
             this.recordingVolumeCallback = new MusicStudio.Interop.Classes.AudioSource.RecordingVolumeCallbackHandler(this.RecordingVolumeCallbackFunc);
-            this.worker = AppInfo.Project.CreateWorker();
-            if ((this.worker is RecordWorker)) {
-                (this.worker as RecordWorker).setVolumeCallback(new MusicStudio.Interop.Classes.AudioSource.RecordingVolumeCallbackHandler(this.RecordingVolumeCallbackFunc));
-            }
             this.thread = new ZallaLio();
             this.thread.WorkerSupportsCancellation = true;
             this.thread.DoWork += new System.ComponentModel.DoWorkEventHandler(this.thread_DoWork);
@@ -67,23 +61,26 @@ namespace MusicStudio.Dialogs {
         private void Ok_Click(object sender, EventArgs e) {
             this.m_bResultOk = true;
             this.abort = true;
-            this.worker.Aborted = true;
         }
         
         private void Stop_Click(object sender, EventArgs e) {
             if ((System.Windows.MessageBox.Show(Lang._("MusicStudio.Dialogs.RecordDialog.Message.Abort.Text", "Abort the current operation?"), Lang._("MusicStudio.Dialogs.RecordDialog.Message.Abort.Caption", "Abort"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)) {
                 this.m_bResultOk = false;
                 this.abort = true;
-                if ((this.worker is RecordWorker)) {
-                    (this.worker as RecordWorker).DontAddFile = true;
-                }
-                this.worker.Aborted = true;
+                (AppInfo.Project as IAudioInDevice).AudioInDevice.DontAddFile = true;
             }
         }
         
         private void thread_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e) {
-            this.worker.Progress += new Types.ProgressHandler(this.worker_Progress);
-            this.worker.Execute();
+            // The device records on its own thread; this loop shows its position until stopped.
+            AudioRecordingDevice device = (AppInfo.Project as IAudioInDevice).AudioInDevice;
+            if (!device.StartRecording(AppInfo.Project as Classes.Projects.RecordProject)) {
+                this.m_bResultOk = false;
+                return;
+            }
+            while (this.worker_Progress(Types.ProgressType.RECORDING, null, device.RecordingPosition))
+                System.Threading.Thread.Sleep(200);
+            device.StopRecording(true);
         }
         
         public void RecordingVolumeCallbackFunc(double fLeft, double fRight) {
