@@ -15,6 +15,7 @@ using MusicStudio.Interfaces;
 using MusicStudio.Dialogs;
 
 using Ash_Lang2.Interop;
+using Utils = Adav2.Interop.Utils;
 
 namespace MusicStudio.Pages
 {

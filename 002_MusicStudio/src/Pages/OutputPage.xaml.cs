@@ -14,6 +14,8 @@ using Common.FilesystemTreeview;
 using MusicStudio.Classes;
 using MusicStudio.Classes.Projects;
 using Uri = Peru.Uri;
+using Utils = MusicStudio.Classes.Utils;
+using String = System.String;
 
 namespace MusicStudio.Pages
 {

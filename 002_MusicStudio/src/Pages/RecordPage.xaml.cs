@@ -100,7 +100,6 @@ namespace MusicStudio.Pages
             {
                 startRecording(device);
             }
-            RecordButton.IsChecked = (m_project?.AudioInDevice?.IsRecording == true);
         }
 
         /// <summary>
@@ -121,7 +120,6 @@ namespace MusicStudio.Pages
             {
                 startRecording(e.NewValue);
             }
-            RecordButton.IsChecked = (m_project.AudioInDevice?.IsRecording == true);
         }
 
         private void startRecording(AudioRecordingDevice device)

@@ -14,6 +14,7 @@ using Ash_Lang2.Interop;
 
 using LogfileManager = Common.Logging.Classes.LogfileManager;
 using ILog = Common.Logging.Interfaces.ILog;
+using String = System.String;
 
 namespace MusicStudio.Pages
 {

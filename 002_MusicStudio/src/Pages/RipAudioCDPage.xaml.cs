@@ -14,6 +14,7 @@ using Common.Logging.Classes;
 using Peru;
 using Ash_Lang2.Interop;
 using MusicStudio.Dialogs;
+using String = System.String;
 
 namespace MusicStudio.Pages
 {

@@ -21,6 +21,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using File = Peru.System;
+using Utils = MusicStudio.Classes.Utils;
 
 namespace MusicStudio.Pages
 {

@@ -17,6 +17,7 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using MusicStudio.Interop.Classes;
 using PlayerState = MusicStudio.Interop.Player.PlayerState;
+using Utils = MusicStudio.Classes.Utils;
 
 namespace MusicStudio.Pages.Editor
 {

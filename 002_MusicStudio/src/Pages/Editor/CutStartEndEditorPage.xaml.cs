@@ -19,6 +19,9 @@ using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
 using Peru;
 using Uri = Peru.Uri;
+using Utils = MusicStudio.Classes.Utils;
+using String = System.String;
+using Range = MusicStudio.Classes.Editor.Range;
 
 namespace MusicStudio.Pages.Editor
 {

@@ -17,6 +17,7 @@ using MusicStudio.Pages.Editor.Dialogs;
 using Peru;
 using Range = MusicStudio.Classes.Editor.Range;
 using Uri = Peru.Uri;
+using Utils = MusicStudio.Classes.Utils;
 
 namespace MusicStudio.Pages.Editor
 {
