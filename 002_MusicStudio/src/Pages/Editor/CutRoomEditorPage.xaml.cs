@@ -385,7 +385,7 @@ namespace MusicStudio.Pages.Editor
             string sLastPath = AppInfo.ValueStore.LoadString(Constants.Registry_Pages_Editor_EditTracks_OpenFilePath, string.Empty);
             if (!string.IsNullOrWhiteSpace(sLastPath))
             {
-                if (Peru.System.FileExists(Pathes.NativePathToUri(sLastPath)))
+                if (Peru.System.FolderExists(Utils.PeruUriFromString(sLastPath)))
                 {
                     ofd.InitialDirectory = Peru.Pathes.UriToNativePath(new Peru.Uri(sLastPath));
                 }

@@ -371,7 +371,7 @@ namespace MusicStudio.Pages.Editor
 			// The stored folder is used only when it is non-empty and still exists; otherwise the
 			// dialog opens at its default location.
 			if(string.IsNullOrWhiteSpace(sRegistryDirectory) == false
-				&& Peru.System.FileExists(Pathes.NativePathToUri(sRegistryDirectory)))
+				&& Peru.System.FolderExists(Utils.PeruUriFromString(sRegistryDirectory)))
 			{
 				oFD.InitialDirectory = Pathes.UriToNativePath(new Uri(sRegistryDirectory));
 			}
