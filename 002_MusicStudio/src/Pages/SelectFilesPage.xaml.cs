@@ -647,7 +647,7 @@ namespace MusicStudio.Pages
             string lastFileDir = AppInfo.ValueStore.LoadString(Constants.Registry_Pages_SelectFilesPage_OpenFilePath, string.Empty);
             // The stored folder is reused only if it still exists. Otherwise the dialog opens at
             // its default place.
-            if (!string.IsNullOrWhiteSpace(lastFileDir) && File.FileExists(Peru.Pathes.NativePathToUri(lastFileDir)))
+            if (!string.IsNullOrWhiteSpace(lastFileDir) && File.FolderExists(Utils.PeruUriFromString(lastFileDir)))
             {
                 dialog.InitialDirectory = Peru.Pathes.UriToNativePath(new Peru.Uri(lastFileDir));
             }
