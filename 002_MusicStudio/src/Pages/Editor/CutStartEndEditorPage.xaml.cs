@@ -19,6 +19,9 @@ using MusicStudio.Dialogs;
 using MusicStudio.Interfaces;
 using Peru;
 using Uri = Peru.Uri;
+using Utils = MusicStudio.Classes.Utils;
+using String = System.String;
+using Range = MusicStudio.Classes.Editor.Range;
 
 namespace MusicStudio.Pages.Editor
 {
@@ -368,7 +371,7 @@ namespace MusicStudio.Pages.Editor
 			// The stored folder is used only when it is non-empty and still exists; otherwise the
 			// dialog opens at its default location.
 			if(string.IsNullOrWhiteSpace(sRegistryDirectory) == false
-				&& Peru.System.FileExists(Pathes.NativePathToUri(sRegistryDirectory)))
+				&& Peru.System.FolderExists(Utils.PeruUriFromString(sRegistryDirectory)))
 			{
 				oFD.InitialDirectory = Pathes.UriToNativePath(new Uri(sRegistryDirectory));
 			}
