@@ -1063,6 +1063,14 @@ namespace Peru
             }
             return null;
         }
+
+        /// <summary>DPI of a monitor; the stand-in gives the system DPI for every monitor (96 off Windows).</summary>
+        public static int GetMonitorDPI(int monitorIndex)
+        {
+            if (!OperatingSystem.IsWindows()) return 96;
+            using (var graphics = global::System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+                return (int)graphics.DpiX;
+        }
     }
 
     /// <summary>A file type registered with the system (Windows registry, classes root).</summary>
