@@ -237,8 +237,8 @@ namespace MusicStudio.Controls {
 				return;
 
 			// The edit, delete and check controls keep their clicks; the reorder mark starts a drag.
-			ButtonBase button = Utils.FindAnchestor<ButtonBase>(e.OriginalSource as DependencyObject);
-			TrackListViewItem item = Utils.FindAnchestor<TrackListViewItem>(e.OriginalSource as DependencyObject);
+			ButtonBase button = Utils.FindAnchestor<ButtonBase>(e.OriginalSource as Visual);
+			TrackListViewItem item = Utils.FindAnchestor<TrackListViewItem>(e.OriginalSource as Visual);
 			if (item == null || (button != null && button.Name != "PART_ReorderMark"))
 				return;
 
@@ -296,7 +296,7 @@ namespace MusicStudio.Controls {
 			if (e.Data.GetDataPresent(ReorderDataFormat)) {
 				e.Effects = DragDropEffects.Move;
 				m_dragAdorner?.SetPosition(e.GetPosition(this));
-				TrackListViewItem target = Utils.FindAnchestor<TrackListViewItem>(e.OriginalSource as DependencyObject);
+				TrackListViewItem target = Utils.FindAnchestor<TrackListViewItem>(e.OriginalSource as Visual);
 				SetDropTarget(target, GetDropPosition(target, e));
 			} else if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
 				e.Effects = DragDropEffects.Copy;
@@ -312,7 +312,7 @@ namespace MusicStudio.Controls {
 		protected override void OnDrop(DragEventArgs e) {
 			base.OnDrop(e);
 			if (e.Data.GetDataPresent(ReorderDataFormat)) {
-				TrackListViewItem target = Utils.FindAnchestor<TrackListViewItem>(e.OriginalSource as DependencyObject);
+				TrackListViewItem target = Utils.FindAnchestor<TrackListViewItem>(e.OriginalSource as Visual);
 				MoveTracks(e.Data.GetData(ReorderDataFormat) as List<MusicTrack>, target, GetDropPosition(target, e));
 				e.Handled = true;
 			} else if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
