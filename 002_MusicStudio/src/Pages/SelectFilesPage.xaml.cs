@@ -21,6 +21,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using File = Peru.System;
+using Utils = MusicStudio.Classes.Utils;
 
 namespace MusicStudio.Pages
 {
@@ -646,7 +647,7 @@ namespace MusicStudio.Pages
             string lastFileDir = AppInfo.ValueStore.LoadString(Constants.Registry_Pages_SelectFilesPage_OpenFilePath, string.Empty);
             // The stored folder is reused only if it still exists. Otherwise the dialog opens at
             // its default place.
-            if (!string.IsNullOrWhiteSpace(lastFileDir) && File.FileExists(Peru.Pathes.NativePathToUri(lastFileDir)))
+            if (!string.IsNullOrWhiteSpace(lastFileDir) && File.FolderExists(Utils.PeruUriFromString(lastFileDir)))
             {
                 dialog.InitialDirectory = Peru.Pathes.UriToNativePath(new Peru.Uri(lastFileDir));
             }
