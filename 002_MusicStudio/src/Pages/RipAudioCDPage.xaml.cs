@@ -225,7 +225,7 @@ namespace MusicStudio.Pages
                     // duplicate list entries.
                     if (oAvailableAudioDrive == null)
                     {
-                        oAvailableAudioDrive = new AdavDrive(oADAVDrive, AdavInterop.Types.DriveType.READ, new AdavDrive.DriveOkHandler(m_srcDriveProject.IsDriveOk), true);
+                        oAvailableAudioDrive = new AdavDrive(oADAVDrive, Types.DriveType.READ, new AdavDrive.DriveOkHandler(m_srcDriveProject.IsDriveOk), true);
                         oAvailableAudioDrive.OnLoadingStart += listDrive_OnLoadingStart;
                         oAvailableAudioDrive.OnLoadingDone += listDrive_OnLoadingDone;
                         m_srcDriveProject.Drives.Add(oAvailableAudioDrive);
