@@ -14,6 +14,7 @@ using Common.Logging.Classes;
 using Peru;
 using Ash_Lang2.Interop;
 using MusicStudio.Dialogs;
+using String = System.String;
 
 namespace MusicStudio.Pages
 {
@@ -224,7 +225,7 @@ namespace MusicStudio.Pages
                     // duplicate list entries.
                     if (oAvailableAudioDrive == null)
                     {
-                        oAvailableAudioDrive = new AdavDrive(oADAVDrive, AdavInterop.Types.DriveType.READ, new AdavDrive.DriveOkHandler(m_srcDriveProject.IsDriveOk), true);
+                        oAvailableAudioDrive = new AdavDrive(oADAVDrive, Types.DriveType.READ, new AdavDrive.DriveOkHandler(m_srcDriveProject.IsDriveOk), true);
                         oAvailableAudioDrive.OnLoadingStart += listDrive_OnLoadingStart;
                         oAvailableAudioDrive.OnLoadingDone += listDrive_OnLoadingDone;
                         m_srcDriveProject.Drives.Add(oAvailableAudioDrive);
