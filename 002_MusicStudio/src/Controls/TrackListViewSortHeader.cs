@@ -10,13 +10,12 @@ namespace MusicStudio.Controls {
 	public class TrackListViewSortHeader : GridViewColumnHeader {
 		#region Dependency properties
 		/// <summary>
-		/// The default metadata is null while the type is a non-nullable enum, so registering this
-		/// property may throw when the type initializes; the Description's "null" state cannot be
-		/// stored here.
+		/// The type is a non-nullable enum, so the Description's "null" state cannot be stored
+		/// here; IsActiveSortHeader tells whether the list is sorted by this column.
 		/// </summary>
 		public static readonly DependencyProperty SortDirectionProperty =
 			DependencyProperty.Register(nameof(SortDirection), typeof(System.ComponentModel.ListSortDirection),
-				typeof(TrackListViewSortHeader), new UIPropertyMetadata(null));
+				typeof(TrackListViewSortHeader), new UIPropertyMetadata(System.ComponentModel.ListSortDirection.Ascending));
 
 		public static readonly DependencyProperty IsActiveSortHeaderProperty =
 			DependencyProperty.Register(nameof(IsActiveSortHeader), typeof(bool),
