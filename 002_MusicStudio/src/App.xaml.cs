@@ -57,7 +57,7 @@ namespace MusicStudio
             PlaylistExtensionFactory.Init();
 
             AvailableThemes.Add(new Theme(DefaultThemeId, Lang._("MusicStudio.Theme.Default", "Default"), false,
-                                          new System.Uri("pack://application:,,,/MusicStudio;component/src/Themes/Default/Theme.xaml")));
+                                          new System.Uri("pack://application:,,,/MusicStudio;component/Themes/Default/Theme.xaml")));
             SetSelectedTheme(DefaultThemeId);
 
             MainWindow = new MainWindow();
