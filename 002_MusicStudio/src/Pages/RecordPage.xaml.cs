@@ -140,18 +140,31 @@ namespace MusicStudio.Pages
 
             if (!device.CanRecord || !device.StartRecording(m_project))
             {
-                string sMessage = device.LastLocalizedRecordingErrorMessage;
-                if (string.IsNullOrEmpty(sMessage))
-                {
-                    sMessage = Lang._("MusicStudio.AudioRecordingSource.Error.InternalError.Text",
-                        "An error occurred while recording from '%DEVICENAME%'. Please try another audio source. If this happens again, ask the user support for further assistance.").Replace("%DEVICENAME%", device.Name ?? "");
-                }
-                MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), sMessage, false);
+                showRecordingError(device, device.LastLocalizedRecordingErrorMessage);
                 return;
             }
 
+            // Errors while the recording runs are reported as well.
+            device.OnRecordingError -= AudioInDevice_OnRecordingError;
+            device.OnRecordingError += AudioInDevice_OnRecordingError;
+
             m_project.CloseAppWithoutMessage = false;
             log.Info("Recording started: [" + device.MediaAPI + "] " + device.Name);
+        }
+
+        private void AudioInDevice_OnRecordingError(object sender, string sErrorType, string sLocalizedErrorMessage)
+        {
+            Dispatcher.BeginInvoke(new System.Action(() => showRecordingError(sender as AudioRecordingDevice, sLocalizedErrorMessage)));
+        }
+
+        private void showRecordingError(AudioRecordingDevice device, string sMessage)
+        {
+            if (string.IsNullOrEmpty(sMessage))
+            {
+                sMessage = Lang._("MusicStudio.AudioRecordingSource.Error.InternalError.Text",
+                    "An error occurred while recording from '%DEVICENAME%'. Please try another audio source. If this happens again, ask the user support for further assistance.").Replace("%DEVICENAME%", device?.Name ?? "");
+            }
+            MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Lang._("MusicStudio.Messages.Information.Caption", "Information"), sMessage, false);
         }
 
         private void stopRecording()
