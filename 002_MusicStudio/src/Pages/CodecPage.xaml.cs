@@ -401,7 +401,9 @@ namespace MusicStudio.Pages
 
             } else {
                 sb.Completed += (s2, e2) => {
-                    CodecSettings.Navigate(new Uri(codecSettingsPage, UriKind.RelativeOrAbsolute));
+                    // The codecs name their pages from the application root; a path relative to
+                    // the frame would be taken as relative to this page's own folder.
+                    CodecSettings.Navigate(new Uri("/" + codecSettingsPage, UriKind.RelativeOrAbsolute));
                     BeginStoryboard((Storyboard)Resources["SettingsFadeIn"]);
                 };
             }

@@ -107,6 +107,8 @@ namespace MusicStudio.Pages
                 if (!project.CanEditFileTags)
                 {
                     this.EditTracksButton.Visibility = Visibility.Collapsed;
+                    // The rows offer no edit either, so a double click plays the track.
+                    this.TrackListView.AllowEditTracks = false;
                 }
                 this.bpmControl.Visibility = Visibility.Collapsed;
 
