@@ -92,6 +92,9 @@ namespace MusicStudio.Dialogs
             if (m_editedTrack != null && m_editedTrack.FrontCover != coverImage.CoverArt)
             {
                 m_editedTrack.FrontCover = coverImage.CoverArt;
+                // A cleared cover comes as an unchanged empty one; marked, it is deleted from the file.
+                if (coverImage.CoverArt != null)
+                    coverImage.CoverArt.HasChanged = true;
                 m_bCoverChanged = true;
             }
         }

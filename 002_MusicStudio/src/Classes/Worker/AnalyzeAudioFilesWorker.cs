@@ -93,9 +93,10 @@ namespace MusicStudio.Classes.Worker
 				lock (m_project.TracksLock)
 				{
 					source.Remove(track);
-					if (target != null)
-						target.Add(track);
-					else
+					// An unsupported track stays in the analysis list, which the results page
+					// hands back whole to the file selection.
+					(target ?? m_project.Tracks_ForAnalysis).Add(track);
+					if (target == null)
 						m_project.UnsupportedFiles.Add(track.SourceURI?.ToString() ?? track.Filename);
 				}
 				DoneFiles.Add(track.SourceURI?.ToString() ?? track.Filename);
