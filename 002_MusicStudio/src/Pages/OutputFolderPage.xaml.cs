@@ -79,6 +79,11 @@ namespace MusicStudio.Pages
           outFormat.CustomSubfolder = Utils.CombineSubFolderAndFileFormatToSubPath(PageProperties.SubFolderFormat, @"");
           outFormat.updateHasOnlyOneCustomSubFolder();
         }
+        else
+        {
+          // A subfolder taken over on an earlier pass is dropped once the box is cleared.
+          outFormat.CustomSubfolder = "";
+        }
 
         if (outFormat.SelectedFolder == null)
         {
