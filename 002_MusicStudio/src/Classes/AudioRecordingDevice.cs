@@ -207,13 +207,13 @@ namespace MusicStudio.Classes
         public string CurrentTitle
         {
             get { return m_sCurrentTitle; }
-            set { m_sCurrentTitle = value; OnPropertyChanged(nameof(CurrentTitle)); addPendingRecordingMetadata(); }
+            set { m_sCurrentTitle = value; OnPropertyChanged(nameof(CurrentTitle)); addTitleChangeMetadata(); }
         }
 
         public string CurrentArtist
         {
             get { return m_sCurrentArtist; }
-            set { m_sCurrentArtist = value; OnPropertyChanged(nameof(CurrentArtist)); addPendingRecordingMetadata(); }
+            set { m_sCurrentArtist = value; OnPropertyChanged(nameof(CurrentArtist)); addTitleChangeMetadata(); }
         }
 
         public string LastRecordingErrorType { get; protected set; }
@@ -433,6 +433,17 @@ namespace MusicStudio.Classes
             Peru.Uri target = m_recordTargetFile;
             if (IsRecording && m_project != null && target != null)
                 m_project.AddPendingRecordingMetadata(target.ToString(), CurrentTitle, CurrentArtist);
+        }
+
+        /// <summary>
+        /// When files split at title changes, a new title belongs to the next file (tagged when the
+        /// file changes); otherwise it names the file being recorded.
+        /// </summary>
+        private void addTitleChangeMetadata()
+        {
+            TrackConverter converter = m_trackConverter;
+            if (converter == null || !converter.DoHotSwapOnSilence || !converter.DoSplitOnTitleChangeOnly)
+                addPendingRecordingMetadata();
         }
 
         private void fireRecordingError(string sErrorType, string sLocalizedErrorMessage)

@@ -42,6 +42,18 @@ namespace MusicStudio.Pages
                 FileChangeOptionsPanel.Visibility = Visibility.Collapsed;
             }
 
+            // Apps are listed apart from the devices (the project's SelectedAPI); only loopback
+            // recording offers them.
+            if (m_project == null || !m_project.IsLoopBackProject || !AppInfo.Features.EnableAppRecording || !Peru.Media.System.IsAppRecordingSupported)
+            {
+                SourceTypePanel.Visibility = Visibility.Collapsed;
+            }
+            else
+            {
+                m_project.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(RecordProject.SelectedAPI)) updateSourceTypeButtons(); };
+                updateSourceTypeButtons();
+            }
+
             DataContext = m_project;
 
             TrackListView.AllowEditTracks = false;
@@ -175,6 +187,20 @@ namespace MusicStudio.Pages
                 device.DontAddFile = false;
                 device.StopRecording(true);
                 log.Info("Recording stopped: " + device.Name);
+            }
+        }
+
+        private void updateSourceTypeButtons()
+        {
+            AppsRadioButton.IsChecked = (m_project.SelectedAPI == Peru.Types.MediaAPI.MA_PROCESS);
+            DevicesRadioButton.IsChecked = !AppsRadioButton.IsChecked;
+        }
+
+        private void SourceTypeRadioButton_Checked(object sender, RoutedEventArgs e)
+        {
+            if (m_project != null)
+            {
+                m_project.SelectedAPI = (sender == AppsRadioButton) ? Peru.Types.MediaAPI.MA_PROCESS : Peru.Types.MediaAPI.MA_WASAPI;
             }
         }
 

@@ -56,7 +56,9 @@ namespace MusicStudio.Classes
             get { return m_project?.AudioInDevice; }
             set
             {
-                if (m_project != null)
+                // The list drops its selection when it shows other sources (devices or apps); the
+                // project keeps its device then.
+                if (m_project != null && value != null)
                 {
                     m_project.AudioInDevice = value;
                 }
