@@ -234,7 +234,7 @@ namespace MusicStudio.Classes.Worker
                         }
 
                         // Rethrown so the outer finally disposes the target uri; the outermost
-                        // catch then only logs it.
+                        // catch logs it and keeps it as the job's error.
                         throw;
                     }
                 }
@@ -250,6 +250,7 @@ namespace MusicStudio.Classes.Worker
             catch (Exception ex)
             {
                 log.Exception(ex);
+                LastError = ex;
             }
 
         }
