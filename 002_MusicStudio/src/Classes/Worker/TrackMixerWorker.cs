@@ -128,7 +128,7 @@ namespace MusicStudio.Classes.Worker
 
                                     if (bHasPreviousTrack)
                                     {
-                                        using (BeatFinder finder = new BeatFinder(audioSource, null, Math.Max(0, dSourceEndTime - m_fSearchBeatTimeStampInterval), Math.Min(audioSource.Duration, dSourceEndTime + m_fSearchBeatTimeStampInterval), true))
+                                        using (BeatFinder finder = new BeatFinder(audioSource, null, Math.Max(0, dSourceEndTime - m_fSearchBeatTimeStampInterval), Math.Min(audioSource.Duration, dSourceEndTime + m_fSearchBeatTimeStampInterval) - Math.Max(0, dSourceEndTime - m_fSearchBeatTimeStampInterval), true))
                                         {
                                             double dBeatFound = finder.getDetectedBeatNear(dSourceEndTime);
                                             // A beat later than the planned fade start would push
