@@ -63,6 +63,9 @@ namespace MusicStudio
             // binding to events of CoverEditorHwndHost
             m_Window.ContentHost.GotoMainMenu += new Classes.CoverEditorHwndHost.CoverEditorEventHandler(ContentHost_GotoMainMenu);
             m_Window.ContentHost.ShowHelpTopic += new Classes.CoverEditorHwndHost.SetStringHandler(ContentHost_ShowHelpTopic);
+            // The editor names its own pages and opens its links through the page.
+            m_Window.ContentHost.SetPageTitle += (sender, sText) => PageTitle = sText;
+            m_Window.ContentHost.RunLinkTarget += (sender, sText) => Ash_Inet.AshInetManager.OpenWebTargetInBrowser(sText);
 
             Loaded += new RoutedEventHandler(CoverEditorPage_Loaded);
 
