@@ -35,7 +35,7 @@ namespace MusicStudio.Controls {
 			}
 			set {
 				if (string.IsNullOrEmpty(value))
-					this.NextButton.Content = Ash_Lang2.Interop.Lang._("MusicStudio.WizardNavigation.Back", "Back");
+					this.NextButton.Content = Ash_Lang2.Interop.Lang._("MusicStudio.WizardNavigation.Next", "Next");
 				else
 					this.NextButton.Content = value;
 			}
