@@ -68,6 +68,8 @@ namespace MusicStudio.Classes
             if (!ADAV.IsInitialized)
             {
                 log.Info("Initializing ADAV");
+                // The extended drive search confirmed on a drive page applies from the next start.
+                MusicStudio.Interop.MusicStudio.ExtendedSearch = AppInfo.ValueStore.LoadBool(Constants.Registry_Drive_Setting_ExtendedSearch, false);
                 ADAV.Init(MusicStudio.Interop.MusicStudio.ADAV);
                 log.Info("Initializing ADAV (Done)");
 

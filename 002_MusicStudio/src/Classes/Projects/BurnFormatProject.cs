@@ -33,7 +33,12 @@ namespace MusicStudio.Classes.Projects
             }
             
             this.Codec = codec;
+            this.m_formatCodec = codec;
         }
+
+        // The codec page clears Codec while it loads the codec settings under ID, so the ID
+        // follows the codec the project was made for.
+        private readonly ICodec m_formatCodec;
 
         #endregion
 
@@ -41,14 +46,14 @@ namespace MusicStudio.Classes.Projects
         {
             get 
             {
-                if (this.Codec == null)
+                if (this.m_formatCodec == null)
                 {
                     return "burnmixedformat";
                 }
                 else
                 {
-                    // Each codec gets its own ID, so the ID depends on Codec.ID.
-                    return string.Format("burn{0}format", Codec.ID); 
+                    // Each codec gets its own ID, so the ID depends on its ID.
+                    return string.Format("burn{0}format", m_formatCodec.ID); 
                 }
             }
         }

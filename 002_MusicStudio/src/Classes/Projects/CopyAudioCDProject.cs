@@ -160,7 +160,8 @@ namespace MusicStudio.Classes.Projects
 			
 			// Any lock taken when leaving the source page is released first, so a drive never
 			// stays locked while the user is choosing again.
-			if (page is DriveSelectionPage) 
+			// The menu's copy chain uses the rip page as its source (READ) page.
+			if (page is DriveSelectionPage || page is RipAudioCDPage) 
 			{
 				// release drive.
 				if (SelectedSourceDrive != null)
@@ -168,7 +169,7 @@ namespace MusicStudio.Classes.Projects
 					SelectedSourceDrive.UnLock();
 				}
 				
-				Types.DriveType driveMode = ((DriveSelectionPage)page).Mode;
+				Types.DriveType driveMode = (page is DriveSelectionPage) ? ((DriveSelectionPage)page).Mode : Types.DriveType.READ;
 				
                 // set mode for all input and output drives.
 				foreach (var drive in Drives) {
@@ -198,7 +199,7 @@ namespace MusicStudio.Classes.Projects
 			
 			// The source drive is locked only when moving forward off the READ page; CleanUp and
 			// re-entering the drive page unlock it.
-			if (page is DriveSelectionPage && ((DriveSelectionPage)page).Mode == Types.DriveType.READ && nextPage) {
+			if ((page is RipAudioCDPage || (page is DriveSelectionPage && ((DriveSelectionPage)page).Mode == Types.DriveType.READ)) && nextPage) {
 				// When leaving the InputDriveSelection page we want the selected drive to be locked. 
 				if (SelectedSourceDrive != null) {
 					SelectedSourceDrive.Lock();
