@@ -51,7 +51,7 @@ namespace Adav2.Interop
         }
 
         /// <summary>
-        /// CD-Text of the whole disc, or null when the disc has none.
+        /// CD-Text of the whole disc; its fields read as null when there is none.
         /// </summary>
         public AudioCDTrackMetaData GetMetaData()
         {
@@ -59,7 +59,7 @@ namespace Adav2.Interop
         }
 
         /// <summary>
-        /// CD-Text of a track, or null when the disc has none.
+        /// CD-Text of a track; its fields read as null when there is none.
         /// </summary>
         public AudioCDTrackMetaData GetMetaData(int track)
         {

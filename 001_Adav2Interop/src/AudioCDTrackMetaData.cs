@@ -38,44 +38,53 @@ namespace Adav2.Interop
         {
         }
 
+        /// <summary>
+        /// Callers read the fields of every track, so a disc without CD-Text (no handle) gives an
+        /// object whose fields read as null.
+        /// </summary>
         internal static AudioCDTrackMetaData Create(IntPtr metaDataHandle)
         {
-            return metaDataHandle == IntPtr.Zero ? null : new AudioCDTrackMetaData(metaDataHandle);
+            return new AudioCDTrackMetaData(metaDataHandle);
+        }
+
+        private string text(Func<IntPtr, IntPtr> field)
+        {
+            return Instance == IntPtr.Zero ? null : Peru.String.getString(field(Instance));
         }
 
         public string Title
         {
-            get { return Peru.String.getString(ADAV_TrackMetaData_GetTitle(Instance)); }
+            get { return text(ADAV_TrackMetaData_GetTitle); }
         }
 
         public string Performer
         {
-            get { return Peru.String.getString(ADAV_TrackMetaData_GetPerformer(Instance)); }
+            get { return text(ADAV_TrackMetaData_GetPerformer); }
         }
 
         public string Composer
         {
-            get { return Peru.String.getString(ADAV_TrackMetaData_GetComposer(Instance)); }
+            get { return text(ADAV_TrackMetaData_GetComposer); }
         }
 
         public string Songwriter
         {
-            get { return Peru.String.getString(ADAV_TrackMetaData_GetSongwriter(Instance)); }
+            get { return text(ADAV_TrackMetaData_GetSongwriter); }
         }
 
         public string Arranger
         {
-            get { return Peru.String.getString(ADAV_TrackMetaData_GetArranger(Instance)); }
+            get { return text(ADAV_TrackMetaData_GetArranger); }
         }
 
         public string Message
         {
-            get { return Peru.String.getString(ADAV_TrackMetaData_GetMessage(Instance)); }
+            get { return text(ADAV_TrackMetaData_GetMessage); }
         }
 
         public string EANorISRC
         {
-            get { return Peru.String.getString(ADAV_TrackMetaData_GetEANorISRC(Instance)); }
+            get { return text(ADAV_TrackMetaData_GetEANorISRC); }
         }
     }
 }

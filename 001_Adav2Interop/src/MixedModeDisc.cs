@@ -61,7 +61,7 @@ namespace Adav2.Interop
         }
 
         /// <summary>
-        /// CD-Text of the audio session, or null when it has none.
+        /// CD-Text of the audio session; its fields read as null when there is none.
         /// </summary>
         public AudioCDTrackMetaData GetMetaDataAudio()
         {
@@ -69,7 +69,7 @@ namespace Adav2.Interop
         }
 
         /// <summary>
-        /// CD-Text of an audio track, or null when it has none.
+        /// CD-Text of an audio track; its fields read as null when there is none.
         /// </summary>
         public AudioCDTrackMetaData GetMetaDataAudio(int track)
         {
