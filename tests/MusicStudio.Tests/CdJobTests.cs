@@ -1,0 +1,39 @@
+using System;
+using System.Reflection;
+using Adav2.Interop;
+using Adav2.Interop.Types;
+using MusicStudio.Classes;
+using Xunit;
+
+namespace MusicStudio.Tests
+{
+    /// <summary>
+    /// The CD jobs (rip, copy, burn), as far as their own classes run without WPF and the engine.
+    /// </summary>
+    public class CdJobTests
+    {
+        /// <summary>
+        /// The error a failed disc call reports; the engine's own constructor asks the engine.
+        /// </summary>
+        private static ADAVException adavError(Results code)
+        {
+            return (ADAVException)Activator.CreateInstance(typeof(ADAVException), BindingFlags.NonPublic | BindingFlags.Instance,
+                null, new object[] { code, "" }, null);
+        }
+
+        // --- Burn audio CD, burn data disc, copy audio CD: a failed burn is explained to the user ---
+
+        [Fact]
+        public void FailedBurnsAreExplainedByTheErrorAndTheDrivesLog()
+        {
+            string illegalMode = "... SENSE: ILLEGAL REQUEST - ILLEGAL MODE FOR THIS TRACK ...";
+            Assert.Contains("(Disc at once)", AdavHelper.GetUserErrorMessageForAdavException(adavError(Results.AdavErrorDevice), "Disk At Once:1\n" + illegalMode));
+            Assert.Contains("(Track at once)", AdavHelper.GetUserErrorMessageForAdavException(adavError(Results.AdavErrorDevice), "Disk At Once:0\n" + illegalMode));
+            Assert.Contains("corrupted or not supported", AdavHelper.GetUserErrorMessageForAdavException(adavError(Results.AdavErrorDevice), "MEDIUM ERROR - WRITE ERROR"));
+            Assert.Contains("lower speed", AdavHelper.GetUserErrorMessageForAdavException(adavError(Results.AdavErrorBufferunderrun), ""));
+            // Codes without their own text are still read from the log before the general message.
+            Assert.Contains("incompatible", AdavHelper.GetUserErrorMessageForAdavException(adavError(Results.E_ABORTED), "INCOMPATIBLE MEDIUM"));
+            Assert.Contains("another drive or another disc", AdavHelper.GetUserErrorMessageForAdavException(adavError(Results.E_ABORTED), ""));
+        }
+    }
+}
