@@ -48,6 +48,16 @@ namespace MusicStudio.Pages
             }
         }
 
+        /// <summary>
+        /// The wizard gives the Next button its default caption after OnEnter; this caption
+        /// overrides it on this page.
+        /// </summary>
+        [PageButtonCaptionOverride(PageButtonCaptionOverride.PageButtonTypeEnum.ButtonNext)]
+        public string NextButtonCaption
+        {
+            get { return Lang._("MusicStudio.Pages.AnalyzeFilesPage.Button.BackToMainPage", "Back to main page"); }
+        }
+
         public override void OnEnter(bool nextPage)
         {
             base.OnEnter(nextPage);
