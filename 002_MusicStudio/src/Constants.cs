@@ -65,7 +65,6 @@ namespace MusicStudio
         public const string Registry_Output_Setting_Filename = "Filename";
         public const string Registry_Output_Setting_CustomFormat = "CustomFormat";
         public const string Registry_Output_Setting_CustomFolder = "CustomFolder";
-        public const string Registry_Output_Setting_CustomFolderUsed = "CustomFolderUsed";
         public const string Registry_Output_Setting_CreateSubfolder = "CreateSubfolder";
         public const string Registry_Output_Setting_DoCreatePlaylist = "DoCreatePlaylist";
         public const string Registry_Output_Setting_PlaylistExtension = "PlaylistExtension";
