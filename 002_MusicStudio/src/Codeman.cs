@@ -6,8 +6,6 @@ namespace MusicStudio
     internal static class Codeman
     {
         public static string ProductNumber = "2030";
-        public static string ObjectName = "MusicStudio";
-        public static string ModuleName = "MusicStudio";
         public static string VersionShort = "1.0.0";
         public static string VersionLong = "1.0.0.0 (2030)";
         public static string UpdateVersionShort = "1.0.0";
