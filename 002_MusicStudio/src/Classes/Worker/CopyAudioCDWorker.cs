@@ -26,11 +26,6 @@ namespace MusicStudio.Classes.Worker
 			m_action = action;
 		}
 
-		public CopyWorkerAction Action
-		{
-			get { return m_action; }
-		}
-
 		/// <summary>
 		/// An abort is handed on to the pass that is running.
 		/// </summary>
