@@ -304,7 +304,7 @@ namespace MusicStudio.Dialogs
                 m_helpButton.Visibility = Visibility.Visible;
                 m_helpButton.Click += HelpButton_Click;
             }
-            else if (m_helpButton != null)
+            else 
             {
                 m_helpButton.Visibility = Visibility.Collapsed;
             }
