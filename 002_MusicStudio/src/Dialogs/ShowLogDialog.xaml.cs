@@ -84,8 +84,8 @@ namespace MusicStudio.Dialogs
 
 			btn.Style = (Style)System.Windows.Application.Current.Resources["MusicStudio.Style.Button"];
 
-			// The Save button goes in the base dialog's bottom panel if there is one, otherwise in
-			// grid row 2.
+			// This adds a second Save button next to the one declared in XAML. It goes in the base
+			// dialog's bottom panel if there is one, otherwise in grid row 2.
 			if (this.m_BottomPanel != null)
 				this.m_BottomPanel.Children.Add(btn);
 			else
