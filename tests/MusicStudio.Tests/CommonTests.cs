@@ -27,11 +27,13 @@ namespace MusicStudio.Tests
     {
     }
 
-    public class CommonTests
+    public class CommonTests : IDisposable
     {
-        private static string NewFolder()
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "CommonTests_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
         {
-            return Path.Combine(Path.GetTempPath(), "CommonTests_" + Guid.NewGuid().ToString("N"));
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
 
         private static string ReadShared(string file)
@@ -46,7 +48,6 @@ namespace MusicStudio.Tests
         [Fact]
         public void LogManagerWritesEntriesFromItsLevelUp()
         {
-            string folder = NewFolder();
             LogfileManager.Instance.Initialize("CommonTests", "", LogLevel.WARNING, folder);
             ILog log = LogfileManager.Instance.GetLog("LevelTest");
             log.Debug("debug line");
@@ -65,7 +66,6 @@ namespace MusicStudio.Tests
         [Fact]
         public void CrashOfOneRunIsReportedByTheNextRun()
         {
-            string folder = NewFolder();
             LogfileManager.Instance.Initialize("CommonTests", "", LogLevel.INFO, folder);
             LogfileManager.Instance.LogException(new InvalidOperationException("boom", new IOException("disk gone")));
             Assert.False(LogfileManager.Instance.HasCrashes());
