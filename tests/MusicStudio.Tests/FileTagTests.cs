@@ -25,9 +25,9 @@ namespace MusicStudio.Tests
         }
 
         /// <summary>
-        /// A 0.1 s mono 16-bit PCM WAV file of silence.
+        /// A 0.1 s mono 16-bit PCM WAV file of silence in folder.
         /// </summary>
-        private string makeWav(string name)
+        internal static string makeWav(string folder, string name)
         {
             string path = Path.Combine(folder, name);
             using (var w = new BinaryWriter(System.IO.File.Create(path))) {
@@ -53,7 +53,7 @@ namespace MusicStudio.Tests
         [Fact]
         public void StoredTagsAndFrontCoverReadBackFromTheFile()
         {
-            string wav = makeWav("song.wav");
+            string wav = makeWav(folder, "song.wav");
             long size = new FileInfo(wav).Length;
             using (FileTag tag = tagOf(wav)) {
                 tag.Load();
@@ -92,7 +92,7 @@ namespace MusicStudio.Tests
         [Fact]
         public void LoadFromFileTakesTheSourcesFieldsAndCoversAndKeepsOwnWhereSourceIsEmpty()
         {
-            string source = makeWav("source.wav"), target = makeWav("target.wav");
+            string source = makeWav(folder, "source.wav"), target = makeWav(folder, "target.wav");
             using (FileTag tag = tagOf(source)) {
                 tag.Title = "Source title";
                 tag.OriginalArtist = "Source original artist";
@@ -116,7 +116,7 @@ namespace MusicStudio.Tests
         [Fact]
         public void CoverWithWrongMimeTypeIsReportedCorrectedAndRepairedOnStore()
         {
-            string wav = makeWav("cover.wav");
+            string wav = makeWav(folder, "cover.wav");
             using (FileTag tag = tagOf(wav)) {
                 tag.setCoverArtWork(CoverArtWork.Types.COVERARTTYPE_FRONTCOVER, jpeg, "image/png");
                 tag.Store();
@@ -145,7 +145,7 @@ namespace MusicStudio.Tests
             System.IO.File.WriteAllText(fakeWav, "no audio");
 
             Assert.True(FileTag.AreSupported("Artist - Title.mp3"));
-            Assert.True(FileTag.AreSupported(Peru.Pathes.NativePathToUri(makeWav("x.wav"))));
+            Assert.True(FileTag.AreSupported(Peru.Pathes.NativePathToUri(makeWav(folder, "x.wav"))));
             Assert.False(FileTag.AreSupported(text));
             Assert.False(FileTag.AreSupported("noextension"));
 

@@ -24,22 +24,6 @@ namespace MusicStudio.Tests
             Directory.Delete(folder, true);
         }
 
-        /// <summary>
-        /// A 0.1 s mono 16-bit PCM WAV file of silence.
-        /// </summary>
-        private string makeWav(string name)
-        {
-            string path = Path.Combine(folder, name);
-            using (var w = new BinaryWriter(File.Create(path))) {
-                int n = 8820;
-                w.Write("RIFF".ToCharArray()); w.Write(36 + n); w.Write("WAVE".ToCharArray());
-                w.Write("fmt ".ToCharArray()); w.Write(16); w.Write((short)1); w.Write((short)1);
-                w.Write(44100); w.Write(88200); w.Write((short)2); w.Write((short)16);
-                w.Write("data".ToCharArray()); w.Write(n); w.Write(new byte[n]);
-            }
-            return path;
-        }
-
         private MusicTrack loadTrack(string path)
         {
             MusicTrack track = new MusicTrack { SourceURI = Peru.Pathes.NativePathToUri(path) };
@@ -134,7 +118,7 @@ namespace MusicStudio.Tests
         public void OnlyEditedTagsAreWrittenAndUneditedOnesAreRepaired()
         {
             AppInfo.Features = features(true);
-            string wav = makeWav("tagged.wav");
+            string wav = FileTagTests.makeWav(folder, "tagged.wav");
             using (var tag = new MusicStudio.Interop.Classes.FileTag(Peru.Pathes.NativePathToUri(wav))) {
                 tag.Title = "Old\u0007"; tag.Artist = "Artist"; tag.Store();
             }
@@ -204,7 +188,7 @@ namespace MusicStudio.Tests
         [Fact]
         public void FileExtensionsAreCheckedAgainstTheContent()
         {
-            string wav = makeWav("sound.wav");
+            string wav = FileTagTests.makeWav(folder, "sound.wav");
             File.Copy(wav, Path.Combine(folder, "wrong.mp3"));
             Assert.Equal(new[] { ".wav" }, AnalyzeAudioFilesWorker.GetFittingFileExtensions(Path.Combine(folder, "wrong.mp3")));
 
