@@ -146,7 +146,7 @@ namespace CdInfo.Interop
                         }
                         catch (System.Exception ex)
                         {
-                            System.Diagnostics.Debug.WriteLine(ex.Message);
+                            Debug.WriteLine(ex.Message);
                         }
                     }
                 }
