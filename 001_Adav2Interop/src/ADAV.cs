@@ -60,12 +60,8 @@ namespace Adav2.Interop
 
         public static IntPtr ADAVObject { get; private set; } = IntPtr.Zero;
 
-        /// <summary>
-        /// Drops the drives opened so far and scans again.
-        /// </summary>
         public static void UpdateDrives()
         {
-            DriveManager.Deinit();
             DriveManager.UpdateDrives();
         }
 

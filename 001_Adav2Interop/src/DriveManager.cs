@@ -30,8 +30,8 @@ namespace Adav2.Interop
             {
                 #region Enumerate drives
 
-                // Enumeration runs once: after it succeeds the flag stays set until Deinit, and
-                // later calls do nothing.
+                // Enumeration runs at most once: after it succeeds the flag stays set, and later
+                // calls do nothing.
                 if (ADAV_EnumerateDrives(ADAV.ADAVObject) != (int)ADAVErrorCode.OK)
                 {
                     throw new ADAVException();
@@ -99,7 +99,7 @@ namespace Adav2.Interop
 
         /// <summary>
         /// Each drive is disposed before the list is emptied, so no drive is left open once it is
-        /// dropped; the next UpdateDrives enumerates again.
+        /// dropped.
         /// </summary>
         internal static void Deinit()
         {
@@ -109,7 +109,6 @@ namespace Adav2.Interop
             }
 
             drives.Clear();
-            drivesEnumerated = false;
         }
 
         #endregion
