@@ -5,12 +5,7 @@ namespace Amf2_Mediainfo.Interop
 {
     public class MediaFile : IDisposable
     {
-        public MediaFile(Peru.Uri uri)
-        {
-            Uri = uri;
-        }
-
-        public Peru.Uri Uri { get; }
+        public MediaFile(Peru.Uri uri) { }
 
         public void Dispose() { }
     }
