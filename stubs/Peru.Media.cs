@@ -19,9 +19,6 @@ namespace Peru.Interfaces
     [Flags]
     public enum AudioDeviceListChangeTypes
     {
-        Added = 0x1,
-        Removed = 0x2,
-        Changed = 0x4
     }
 
     public enum AudioProcessChangeType
@@ -47,27 +44,13 @@ namespace Peru.Media
 {
     public enum AudioDeviceState
     {
-        Active = 1,
-        Disabled = 2,
-        NotPresent = 4,
-        Unplugged = 8
+        Active = 1
     }
 
     /// <summary>A sample format a device can record in.</summary>
     public class AudioFormat : BaseObject
     {
-        public AudioFormat(int sampleRate, int channels, int bytesPerSample) : base(IntPtr.Zero)
-        {
-            SampleRate = sampleRate;
-            Channels = channels;
-            BytesPerSample = bytesPerSample;
-        }
-
-        public int SampleRate { get; }
-
-        public int Channels { get; }
-
-        public int BytesPerSample { get; }
+        public AudioFormat() : base(IntPtr.Zero) { }
     }
 
     /// <summary>A recording input (microphone, line in, playback loopback or one app's sound).</summary>
@@ -91,8 +74,7 @@ namespace Peru.Media
 
         public AudioDeviceState State => AudioDeviceState.Active;
 
-        public AudioFormat FindBestFittingAudioFormat(int sampleRate, int channels, int bytesPerSample) =>
-            new AudioFormat(sampleRate, channels, bytesPerSample);
+        public AudioFormat FindBestFittingAudioFormat(int sampleRate, int channels, int bytesPerSample) => new AudioFormat();
 
         public bool Open(AudioFormat format) => false;
     }
@@ -117,10 +99,8 @@ namespace Peru.Media
     {
         public enum SessionState
         {
-            Unknown = -1,
             Inactive = 0,
-            Active = 1,
-            Expired = 2
+            Active = 1
         }
 
         private double m_volume = 1.0;
