@@ -8,11 +8,9 @@ namespace FreeDB.Interop
     /// <summary>The table of contents of an audio CD, in blocks.</summary>
     public class FreeDBDiscInfo : BaseObject
     {
-        private readonly List<long[]> m_tracks = new List<long[]>();
-
         public FreeDBDiscInfo(string queryOld, string queryEx) : base(IntPtr.Zero) { }
 
-        public void AddTrack(long startBlock, long pregap, long lengthBlocks) => m_tracks.Add(new[] { startBlock, pregap, lengthBlocks });
+        public void AddTrack(long startBlock, long pregap, long lengthBlocks) { }
 
         public bool HasHiddenTrackInPreGap { get; set; }
 
@@ -22,9 +20,6 @@ namespace FreeDB.Interop
     /// <summary>One of several discs a search can find.</summary>
     public class FreeDBDiscDesc
     {
-        public string Title { get; set; }
-
-        public string Artist { get; set; }
     }
 
     public class AudioTrackInfo : BaseObject
