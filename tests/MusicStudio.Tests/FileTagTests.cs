@@ -56,7 +56,6 @@ namespace MusicStudio.Tests
             string wav = makeWav(folder, "song.wav");
             long size = new FileInfo(wav).Length;
             using (FileTag tag = tagOf(wav)) {
-                tag.Load();
                 Assert.True(tag.canHave(FileTag.Caps.Cover));
                 tag.Title = "Title"; tag.Artist = "Artist"; tag.Album = "Album"; tag.AlbumArtist = "Various";
                 tag.Genre = "Rock"; tag.Year = "1999"; tag.TrackNumber = "3/12"; tag.DiscNumber = "2";
@@ -152,7 +151,7 @@ namespace MusicStudio.Tests
             foreach (Peru.Uri uri in new[] { Peru.Pathes.NativePathToUri(text), Peru.Pathes.NativePathToUri(fakeWav),
                                               Peru.Pathes.NativePathToUri(Path.Combine(folder, "missing.wav")), new Peru.Uri("cdda://D:/1") }) {
                 using (FileTag tag = new FileTag(uri)) {
-                    Assert.Throws<FileTagException>(() => tag.Load());
+                    Assert.Throws<FileTagException>(() => tag.Title);
                     Assert.False(tag.canHave(FileTag.Caps.Title));
                 }
             }

@@ -80,16 +80,6 @@ namespace MusicStudio.Interop.Classes
         }
 
         /// <summary>
-        /// Reads the tag again from the file; changes not stored are dropped.
-        /// </summary>
-        public void Load()
-        {
-            file?.Dispose();
-            file = null;
-            getInstance();
-        }
-
-        /// <summary>
         /// Writes all fields and covers set so far into the file.
         /// </summary>
         public virtual void Store()
