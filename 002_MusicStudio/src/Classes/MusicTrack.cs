@@ -32,6 +32,7 @@ namespace MusicStudio.Classes
         {
             CopyTrackBase(track);
             Filename = track.SourceURI?.Filename;
+            IsPlayable = true;
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Ash_Lang2.Interop;
 using MusicStudio.Classes.Projects;
 
 namespace MusicStudio.Classes.Worker
@@ -74,8 +75,17 @@ namespace MusicStudio.Classes.Worker
 			if (m_currentWorker.LastError != null)
 				throw m_currentWorker.LastError;
 
+			// A rip pass that left failed tracks stops the copy with its message, as a rip error does.
+			if (m_action == CopyWorkerAction.RipTracks && !Aborted && FailedFiles.Count > 0)
+			{
+				if (string.IsNullOrEmpty(LastErrorUserMessage))
+					LastErrorUserMessage = Lang._("MusicStudio.Error.CouldNotProcessAllFiles.RipAudioCDWorker",
+						"Could not rip all files from the disc. Please check the Log for details.");
+				throw new Exception("CopyAudioCDWorker - not all tracks were ripped");
+			}
+
 			// Only a complete rip lets the next worker of the project burn the buffered files.
-			if (m_action == CopyWorkerAction.RipTracks && !Aborted && FailedFiles.Count == 0)
+			if (m_action == CopyWorkerAction.RipTracks && !Aborted)
 				m_project.AreTracksBuffered = true;
 		}
 	}
