@@ -85,6 +85,27 @@ namespace MusicStudio.Classes.Projects
 			UnsupportedFiles.Clear();
 		}
 
+		/// <summary>
+		/// Back on the file page after an aborted analysis, the tracks already sorted into a result
+		/// list are given back to the analysis list, which is analysed anew.
+		/// </summary>
+		public override void OnEnterPage(bool nextPage, Common.IWizardPage page)
+		{
+			base.OnEnterPage(nextPage, page);
+			if (nextPage || !(page is Pages.SelectFilesPage))
+				return;
+			lock (TracksLock)
+			{
+				foreach (ObservableCollection<MusicTrack> list in new[] { Tracks_Ok, Tracks_MissingTags, Tracks_TagsWithWrongCovers, Tracks_TagsWithWrongSigns, Tracks_WrongExtension })
+				{
+					foreach (MusicTrack track in list)
+						Tracks_ForAnalysis.Add(track);
+					list.Clear();
+				}
+			}
+			UnsupportedFiles.Clear();
+		}
+
 		public override IWorker CreateWorker()
 		{
 			return new AnalyzeAudioFilesWorker(this, CurrentWorkerAction);

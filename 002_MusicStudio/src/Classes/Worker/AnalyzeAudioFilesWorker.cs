@@ -90,15 +90,19 @@ namespace MusicStudio.Classes.Worker
 				}
 
 				ObservableCollection<MusicTrack> target = analyze(track);
-				lock (m_project.TracksLock)
+				// The lists are shown on the pages, so they change on the UI thread.
+				System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
 				{
-					source.Remove(track);
-					// An unsupported track stays in the analysis list, which the results page
-					// hands back whole to the file selection.
-					(target ?? m_project.Tracks_ForAnalysis).Add(track);
-					if (target == null)
-						m_project.UnsupportedFiles.Add(track.SourceURI?.ToString() ?? track.Filename);
-				}
+					lock (m_project.TracksLock)
+					{
+						source.Remove(track);
+						// An unsupported track stays in the analysis list, which the results page
+						// hands back whole to the file selection.
+						(target ?? m_project.Tracks_ForAnalysis).Add(track);
+						if (target == null)
+							m_project.UnsupportedFiles.Add(track.SourceURI?.ToString() ?? track.Filename);
+					}
+				}));
 				DoneFiles.Add(track.SourceURI?.ToString() ?? track.Filename);
 			}
 		}
