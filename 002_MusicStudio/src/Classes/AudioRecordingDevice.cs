@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
-using Common;
 using MusicStudio.Classes.Projects;
 using MusicStudio.Interfaces;
 using Peru.Media;
@@ -35,7 +34,7 @@ namespace MusicStudio.Classes
         protected TrackConverter m_trackConverter;
         protected Peru.Uri m_recordTargetFile;
 
-        private ZallaLio m_recordingThread;
+        private BackgroundWorker m_recordingThread;
         private readonly ManualResetEvent m_recordingStopped = new ManualResetEvent(true);
         private RecordProject m_project;
         private bool m_bStopRequested;
@@ -276,7 +275,7 @@ namespace MusicStudio.Classes
             m_fRecordingPosition = 0.0;
             m_recordingStopped.Reset();
 
-            m_recordingThread = new ZallaLio();
+            m_recordingThread = new BackgroundWorker();
             m_recordingThread.WorkerSupportsCancellation = true;
             m_recordingThread.DoWork += new DoWorkEventHandler(m_recordingThread_DoWork);
             m_recordingThread.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_recordingThread_RunWorkerCompleted);

@@ -1,5 +1,4 @@
 using System.Windows;
-using System.Windows.Input;
 using Ash_Lang2.Interop;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
@@ -234,15 +233,6 @@ namespace MusicStudio.Pages
         private void updateFolderLabel()
         {
             FolderLabel.Text = (m_project?.SelectedFolder == null) ? "" : Utils.PeruUriToDisplayPath(m_project.SelectedFolder, true, true);
-        }
-
-        private void PlayTrackClicked_Executed(object sender, ExecutedRoutedEventArgs e)
-        {
-            MusicTrack track = e.Parameter as MusicTrack;
-            if (track != null && player.SetProjectTrack(track))
-            {
-                player.Play();
-            }
         }
 
         private void TrackListView_OnItemDoubleClick(TrackListView sender, int itemIndex)
