@@ -860,14 +860,14 @@ namespace MusicStudio.Pages.Editor
 
 			if (nextPage)
 			{
-				// The markers and the uncut track list are saved before CopySelectionDeleteRest
-				// trims the tracks, so OnEnter can restore them.
+				// The markers and clones of the uncut tracks are saved before CopySelectionDeleteRest
+				// trims the live tracks, so OnEnter can restore them.
 				m_CutMarkerList = new List<double>(TracksEditor.Control.CutMarkers);
 
-				m_SourceTrackList = TracksEditor.TrackManager.CreateTrackList(false);
+				m_SourceTrackList = TracksEditor.TrackManager.CreateTrackList(true);
 
 				var markers = new Range(TracksEditor.Control.CutMarkers);
-				foreach (Track sourceTrack in m_SourceTrackList)
+				foreach (Track sourceTrack in TracksEditor.TrackManager.CreateTrackList(false))
 				{
 					foreach (Track track in TracksEditor.TrackManager.CopySelectionDeleteRest(sourceTrack, markers))
 					{
