@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 using MusicStudio.Classes;
 
@@ -24,6 +25,17 @@ namespace MusicStudio
         public void Idle()
         {
             ContentHost.Idle();
+        }
+
+        /// <summary>
+        /// The window closes only with its owner, the main window (WPF then ignores the cancel); its
+        /// own close request hides it, so the page can show it again.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            e.Cancel = true;
+            Hide();
         }
     }
 }

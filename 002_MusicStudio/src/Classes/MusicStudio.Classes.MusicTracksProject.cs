@@ -275,6 +275,11 @@ namespace MusicStudio.Classes.Projects {
 
         private void bpmWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e) {
             if (this.bpmWorker == sender) {
+                // A track queued after the worker emptied its queue is analysed by a new run.
+                if (!e.Cancelled && this.bpmWorker.HasTracks) {
+                    this.bpmWorker.RunWorkerAsync();
+                    return;
+                }
                 this.bpmWorker = null;
                 this.notifyLoadingBeatValuesHasChanged();
             }

@@ -89,6 +89,14 @@ namespace MusicStudio.Classes.Worker
             }
         }
 
+        /// <summary>
+        /// True while tracks wait in the list.
+        /// </summary>
+        public bool HasTracks
+        {
+            get { lock (aTracks) { return aTracks.Count > 0; } }
+        }
+
         public void RemoveTrack(MusicTrack track)
         {
             if (track == null)

@@ -43,6 +43,11 @@ namespace MusicStudio.Pages.Editor
 		/// A saved project (.amsproj) to open once the page is shown; cleared after use.
 		/// </summary>
 		private string m_sAutoOpenFile;
+		/// <summary>
+		/// The output name last taken from a loaded video; while the name is still this one, it
+		/// follows the next video.
+		/// </summary>
+		private string m_sFilenameFromVideo;
 
 		private MusicStudio.Dialogs.ProgressWindow m_progressWindow;
 		private bool m_bAborted;
@@ -514,6 +519,7 @@ namespace MusicStudio.Pages.Editor
 		{
 			System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
 			ofd.Multiselect = (m_eDialogMode == DialogModeEnum.NormalEditorMode);
+			ofd.Filter = Utils.makeFilterStringForDialog(m_eDialogMode == DialogModeEnum.Video2AudioMode, m_eDialogMode == DialogModeEnum.NormalEditorMode, false);
 
 			string sLastPath = AppInfo.ValueStore.LoadString(Constants.Registry_Pages_Editor_EditTracks_OpenFilePath, string.Empty);
 			if (!string.IsNullOrWhiteSpace(sLastPath) && Peru.System.FolderExists(Utils.PeruUriFromString(sLastPath)))
@@ -651,9 +657,11 @@ namespace MusicStudio.Pages.Editor
 
 				// The audio of a video is saved under the video's name unless one was entered.
 				ISelectedFilename pSelectedFilename = AppInfo.GetProjectAs<ISelectedFilename>();
-				if (m_eDialogMode == DialogModeEnum.Video2AudioMode && oResult.Tracks.Count > 0 && pSelectedFilename != null && string.IsNullOrEmpty(pSelectedFilename.Filename))
+				if (m_eDialogMode == DialogModeEnum.Video2AudioMode && oResult.Tracks.Count > 0 && pSelectedFilename != null
+					&& (string.IsNullOrEmpty(pSelectedFilename.Filename) || pSelectedFilename.Filename == m_sFilenameFromVideo))
 				{
-					pSelectedFilename.Filename = Pathes.GetFileNameWithoutExtension(oResult.Tracks[0].Uri);
+					m_sFilenameFromVideo = Pathes.GetFileNameWithoutExtension(oResult.Tracks[0].Uri);
+					pSelectedFilename.Filename = m_sFilenameFromVideo;
 				}
 
 				if (bWasEmpty || m_eDialogMode == DialogModeEnum.Video2AudioMode)
