@@ -57,7 +57,7 @@ namespace MusicStudio.Tests
             long size = new FileInfo(wav).Length;
             using (FileTag tag = tagOf(wav)) {
                 Assert.True(tag.canHave(FileTag.Caps.Cover));
-                tag.Title = "Title"; tag.Artist = "Artist"; tag.Album = "Album"; tag.AlbumArtist = "Various";
+                tag.Title = "Title"; tag.Artist = "Artist; Second"; tag.Album = "Album"; tag.AlbumArtist = "Various";
                 tag.Genre = "Rock"; tag.Year = "1999"; tag.TrackNumber = "3/12"; tag.DiscNumber = "2";
                 tag.Comment = "Comment"; tag.Composer = "Composer"; tag.Conductor = "Conductor"; tag.Lyrics = "La la";
                 tag.Lyricist = "Lyricist"; tag.OriginalArtist = "Orig Artist"; tag.OriginalAlbum = "Orig Album";
@@ -70,7 +70,7 @@ namespace MusicStudio.Tests
             Assert.True(new FileInfo(wav).Length > size);
 
             using (FileTag tag = tagOf(wav)) {
-                Assert.Equal(new[] { "Title", "Artist", "Album", "Various", "Rock", "1999", "3", "2", "Comment", "Composer", "Conductor", "La la",
+                Assert.Equal(new[] { "Title", "Artist; Second", "Album", "Various", "Rock", "1999", "3", "2", "Comment", "Composer", "Conductor", "La la",
                                      "Lyricist", "Orig Artist", "Orig Album", "1970", "Orig Lyricist" },
                              new[] { tag.Title, tag.Artist, tag.Album, tag.AlbumArtist, tag.Genre, tag.Year, tag.TrackNumber, tag.DiscNumber,
                                      tag.Comment, tag.Composer, tag.Conductor, tag.Lyrics, tag.Lyricist, tag.OriginalArtist,
@@ -85,7 +85,12 @@ namespace MusicStudio.Tests
                     Assert.False(cover.WasCorrected);
                 }
                 Assert.Null(tag.getCoverArtWork(1));
+
+                // The writers set every field from what they read: a title edit keeps both artists.
+                tag.Title = "Edited"; tag.Artist = tag.Artist;
+                tag.Store();
             }
+            Assert.Equal(new[] { "Artist", "Second" }, TagLib.File.Create(wav).Tag.Performers);
         }
 
         [Fact]

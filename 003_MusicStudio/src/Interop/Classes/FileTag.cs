@@ -334,9 +334,12 @@ namespace MusicStudio.Interop.Classes
             return true;
         }
 
+        /// <summary>
+        /// Splits on the separator the getters join with, so what is read is written back unchanged.
+        /// </summary>
         private static string[] values(string value)
         {
-            return string.IsNullOrEmpty(value) ? new string[0] : new[] { value };
+            return string.IsNullOrEmpty(value) ? new string[0] : value.Split(new[] { "; " }, StringSplitOptions.None);
         }
 
         private static string text(uint number)
