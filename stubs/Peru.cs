@@ -291,12 +291,14 @@ namespace Peru
 
         private static bool IsDrive(string path) => path.Length == 3 && path[0] == '/' && path[2] == ':';
 
-        /// <summary>Turns this URI into one relative to the folder of baseUri ("../" where needed).</summary>
+        /// <summary>Turns this URI into one relative to the folder of baseUri ("../" where needed); false for another scheme, host or drive.</summary>
         public bool MakeRelative(Uri baseUri)
         {
             if (baseUri == null || IsRelative || !string.Equals(Head, baseUri.Head, StringComparison.OrdinalIgnoreCase)) return false;
             string[] mine = EscapedPath.Split('/');
             string[] theirs = baseUri.FolderURI.EscapedPath.Split('/');
+            // A file on another drive has no relative form.
+            if ((mine[1].EndsWith(":") || theirs[1].EndsWith(":")) && !string.Equals(mine[1], theirs[1], StringComparison.OrdinalIgnoreCase)) return false;
             int common = 0;
             while (common < theirs.Length - 1 && common < mine.Length - 1 && string.Equals(mine[common], theirs[common], StringComparison.OrdinalIgnoreCase))
                 common++;
