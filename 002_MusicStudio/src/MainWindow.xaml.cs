@@ -1099,7 +1099,7 @@ namespace MusicStudio
                 // Relaunches the executable through a hidden cmd.exe that waits 5 seconds (choice
                 // /T 5 with default Y), so the new instance starts only after this one has had
                 // time to shut down; the current process then exits below.
-                Process.Start(new ProcessStartInfo() { Arguments = "/C choice /C Y /N /D Y /T 5 & START \"\" \"" + Assembly.GetEntryAssembly().Location + "\"", WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true, FileName = "cmd.exe"});
+                Process.Start(new ProcessStartInfo() { Arguments = "/C choice /C Y /N /D Y /T 5 & START \"\" \"" + Environment.ProcessPath + "\"", WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true, FileName = "cmd.exe"});
 
                 // Marking the project as closable without a message keeps MainWindow_Closing from
                 // asking the user to confirm losing changes during this forced shutdown.

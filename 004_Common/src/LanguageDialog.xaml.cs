@@ -160,7 +160,7 @@ namespace Common
 		private void onHyperlinkNavigate( object sender, RoutedEventArgs e )
 		{
 			// The link target is opened through the shell with its default handler.
-			Process.Start( new ProcessStartInfo( navigationUri.ToString() ) );
+			Process.Start( new ProcessStartInfo( navigationUri.ToString() ) { UseShellExecute = true } );
 			e.Handled = true;
 		}
 
