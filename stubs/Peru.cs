@@ -539,13 +539,6 @@ namespace Peru
             return info.Exists ? info.Length : 0L;
         }
 
-        public static bool CopyFile(Uri source, Uri target, bool bOverwrite, CopyFileProgressCallback callback = null)
-        {
-            string src = Native(source), dst = Native(target);
-            if (callback == null) { File.Copy(src, dst, bOverwrite); return true; }
-            return CopyWithProgress(src, dst, bOverwrite, callback);
-        }
-
         /// <summary>Moves a file; with a callback it reports progress and can be aborted (then the source stays).</summary>
         public static bool MoveFile(Uri source, Uri target, bool bOverwrite, CopyFileProgressCallback callback = null)
         {

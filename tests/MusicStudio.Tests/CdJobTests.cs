@@ -2,13 +2,14 @@ using System;
 using System.Reflection;
 using Adav2.Interop;
 using Adav2.Interop.Types;
+using CdInfo.Interop;
 using MusicStudio.Classes;
 using Xunit;
 
 namespace MusicStudio.Tests
 {
     /// <summary>
-    /// The CD jobs (rip, copy, burn), as far as their own classes run without WPF and the engine.
+    /// The CD jobs (rip, copy, burn) and their disc information, as far as their own classes run without WPF and the engine.
     /// </summary>
     public class CdJobTests
     {
@@ -34,6 +35,15 @@ namespace MusicStudio.Tests
             // Codes without their own text are still read from the log before the general message.
             Assert.Contains("incompatible", AdavHelper.GetUserErrorMessageForAdavException(adavError(Results.E_ABORTED), "INCOMPATIBLE MEDIUM"));
             Assert.Contains("another drive or another disc", AdavHelper.GetUserErrorMessageForAdavException(adavError(Results.E_ABORTED), ""));
+        }
+
+        // --- Rip audio CD: disc information ---
+
+        [Fact]
+        public void UnknownCountryShortNameIsRejected()
+        {
+            // AudioCDInfo skips such an entry of the native country list by catching this.
+            Assert.Throws<ArgumentException>(() => new AudioCdCountry("QQ"));
         }
     }
 }

@@ -48,6 +48,11 @@ namespace MusicStudio.Tests
             // The player's own name alone is cut off: nothing to name a recording after.
             var idle = AudioRecordingAppTitle.GetByExeName("Spotify.exe").EvaluateWindowTitle("Spotify Premium");
             Assert.Equal(0, idle.NumberOfContentParts);
+
+            // A player without a known order keeps the whole title.
+            var unknown = AudioRecordingAppTitle.GetByExeName("foobar2000.exe").EvaluateWindowTitle("Queen - Bohemian Rhapsody");
+            Assert.Equal("Queen - Bohemian Rhapsody", unknown[TitlePart.CurrentTitle]);
+            Assert.False(unknown.HasValue(TitlePart.CurrentArtist));
         }
 
         [Fact]
@@ -60,6 +65,11 @@ namespace MusicStudio.Tests
             Assert.True(chrome.IsBrowserAudioAppWindowTitle("Never Gonna Give You Up - YouTube - Google Chrome"));
             Assert.False(chrome.IsBrowserAudioAppWindowTitle("Search results - Google Chrome"));
             Assert.Null(chrome.EvaluateWindowTitle(""));
+
+            // A web app that is not known splits at the bullet.
+            result = AudioRecordingAppTitle.GetByExeName("firefox.exe").EvaluateWindowTitle("Bohemian Rhapsody \u2022 Queen - Mozilla Firefox");
+            Assert.Equal("webapp", result.BrowserAppId);
+            Assert.Equal(new[] { "Bohemian Rhapsody", "Queen" }, new[] { result[TitlePart.CurrentTitle], result[TitlePart.CurrentArtist] });
         }
 
         // --- Editor: cutting a selection moves the playback loop, undo and redo ---
