@@ -87,12 +87,13 @@ namespace MusicStudio.Classes.Projects
 
 		/// <summary>
 		/// Back on the file page after an aborted analysis, the tracks already sorted into a result
-		/// list are given back to the analysis list, which is analysed anew.
+		/// list are given back to the analysis list, which is analysed anew. The tag edit's own file
+		/// page (SaveUpdatedFileTags) keeps its list.
 		/// </summary>
 		public override void OnEnterPage(bool nextPage, Common.IWizardPage page)
 		{
 			base.OnEnterPage(nextPage, page);
-			if (nextPage || !(page is Pages.SelectFilesPage))
+			if (nextPage || m_currentWorkerAction != WorkerActions.ACTION_Analyze || !(page is Pages.SelectFilesPage))
 				return;
 			lock (TracksLock)
 			{
