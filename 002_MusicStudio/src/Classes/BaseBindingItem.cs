@@ -47,6 +47,8 @@ namespace MusicStudio.Classes
             // The handler is copied to a local so that a subscriber leaving between the check and
             // the call cannot cause a null call.
             PropertyChangedEventHandler handler = PropertyChanged;
+            // Dirty is set for every raised change, whether or not a handler is attached.
+            Dirty = true;
             if (handler == null || _propertyChangedArgsCache == null)
             {
                 return;
@@ -58,9 +60,6 @@ namespace MusicStudio.Classes
             }
 
             handler(this, _propertyChangedArgsCache[name]);
-            // Dirty is set only when someone is subscribed, because the method returns earlier
-            // when no handler is attached.
-            Dirty = true;
         }
     }
 }
