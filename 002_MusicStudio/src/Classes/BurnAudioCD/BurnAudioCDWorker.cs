@@ -118,11 +118,12 @@ namespace MusicStudio.Classes.BurnAudioCD
                 }
                 catch (ADAVException ex)
                 {
-                    // A user abort during erase is only logged; the burn step still runs
-                    // afterwards.
+                    // A user abort during erase is logged, and the method returns without
+                    // attempting the burn.
                     if (ex.ErrorCode == Adav2.Interop.Types.Results.ABORTED)
                     {
                         log.Info("BurnAudioCDWorker - Erasing: aborted by user");
+                        return;
                     }
                     else
                     {
@@ -177,11 +178,13 @@ namespace MusicStudio.Classes.BurnAudioCD
                 if (project.SelectedDrive == null)
                 {
                     log.Error("BurnAudioCDWorker - Writing: selected drive = null");
+                    return;
                 }
 
                 if (project.SelectedDrive.Disc == null)
                 {
                     log.Error("BurnAudioCDWorker - Writing: disc = null");
+                    return;
                 }
 
                 audioProject.SetDestDisc(project.SelectedDrive.Disc);
