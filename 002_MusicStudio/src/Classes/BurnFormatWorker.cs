@@ -133,6 +133,8 @@ namespace MusicStudio.Classes
                 this.dataProject.AddFileFromAudioSource(sourceUri, track.FullTargetFilename);
             }
 
+            if (this.Aborted) return;
+
             // erase disc, if wanted...
             if (this.project.Erase)
             {
@@ -150,11 +152,12 @@ namespace MusicStudio.Classes
                 }
                 catch (Adav2.Interop.ADAVException e)
                 {
-                    // A user abort while erasing is only logged, and the method goes on to attempt
-                    // the write.
+                    // A user abort while erasing is logged, and the method returns without
+                    // attempting the write.
                     if (e.ErrorCode == Adav2.Interop.Types.Results.ASPI_E_ABORTED)
                     {
                         log.Info("BurnFormatWorker - Erasing: aborted by user");
+                        return;
                     }
                     else
                     {
