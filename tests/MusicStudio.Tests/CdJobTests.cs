@@ -1,9 +1,12 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Adav2.Interop;
 using Adav2.Interop.Types;
 using CdInfo.Interop;
 using MusicStudio.Classes;
+using MusicStudio.Classes.Projects;
 using Xunit;
 
 namespace MusicStudio.Tests
@@ -44,6 +47,17 @@ namespace MusicStudio.Tests
         {
             // AudioCDInfo skips such an entry of the native country list by catching this.
             Assert.Throws<ArgumentException>(() => new AudioCdCountry("QQ"));
+        }
+
+        [Fact]
+        public void TracksWithoutArtistGetTheDiscsOneArtist()
+        {
+            // The project's constructor reaches WPF; the disc information only uses its tracks.
+            var project = (RipAudioCDProject)RuntimeHelpers.GetUninitializedObject(typeof(RipAudioCDProject));
+            project.Tracks = new ObservableCollection<MusicTrack> { new MusicTrack { Title = "One", Artist = "Queen" }, new MusicTrack { Title = "Two" } };
+            AppInfo.Project = project;
+            ((CdInfoBackgroundWorker)RuntimeHelpers.GetUninitializedObject(typeof(CdInfoBackgroundWorker))).updateUnknownTracks();
+            Assert.Equal("Queen", project.Tracks[1].Artist);
         }
     }
 }

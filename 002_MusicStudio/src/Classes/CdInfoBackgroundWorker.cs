@@ -170,6 +170,7 @@ namespace MusicStudio.Classes
             // request.
             if (worker.CancellationPending)
             {
+                e.Cancel = true;
                 return;
             }
 
@@ -179,6 +180,7 @@ namespace MusicStudio.Classes
                 bool res = cdInfoRetriever.Run(m_listener != null ? new OnLogEntryHandler(m_listener.OnCdInfoLogEntry) : null);
                 if (worker.CancellationPending)
                 {
+                    e.Cancel = true;
                     return;
                 }
 
@@ -197,12 +199,14 @@ namespace MusicStudio.Classes
                         Thread.Sleep(500);
                         if (worker.CancellationPending)
                         {
+                            e.Cancel = true;
                             return;
                         }
 
                         res = cdInfoRetriever.Run(m_listener != null ? new OnLogEntryHandler(m_listener.OnCdInfoLogEntry) : null);
                         if (worker.CancellationPending)
                         {
+                            e.Cancel = true;
                             return;
                         }
                     }
@@ -297,6 +301,7 @@ namespace MusicStudio.Classes
                             // Results are released before the early return, because on cancel
                             // nothing else owns this list.
                             results?.Dispose();
+                            e.Cancel = true;
                             return;
                         }
 
@@ -563,7 +568,7 @@ namespace MusicStudio.Classes
                         foreach (MusicTrack trk in stationWgt.Tracks)
                         {
                             // Tracks without an artist are given the shared album artist.
-                            if (trk.Artist.Length <= 0)
+                            if (string.IsNullOrEmpty(trk.Artist))
                             {
                                 trk.Artist = theArtist;
                                 trk.FireItSelfChanged();
