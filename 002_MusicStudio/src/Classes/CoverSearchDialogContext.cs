@@ -58,11 +58,10 @@ namespace MusicStudio.Classes
 			if (this.m_LoadingWorker != null)
 			{
 				this.m_LoadingWorker.CancelAsync();
-				// This wait ends only once the worker's DoWork has set the field back to null.
-				while (this.m_LoadingWorker != null)
-				{
-					Thread.Sleep(50);
-				}
+				// A running worker keeps this context reachable, so a worker still set here has
+				// already stopped and is only released.
+				this.m_LoadingWorker.Dispose();
+				this.m_LoadingWorker = null;
 			}
 
 			this.m_currentCoverImage = null;
@@ -262,14 +261,16 @@ namespace MusicStudio.Classes
 			}
 
 			string searchString = context.CurrentSearchString;
-			// An empty search raises OnWorkerError from the worker thread and returns without
-			// clearing m_LoadingWorker, so later search and load calls return early.
+			// An empty search raises OnWorkerError from the worker thread, clears m_LoadingWorker
+			// and returns.
 			if (searchString == null || searchString.Length < 1)
 			{
 				if (context.OnWorkerError != null)
 				{
 					context.OnWorkerError(sender, Lang.@_("MusicStudio.CoverSearchDialog.Message.EnterArtistOrAlbumName.Text", "Please enter at least the searched artist or album name."));
 				}
+				this.m_LoadingWorker.Dispose();
+				this.m_LoadingWorker = null;
 				return;
 			}
 
