@@ -91,7 +91,7 @@ namespace MusicStudio.Classes
                 m_targetProject = value == Types.DriveType.WRITE ? AppInfo.GetProjectAs<ISelectedTargetDrive>() : null;
                 // Drives here is the list of the newly chosen project, so each of its drives
                 // reports read or write speeds to match the mode.
-                foreach (AdavDrive drv in Drives)
+                foreach (AdavDrive drv in Drives ?? new ObservableCollection<AdavDrive>())
                 {
                     drv.SpeedTypeToRead = value;
                 }
@@ -103,6 +103,8 @@ namespace MusicStudio.Classes
                 OnPropertyChanged("SelectedDrive");
                 OnPropertyChanged("SelectedSpeed");
                 OnPropertyChanged("DriveChangedCallback");
+                OnPropertyChanged("PageTitle");
+                OnPropertyChanged("DriveOkCheckCallback");
             }
         }
 
