@@ -87,7 +87,7 @@ namespace MusicStudio.Tests
             loop = RangeUtils.correctPlaybackLoopAfterCut(new EditableRange(10, 30, false), new EditableRange(20, 40, false));
             Assert.Equal(new[] { 10.0, 20.0 }, new[] { loop.From, loop.To });
             loop = RangeUtils.correctPlaybackLoopAfterCut(new EditableRange(30, 50, false), new EditableRange(20, 40, false));
-            Assert.Equal(new[] { 40.0, 50.0 }, new[] { loop.From, loop.To });
+            Assert.Equal(new[] { 20.0, 30.0 }, new[] { loop.From, loop.To });
             // A cursor (point) cuts nothing.
             loop = RangeUtils.correctPlaybackLoopAfterCut(new EditableRange(10, 50, false), new EditableRange(20, true));
             Assert.Equal(new[] { 10.0, 50.0 }, new[] { loop.From, loop.To });

@@ -52,7 +52,8 @@ namespace MusicStudio.Classes.Editor
             else
             {
                 // range.To >= selectionRange.To
-                playbackloopRange.From = selectionRange.To;
+                playbackloopRange.From = selectionRange.From;
+                playbackloopRange.To = playbackloopRange.To - fSRDistance;
             }
 
             return playbackloopRange;
