@@ -484,8 +484,8 @@ namespace MusicStudio.Classes.Editor
 
                 float fDiff = srcList[nSourceIndex] - srcList[nSourceIndex - 1];
                 // Writes the interpolated values from the previous source point up to this one;
-                // when two source points fall on the same slot, the previous value is repeated.
-                for (int i = 0; i <= nInterpolatedInsertCount; i++)
+                // when two source points fall on the same slot, nothing is added.
+                for (int i = 1; i <= nInterpolatedInsertCount; i++)
                 {
                     if (nInterpolatedInsertCount == 0)
                     {
