@@ -105,9 +105,13 @@ namespace MusicStudio.Classes.Editor {
         public void UpdateTrack(Track track, bool optimize = false) {
             // Delete first so the track does not collide with itself when AddTrack searches for a
             // row.
+            int nOldRow = GetRowOf(track);
             DeleteTrack(track);
             int startingRow = AddTrack(track);
-            if (optimize) {
+            if (startingRow < 0 && nOldRow >= 0) {
+                InsertTrack(track, nOldRow);
+            }
+            if (optimize && startingRow >= 0) {
                 optimizeRows(startingRow);
             }
         }
