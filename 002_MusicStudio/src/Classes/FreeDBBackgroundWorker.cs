@@ -510,8 +510,8 @@ namespace MusicStudio.Classes
                 {
                     var musicTrack = track;
 
-                    // Assumes every track's Artist is non-null here.
-                    if (musicTrack.Artist.Length <= 0)
+                    // A null or empty Artist counts as no artist here.
+                    if (string.IsNullOrEmpty(musicTrack.Artist))
                     {
                         musicTrack.Artist = sArtist;
                         musicTrack.FireItSelfChanged();
