@@ -178,7 +178,7 @@ namespace MusicStudio.Classes.Projects {
                         this.completeDuration = (this.completeDuration + 2);
                     }
                     if (((this.EstimateType == EstimateType.CODEC) 
-                                && (this is ISelectedCodec))) {
+                                && (this is ISelectedCodec) && ((this as ISelectedCodec).Codec != null))) {
                         codec = (this as ISelectedCodec).Codec;
                         extension = codec.FileExtension[0];
                         // The temp file only provides a URI with the codec's first extension for
