@@ -44,7 +44,10 @@ namespace MusicStudio.Classes
             // Lets the project recompute its single-custom-subfolder state before the page reads
             // from it.
             if(projOutputFormat != null)
+            {
                 projOutputFormat.updateHasOnlyOneCustomSubFolder();
+                m_bDoCreateSubFolder = projOutputFormat.CreateSubfolder;
+            }
 
             OnPropertyChanged(nameof(SelectedOutputFolder));
             OnPropertyChanged(nameof(ProjectHasMusicTracks));
@@ -112,9 +115,9 @@ namespace MusicStudio.Classes
             }
             set
             {
-                // The compare is against the local field, which can differ from the project's
-                // value; a project already holding the value still gets written and notified.
-                if(m_bDoCreateSubFolder == value)
+                // The compare is against the effective value, which is the project's value when a
+                // project is set.
+                if(DoCreateSubFolder == value)
                     return;
 
                 var format = (m_project as Interfaces.IOutputFormat);
