@@ -409,10 +409,10 @@ namespace MusicStudio.Classes.Projects
 		public ICodec Codec
 		{
 			get {
-				// A fresh WAV codec at 48000 Hz, 2 channels, 2 bytes per sample is built on each
+				// A fresh WAV codec at 44100 Hz, 2 channels, 2 bytes per sample is built on each
 				// read; the setter ignores assigned values.
 				ICodec codec = CodecFactory.FindCodecByName("WAV");
-				codec.SampleRate = 48000;
+				codec.SampleRate = 44100;
 				codec.Channels = 2;
 				codec.BytesPerSample = 2;
 				return codec;
