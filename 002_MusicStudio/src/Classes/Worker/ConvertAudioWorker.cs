@@ -229,6 +229,8 @@ namespace MusicStudio.Classes.Worker
                         // The track now points at the new file, so DoneFiles and later steps refer
                         // to the converted output.
                         thisMusicTrack.SourceURI = targetCompleteURI;
+                        // Ownership passes to the track, so it is not disposed below.
+                        targetCompleteURI = null;
                     }
                 }
 

@@ -333,6 +333,8 @@ namespace MusicStudio.Classes.Worker
                         // The track now points at the normalized file, so the later DoneFiles
                         // entry records the new path.
                         track.SourceURI = targetUri;
+                        // Ownership passes to the track, so it is not disposed below.
+                        targetUri = null;
                     }
 
                     if (targetUri != null)
