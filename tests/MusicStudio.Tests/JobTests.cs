@@ -67,6 +67,8 @@ namespace MusicStudio.Tests
 
             string[] lines = File.ReadAllLines(Path.Combine(folder, "list.m3u8"));
             Assert.Equal(new[] { "#EXTM3U", "#EXTINF:-1,a.wav", Path.Combine("sub", "a.wav"), "#EXTINF:-1,b.mp3", Path.Combine("..", "other", "b.mp3") }, lines);
+            // The tracks keep their own paths.
+            Assert.Equal(Peru.Pathes.NativePathToUri(Path.Combine(folder, "sub", "a.wav")), project.Tracks[0].SourceURI);
         }
 
         // --- Settings: a project's "don't show again" answers stay under its own key ---

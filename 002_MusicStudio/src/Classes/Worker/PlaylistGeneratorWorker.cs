@@ -44,7 +44,7 @@ namespace MusicStudio.Classes.Worker
 					PlaylistFile playlist = PlaylistFactory.GetEmptyPlaylist();
 					foreach (MusicTrack track in project.Tracks)
 					{
-						var src = track.SourceURI;
+						var src = new Peru.Uri(track.SourceURI.ToString());
 						// Relative entries are computed against the playlist's own folder, so the
 						// playlist keeps working if that folder is moved as a whole.
 						if (project.PlaylistExtension.IsRelativePath)
