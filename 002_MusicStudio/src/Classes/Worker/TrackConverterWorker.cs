@@ -22,10 +22,11 @@ namespace MusicStudio.Classes.Worker
 		
 
         /// <summary>
-        /// This constructor does not chain to the parameterless one, so WorkerSupportsCancellation
-        /// stays at its default here.
+        /// This constructor chains to the parameterless one, so WorkerSupportsCancellation
+        /// is enabled here as well.
         /// </summary>
         public TrackConverterWorker(TrackConverter converter)
+            : this()
         {
 			this.TrackConverter = converter;
         }
