@@ -123,7 +123,7 @@ namespace MusicStudio.Classes.Worker
                                         {
                                             musicTrackData.SourceStartTime = finder.getDetectedBeatNear(musicTrackData.SourceStartTime);
                                         }
-                                        audioSource.Close();
+                                        if (!bHasPreviousTrack) { audioSource.Close(); }
                                     }
 
                                     if (bHasPreviousTrack)
@@ -136,12 +136,13 @@ namespace MusicStudio.Classes.Worker
                                             // shortened by the difference.
                                             if (dBeatFound > dSourceEndTime)
                                             {
-                                                musicTrackData.CrossfadeDuration -= (dBeatFound - dSourceEndTime);
+                                                dCrossfadeDuration -= (dBeatFound - dSourceEndTime);
+                                                musicTrackData.CrossfadeDuration = dCrossfadeDuration * track.SpeedFactor;
                                             }
                                             // The end becomes the beat plus the remaining
                                             // crossfade, so the fade-out begins exactly on the
                                             // beat.
-                                            musicTrackData.SourceEndTime = dBeatFound + musicTrackData.CrossfadeDuration;
+                                            musicTrackData.SourceEndTime = dBeatFound + dCrossfadeDuration;
                                         }
                                     }
                                     audioSource.Dispose();
