@@ -43,8 +43,7 @@ namespace MusicStudio.Classes.Worker
 
                 DoWriteXmlTrackListToFile(m_project.TrackXml, m_project.Codec, targetURI);
 
-                // Only reached when writing did not throw; interop errors handled in the base
-                // class return normally, so those files are still added here.
+                // Only reached when writing did not throw.
                 DoneFiles.Add(targetURI.ToString());
             }
             catch (Exception exc)

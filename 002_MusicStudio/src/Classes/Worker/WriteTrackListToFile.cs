@@ -102,7 +102,7 @@ namespace MusicStudio.Classes.Worker
                 log.Exception(exc);
                 LastError = exc;
                 LastErrorUserMessage = exc.Message;
-                return;
+                throw;
             }
             finally
             {
