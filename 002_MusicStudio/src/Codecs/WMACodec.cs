@@ -16,7 +16,7 @@ namespace MusicStudio.Codecs
 		/// <summary>
 		/// Allowed sample rates. An unlisted stored rate becomes the last entry, 48000.
 		/// </summary>
-		private int[]			sampleRates				= new int[] { 11000, 16000, 22100, 32000, 44100, 48000 };
+		private int[]			sampleRates				= new int[] { 11025, 16000, 22050, 32000, 44100, 48000 };
 		private int				sampleRate				= 44100;
 		
 		/// <summary>
