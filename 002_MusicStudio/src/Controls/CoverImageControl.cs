@@ -71,7 +71,13 @@ namespace MusicStudio.Controls
 
 		public static readonly DependencyProperty CoverSearchDataProviderProperty =
 			 DependencyProperty.Register("CoverSearchDataProvider", typeof(ICoverSearchDataProvider), typeof(CoverImageControl),
-										 new FrameworkPropertyMetadata(null));
+										 new FrameworkPropertyMetadata(null,
+										 new PropertyChangedCallback(OnCoverSearchDataProviderChanged)));
+		private static void OnCoverSearchDataProviderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			CoverImageControl targetCoverImage = (CoverImageControl)d;
+			targetCoverImage.InternetSearchMenuItem.Visibility = e.NewValue == null ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+		}
 		[System.ComponentModel.Description("Gets or sets the initial artist name for the cover internet search.")]
 		[System.ComponentModel.Category("Layout")]
 		public ICoverSearchDataProvider CoverSearchDataProvider
@@ -80,9 +86,8 @@ namespace MusicStudio.Controls
 			set
 
 			{
-				// The menu entry's visibility is updated only when this CLR setter is used. A
-				// value set through binding or styling bypasses the setter, so the entry stays
-				// hidden as set in the constructor.
+				// The menu entry's visibility follows the property value, whether it is set
+				// through this CLR setter or through binding or styling.
 				SetValue(CoverSearchDataProviderProperty, value);
 				if (value == null)
 				{
