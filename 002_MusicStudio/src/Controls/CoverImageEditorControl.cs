@@ -41,7 +41,13 @@ namespace MusicStudio.Controls
 
 		public static readonly DependencyProperty CoverSearchDataProviderProperty =
 			 DependencyProperty.Register("CoverSearchDataProvider", typeof(ICoverSearchDataProvider), typeof(CoverImageEditorControl),
-										 new FrameworkPropertyMetadata(null));
+										 new FrameworkPropertyMetadata(null,
+										 new PropertyChangedCallback(OnCoverSearchDataProviderChanged)));
+		private static void OnCoverSearchDataProviderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			CoverImageEditorControl target = (CoverImageEditorControl)d;
+			target.InternetSearchMenuItem.Visibility = e.NewValue == null ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+		}
 		[System.ComponentModel.Description("Gets or sets the initial artist name for the cover internet search.")]
 		[System.ComponentModel.Category("Layout")]
 		public ICoverSearchDataProvider CoverSearchDataProvider
@@ -70,7 +76,7 @@ namespace MusicStudio.Controls
 		}
 		private void CoverImageEditorControlButton_MenuItem_Click(object sender, RoutedEventArgs e)
 		{
-			if (!IsEnabled)
+			if (!IsEnabled || Track == null)
 				return;
 
 			System.Windows.Controls.MenuItem mi = sender as System.Windows.Controls.MenuItem;
