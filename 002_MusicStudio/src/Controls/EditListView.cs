@@ -36,8 +36,8 @@ namespace MusicStudio.Controls {
                     // one row shows its edit template at a time.
                     applyControls(oldItem, !edit);
                 }
-                // Item may be null when the selected row has no generated container yet;
-                // applyControls then fails on Push and Pop.
+                // Item is never null here: rows without a generated container are skipped
+                // before this call.
                 applyControls(item, edit);
                 oldItem = item;
             }
@@ -89,7 +89,9 @@ namespace MusicStudio.Controls {
             // its edit mode.
             if (SelectedIndex >= 0) {
                 EditListViewItem item = ItemContainerGenerator.ContainerFromIndex(SelectedIndex) as EditListViewItem;
-                setItemEdit(item, true);
+                if (item != null) {
+                    setItemEdit(item, true);
+                }
             }
             base.OnSelectionChanged(e);
         }
