@@ -219,9 +219,10 @@ namespace MusicStudio.Controls
 			if (!m_bIsDragging) {
 				// The flag must be set before Value changes, because OnValueChanged runs
 				// synchronously inside the setter.
+				bool bWasChanging = m_bSeekerPositionIsChanging;
 				m_bSeekerPositionIsChanging = true;
 				Value = fNewValue;
-				m_bSeekerPositionIsChanging = false;
+				m_bSeekerPositionIsChanging = bWasChanging;
 			}
 		}
 
