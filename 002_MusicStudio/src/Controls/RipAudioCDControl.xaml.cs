@@ -305,7 +305,6 @@ namespace MusicStudio.Controls
             if (m_CdInfoRetrieveWorker != null)
                 m_CdInfoRetrieveWorker.Cancel(true);
 
-            m_lastValidDiscChecksum = 0;
             m_CdInfoRetrieveWorker = new CdInfoBackgroundWorker(sourceDrive, this);
 
             // do not try to load information from Internet in the case the disc has not been changed
@@ -358,6 +357,11 @@ namespace MusicStudio.Controls
             // stop new disc information thread
             if (m_CdInfoRetrieveWorker != null)
                 m_CdInfoRetrieveWorker.Cancel(true);
+
+            // The copy job's rip pass points the tracks at its buffer files, which are deleted when
+            // the user comes back, so the next OnEnter must read the disc again.
+            if (AppInfo.Project is Classes.Projects.CopyAudioCDProject)
+                m_lastValidDiscChecksum = 0;
 
             IMusicTracks project = AppInfo.GetProjectAs<IMusicTracks>();
             // Going back drops the track list and cover, so the next entry starts empty.
