@@ -224,7 +224,7 @@ namespace MusicStudio
 
             bool bProceed = true;
 
-            if (nextPage)
+            if (nextPage && !m_bNextPageMainMenuOverride)
             {
                 bCanGotoNextPageDialogOpen = true;
                 // The flag stays set while the popup is open so a nested call returns false.
