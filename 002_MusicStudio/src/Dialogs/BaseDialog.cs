@@ -306,7 +306,8 @@ namespace MusicStudio.Dialogs
             }
             else 
             {
-                m_helpButton.Visibility = Visibility.Collapsed;
+                if (m_helpButton != null)
+                    m_helpButton.Visibility = Visibility.Collapsed;
             }
 
 
