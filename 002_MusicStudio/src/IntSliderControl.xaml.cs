@@ -84,14 +84,14 @@ namespace MusicStudio
 			{
 				currentValue = (int)(propertyInfo.GetValue(codec, null));
 			}
-			// A value not in the list gives index −1, and the mapping lookup below then throws.
+			// A value not in the list gives index −1, and its number is then shown in place of a mapping.
 			int idx = Array.IndexOf(values, currentValue);
 			// Suppresses writing back to the codec while the slider is moved to mirror it,
 			// avoiding a feedback loop.
 			notified = true;
 			SliderCtrl.Value = idx;
 			notified = false;
-			if (mapping == null)
+			if (mapping == null || idx < 0)
 			{
 				ValueTextCtrl.Content = currentValue.ToString() + appendix;
 			}
