@@ -248,6 +248,14 @@ namespace MusicStudio.Pages
                 codec.Store(settingsRegistry);
             }
 
+            // Device formats are only loaded when their panel is shown, so only then are they stored
+            if (DeviceSelectionPanel.Visibility == Visibility.Visible) {
+                foreach (ICodec codec in CodecFactory.DeviceFormats) {
+                    string settingsRegistry = Constants.Registry_Codec_Settings.Replace("%PROJECTID%", AppInfo.Project.ID).Replace("%CODECID%", codec.ID);
+                    codec.Store(settingsRegistry);
+                }
+            }
+
 
             // Print the codec when leaving the page "forward"
             if (nextPage) {
