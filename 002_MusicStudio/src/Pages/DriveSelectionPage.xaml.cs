@@ -658,6 +658,17 @@ namespace MusicStudio.Pages
 		private void OpenTrayClicked_CommandExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
 			AdavDrive d = GetAdavDriveByPath(e.Parameter as string);
+			// A drive holding project source files is not ejected; the user is told why.
+			if (d != null && d.IsSourceDriveForProjectFile)
+			{
+				MusicStudioMessagebox.ShowMessage(
+					AppInfo.MainWindow,
+					Lang._("MusicStudio.Messages.Information.Caption", "Information"),
+					Lang._("MusicStudio.Pages.DriveSelectionPage.Message.CanNotOpenSourceFileDrive.Text", "Could not eject the disc, because it contains at least one file you want to burn. Please select another disc drive or rip the disc to a hard disk before trying again."),
+					false
+				);
+				return;
+			}
 		    if (d != null && d.BaseDrive != null)
 		    {
 			    // close?
@@ -708,19 +719,8 @@ namespace MusicStudio.Pages
 			e.Handled = true;
 			e.CanExecute = true;
 
-			AdavDrive d = GetAdavDriveByPath(e.Parameter as string);
-			// Because CanExecute is queried repeatedly by WPF, this message can appear whenever
-			// the command state is re-evaluated for a locked source drive.
-			if (d != null && d.IsSourceDriveForProjectFile)
-			{
-				e.CanExecute = false;
-				MusicStudioMessagebox.ShowMessage(
-					AppInfo.MainWindow,
-					Lang._("MusicStudio.Messages.Information.Caption", "Information"),
-					Lang._("MusicStudio.Pages.DriveSelectionPage.Message.CanNotOpenSourceFileDrive.Text", "Could not eject the disc, because it contains at least one file you want to burn. Please select another disc drive or rip the disc to a hard disk before trying again."),
-					false
-				);
-			}
+			// A locked source drive keeps the button enabled; the executed handler shows the
+			// message once per click instead of on every command state re-evaluation.
 		}
 	}
 }
