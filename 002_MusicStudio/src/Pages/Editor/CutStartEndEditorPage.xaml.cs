@@ -577,7 +577,7 @@ namespace MusicStudio.Pages.Editor
 			
 			// Only list[0] is modified, since the page holds a single track.
 			var list = TracksEditor.TrackManager.CreateTrackList(isMuteCutRegions);
-			if (isMuteCutRegions)
+			if (isMuteCutRegions && list.Count > 0 && TracksEditor.Control.CutMarkers.Count > 0)
 			{
 				var fadeOutToCut = new TrackModifierFade();
 				fadeOutToCut.StartValue = 0;
