@@ -32,6 +32,7 @@ namespace MusicStudio.Pages.Editor
         public void ShowWindow()
         {
             Aborted = false;
+            m_bCanClose = false;
             this.BeginStoryboard((Storyboard)Resources["fadeInWindow"]);
             this.Show();
         }
@@ -80,6 +81,7 @@ namespace MusicStudio.Pages.Editor
         private void chromelessWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             Aborted = true;
+            e.Cancel = !m_bCanClose;
         }
 
         private void chromelessWindow_MouseEnter(object sender, MouseEventArgs e)
