@@ -414,7 +414,7 @@ namespace MusicStudio.Pages
                 {
                     // Playlist extension is active.
                     // Therefore, only accept files from the same file source.
-                    if (firstMusicTrack == null)
+                    if (firstMusicTrack == null || project.Tracks.Count == 0)
                     {
                         firstMusicTrack = newTrack;
                     }
@@ -984,6 +984,8 @@ namespace MusicStudio.Pages
             IEnumerable<string> aPaths = e.Argument as IEnumerable<string>;
             if (aPaths == null || aPaths.Count() < 1)
             {
+                m_startAddFilesAndFoldersWorker.Dispose();
+                m_startAddFilesAndFoldersWorker = null;
                 return;
             }
 
