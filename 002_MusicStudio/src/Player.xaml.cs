@@ -317,14 +317,14 @@ namespace MusicStudio
             }
             set
             {
-                // Switching tracks stops the current playback but leaves the player in place; the
-                // next Play click then only toggles pause on it.
+                // Switching tracks stops and releases the current player, so the next Play click
+                // creates a new one for the new track.
                 lock (AppInfo.PlayerLock)
                 {
                     if (AppInfo.Player != null)
                     {
                         // stop playing if there is a new track to play
-                        AppInfo.Player.Stop();
+                        DisposePlayer();
                     }
                 }
                 track = value;
