@@ -62,15 +62,15 @@ namespace MusicStudio
 					xmlTrack.TrackModifier.Add(fadeOut);
 				}
 
-				// The first track has no fade-in overlap, so only one fade length is subtracted.
-				// Example with three 180 s tracks: starts at 0, 170 and 330.
+				// Each following track starts one fade length before the previous one ends.
+				// Example with three 180 s tracks: starts at 0, 170 and 340.
 				if (i == 0)
 				{
 					trackStart += track.Length - c_fadeDuration;
 				}
 				else
 				{
-					trackStart += track.Length - 2 * c_fadeDuration;
+					trackStart += track.Length - c_fadeDuration;
 				}
 
 				tracks.Add(xmlTrack);
