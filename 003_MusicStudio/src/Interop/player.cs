@@ -36,9 +36,9 @@ namespace MusicStudio.Interop
         /// </summary>
         public override void Dispose()
         {
-            // Relies on the cached State, which changes only when the callback runs and a Position
-            // listener is attached, so it may lag behind native state.
-            if ( State != PlayerState.STOPPED )
+            // The cached State changes only when the callback runs and a Position listener is
+            // attached, so it may lag behind native state; a registered callback also forces Stop.
+            if ( State != PlayerState.STOPPED || callback != null )
                 Stop();
 
             // The player owns an audio source passed to its constructor and disposes it; callers
