@@ -205,9 +205,10 @@ namespace Common
                     sparams = "/r /f";
                     break;
             }
-            // Only a positive timeout is passed; zero or a negative value leaves shutdown.exe with
-            // its own default delay. With the default of 30, ForcedReboot gives "/r /f /t 30".
-            if (m_onExitTimeout > 0)
+            // Only a positive timeout is passed, and never with log off or power off; zero or a
+            // negative value leaves shutdown.exe with its own default delay. With the default of
+            // 30, ForcedReboot gives "/r /f /t 30".
+            if (m_onExitTimeout > 0 && (m_doOnExit & (ExitOptions.Shutdown | ExitOptions.Reboot)) != 0)
             {
                 sparams += " /t " + m_onExitTimeout.ToString();
             }
