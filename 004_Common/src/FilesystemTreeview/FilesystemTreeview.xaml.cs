@@ -148,6 +148,7 @@ namespace Common.FilesystemTreeview
 				                item.EnsureChildrenInitialized();
 
 				                child.GetBindingExpression(ItemsControl.ItemsSourceProperty).UpdateTarget();
+				                bool wasExpanded = child.IsExpanded;
 				                child.IsExpanded = true;
 
 				                TreeView.UpdateLayout();
@@ -165,9 +166,9 @@ namespace Common.FilesystemTreeview
 				                    return found_item;
 				                }
 
-				                // Branches that did not contain the target are collapsed again.
-				                // Only the path to a found item stays expanded.
-				                child.IsExpanded = false;
+				                // Branches that did not contain the target return to their previous
+				                // expanded state.
+				                child.IsExpanded = wasExpanded;
 
 				                TreeView.UpdateLayout();
 				            }
