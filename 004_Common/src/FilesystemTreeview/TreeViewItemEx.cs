@@ -157,7 +157,7 @@ namespace Common.FilesystemTreeview
             if (e == null) return;
             System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
             {
-                if (watcher == null && uri != null)
+                if (watcher == null && uri != null && _children != null)
                 {
                     if (utils.uriHasScheme(uri, "file") || utils.uriHasScheme(uri, "shellid"))
                     {
@@ -218,14 +218,15 @@ namespace Common.FilesystemTreeview
                     Uri cururi = convertUri(_children[n].uri);
                     if (cururi != null && cururi.Equals(oldUri))
                     {
-                        System.Windows.Application.Current.Dispatcher.Invoke((Action<Uri, string>)((Uri uri, string filename) =>
+                        TreeViewItemEx child = _children[n];
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke((Action<Uri, string>)((Uri uri, string filename) =>
                         {
-                            _children[n].uri = uri;
-                            _children[n].Header = filename;
+                            child.uri = uri;
+                            child.Header = filename;
                             // Header is an auto property with no change notification, so both
                             // changes are raised explicitly.
-                            _children[n].notifyPropertyChanged("uri");
-                            _children[n].notifyPropertyChanged("Header");
+                            child.notifyPropertyChanged("uri");
+                            child.notifyPropertyChanged("Header");
                         }), newUri, sFilename);
                         return;
                     }
@@ -247,12 +248,15 @@ namespace Common.FilesystemTreeview
                     Uri curUri = convertUri(_children[n].uri);
                     if (curUri != null && curUri.Equals(deleteUri))
                     {
-                        // Invoke is synchronous, so index n is still current when RemoveAt runs
-                        // under the lock.
-                        System.Windows.Application.Current.Dispatcher.Invoke((Action<int>)((int index) =>
+                        // The removal is queued by item, so it stays correct if the collection
+                        // changes before it runs.
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke((Action<TreeViewItemEx>)((TreeViewItemEx item) =>
                         {
-                            _children.RemoveAt(index);
-                        }), n);
+                            lock (_childrenLock)
+                            {
+                                _children.Remove(item);
+                            }
+                        }), _children[n]);
                         return;
                     }
                 }
@@ -277,9 +281,12 @@ namespace Common.FilesystemTreeview
                     newItem.Parent = this;
                     lock (_childrenLock)
                     {
-                        System.Windows.Application.Current.Dispatcher.Invoke((Action<TreeViewItemEx>)((TreeViewItemEx item) =>
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke((Action<TreeViewItemEx>)((TreeViewItemEx item) =>
                         {
-                            _children.Add(item);
+                            lock (_childrenLock)
+                            {
+                                _children.Add(item);
+                            }
                         }), newItem);
 
                     }
