@@ -32,7 +32,7 @@ namespace Common
 
 		public static readonly DependencyProperty IconBorderProperty =
 			DependencyProperty.Register(nameof(IconBorder), typeof(Thickness), typeof(IconImageButton),
-				new PropertyMetadata(new Thickness(0), OnIconBorderChanged));
+				new PropertyMetadata(new Thickness(4), OnIconBorderChanged));
 
 		public event EventHandler Click;
 		/// <summary>
