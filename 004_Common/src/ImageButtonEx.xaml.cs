@@ -272,7 +272,7 @@ namespace Common
 			button.NormalImage.ImageSource = source;
 			// Only the normal image sets the natural size; hover and click images are stretched to
 			// whatever size the button ends up with.
-			button.m_sImageSourceSize = new Size(source.Width, source.Height);
+			button.m_sImageSourceSize = source != null ? new Size(source.Width, source.Height) : new Size(0, 0);
 			HandleUpdateSize(button);
 		}
 
