@@ -51,12 +51,14 @@ namespace Common
 		{
 			NinePatchImage img = (NinePatchImage)d;
 			img.updateGridSizesAndBitmapResource();
+			img.InvalidateVisual();
 		}
 		
 		public static void OnImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			NinePatchImage img = (NinePatchImage)d;
 			img.updateGridSizesAndBitmapResource();            
+			img.InvalidateVisual();
 		}
 		#endregion
 
