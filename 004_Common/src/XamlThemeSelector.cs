@@ -114,6 +114,7 @@ namespace Common
                                 // dictionaries are skipped, so a theme never replaces another
                                 // theme.
                                 if ((!(previousDictionary is ThemeResourceDictionary)) &&
+                                    previousDictionary.Source != null &&
                                     Path.GetFileName(previousDictionary.Source.OriginalString).Equals(uriName))
                                 {
                                     newDictionary.ReplacedDictionary = previousDictionary;
