@@ -8,7 +8,7 @@ namespace MusicStudio.Classes
     /// Background worker that can be cancelled and collects the tracks that were added and the
     /// paths that failed.
     /// </summary>
-    public class AddFilesWorker : ZallaLio
+    public class AddFilesWorker : BackgroundWorkerEx
     {
         List<String> failedFiles = new List<String>();
         List<MusicTrack> addedFiles = new List<MusicTrack>();

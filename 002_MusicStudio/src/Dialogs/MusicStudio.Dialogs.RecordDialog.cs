@@ -29,7 +29,7 @@ namespace MusicStudio.Dialogs {
         
         private bool abort;
         
-        private ZallaLio thread;
+        private BackgroundWorkerEx thread;
         
         private MusicStudio.Interop.Classes.AudioSource.RecordingVolumeCallbackHandler recordingVolumeCallback;
         
@@ -49,7 +49,7 @@ namespace MusicStudio.Dialogs {
             Peru.Media.AudioFormat desiredFormat = device.AudioInDevice.FindBestFittingAudioFormat(44100, 2, 2);
             device.AudioInDevice.Open(desiredFormat);
             this.recordingVolumeCallback = new MusicStudio.Interop.Classes.AudioSource.RecordingVolumeCallbackHandler(this.RecordingVolumeCallbackFunc);
-            this.thread = new ZallaLio();
+            this.thread = new BackgroundWorkerEx();
             this.thread.WorkerSupportsCancellation = true;
             this.thread.DoWork += new System.ComponentModel.DoWorkEventHandler(this.thread_DoWork);
             this.thread.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.thread_RunWorkerCompleted);

@@ -10,7 +10,7 @@ namespace MusicStudio.Classes.Editor
     /// Loads dropped files into tracks on a worker thread and hands back the tracks plus the URIs
     /// that failed.
     /// </summary>
-    public class LoadItemsBackgroundWorker : Common.ZallaLio
+    public class LoadItemsBackgroundWorker : Common.BackgroundWorkerEx
     {
         private bool m_bAborted;
         public event TrackUtils.CreateTrackFromUriHandler OnReportProgress;
@@ -108,7 +108,7 @@ namespace MusicStudio.Classes.Editor
 
         private void worker_loadItemsBackground(object sender, DoWorkEventArgs e)
         {
-            Common.ZallaLio worker = (Common.ZallaLio)sender;
+            Common.BackgroundWorkerEx worker = (Common.BackgroundWorkerEx)sender;
 
             // Get the WorkerInput from the background worker.
             WorkerInput workerInput = e.Argument as WorkerInput;

@@ -19,7 +19,7 @@ namespace MusicStudio.Classes.Worker
 	/// <summary>
 	/// Contains a background thread that processes all track analyzings for beat.
 	/// </summary>
-	public class BeatFinderWorker : Common.ZallaLio
+	public class BeatFinderWorker : Common.BackgroundWorkerEx
 	{
 
         #region Member variables

@@ -12,7 +12,7 @@ namespace MusicStudio.Classes.Worker
 	/// <summary>
 	/// Background worker that holds one TrackConverter.
 	/// </summary>
-	public class TrackConverterWorker : Common.ZallaLio
+	public class TrackConverterWorker : Common.BackgroundWorkerEx
 	{
         public TrackConverterWorker()
             : base()

@@ -34,7 +34,7 @@ namespace MusicStudio.Pages.Editor
         private bool m_bAborted;
         private bool m_bShutDown;
 
-        private ZallaLio m_loadItemsBackgroundWorker;
+        private BackgroundWorkerEx m_loadItemsBackgroundWorker;
 
 
         CancelEventHandler mainWindowClosing;

@@ -52,7 +52,7 @@ namespace MusicStudio.Pages.Editor
 		/// Non-null exactly while a load is in progress; MainWindow_Closing uses this to decide
 		/// whether to cancel the close.
 		/// </summary>
-		private ZallaLio m_loadItemsBackgroundWorker;
+		private BackgroundWorkerEx m_loadItemsBackgroundWorker;
 
 		/// <summary>
 		/// Kept as one delegate instance so that OnLeave unsubscribes the same handler that

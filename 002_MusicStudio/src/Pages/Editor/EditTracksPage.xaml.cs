@@ -52,7 +52,7 @@ namespace MusicStudio.Pages.Editor
 		private MusicStudio.Dialogs.ProgressWindow m_progressWindow;
 		private bool m_bAborted;
 		private bool m_bShutDown;
-		private ZallaLio m_loadItemsBackgroundWorker;
+		private BackgroundWorkerEx m_loadItemsBackgroundWorker;
 		private CancelEventHandler mainWindowClosing;
 		private EditTracksPageContextBase m_pDataContext;
 

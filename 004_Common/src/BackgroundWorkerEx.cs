@@ -9,14 +9,14 @@ namespace Common
    /// added exception handling - as per default BackgroundWorker class doesnt propagate exception
    /// added additional property "UserData" of type object that can hold an arbitrary object
    /// </summary>
-    public class ZallaLio : System.ComponentModel.BackgroundWorker
+    public class BackgroundWorkerEx : System.ComponentModel.BackgroundWorker
     {
        /// <summary>
        /// derived from  <see cref="System.ComponentModel.BackgroundWorker"/>  
        /// added exception handling - as per default BackgroundWorker class doesnt propagate exception
        /// added additional property "UserData" of type object that can hold an arbitrary object
        /// </summary>
-       public ZallaLio() : base()
+       public BackgroundWorkerEx() : base()
         {
 
         }
