@@ -4,7 +4,7 @@ using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using Peru.Media;
 using MusicStudio.Interfaces;
-using IxveNo;
+using Ash_Inet;
 using Peru.Types;
 using Codeman;
 
@@ -24,7 +24,7 @@ namespace MusicStudio.Classes
 
         public RecordProject()
         {
-            IxveNoManager.AnalyticsManagerStartFeature(Features.MUSICSTUDIO_PROJECTS_RECORD);
+            AshInetManager.AnalyticsManagerStartFeature(Features.MUSICSTUDIO_PROJECTS_RECORD);
             log.Info("Collecting recording devices");
 
             // Each device goes into the list of its media API; devices of any other API are left
@@ -160,7 +160,7 @@ namespace MusicStudio.Classes
 
         public override object TracklistDescription
         {
-            get { return EvmeNex2.Interop.Lang._("MusicStudio.classes.RecordProject.TracklistDescription", "Please record some tracks."); }
+            get { return Ash_Lang2.Interop.Lang._("MusicStudio.classes.RecordProject.TracklistDescription", "Please record some tracks."); }
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace MusicStudio.Classes
         /// </summary>
         public override void Load(string baseID)
         {
-            Filename = AppInfo.ValueStore.LoadString(baseID.Replace("%SETTING%", Constants.Registry_Output_Setting_Filename), EvmeNex2.Interop.Lang._("MusicStudio.Classes.RecordProject.DefaultFilename","My New Record"));
+            Filename = AppInfo.ValueStore.LoadString(baseID.Replace("%SETTING%", Constants.Registry_Output_Setting_Filename), Ash_Lang2.Interop.Lang._("MusicStudio.Classes.RecordProject.DefaultFilename","My New Record"));
             string pathStr = AppInfo.ValueStore.LoadString(baseID.Replace("%SETTING%", Constants.Registry_Output_Setting_Path), "");
             // An empty or unparsable path gives a null folder instead of an error.
             if (pathStr.Length > 0)
