@@ -209,18 +209,18 @@ namespace MusicStudio.Classes
                 return bReturnNullOnError ? null : new AudioRecordingAppTitle("");
             }
 
-            AudioRecordingAppTitle recordingAppID = null;
+            AudioRecordingAppTitle recordingAppTitle = null;
             try
             {
                 switch (sID)
                 {
                     case "spotify":
-                        recordingAppID = new AudioRecordingAppTitle(sID,
+                        recordingAppTitle = new AudioRecordingAppTitle(sID,
                             MainWindowTitleParts.CurrentArtist,
                             MainWindowTitleParts.CurrentTitle);
-                        recordingAppID.MainWindowTitleAppAppendixToCutOff.Add("spotifyfree");
-                        recordingAppID.MainWindowTitleAppAppendixToCutOff.Add("spotifypremium");
-                        recordingAppID.MainWindowTitleAppAppendixToCutOff.Add("spotify");
+                        recordingAppTitle.MainWindowTitleAppAppendixToCutOff.Add("spotifyfree");
+                        recordingAppTitle.MainWindowTitleAppAppendixToCutOff.Add("spotifypremium");
+                        recordingAppTitle.MainWindowTitleAppAppendixToCutOff.Add("spotify");
                         break;
                     // Alias names are rewritten to the canonical ID before jumping, so the
                     // instance always carries the canonical ID.
@@ -231,7 +231,7 @@ namespace MusicStudio.Classes
                         sID = "spotify";
                         goto case "spotify";
                     case "tidal":
-                        recordingAppID = new AudioRecordingAppTitle(sID,
+                        recordingAppTitle = new AudioRecordingAppTitle(sID,
                             MainWindowTitleParts.CurrentTitle,
                             MainWindowTitleParts.CurrentArtist);
                         break;
@@ -245,20 +245,20 @@ namespace MusicStudio.Classes
                     case "itunes":
                     case "microsoftmediaplayer":
                     case "wmplayer":
-                        recordingAppID = new AudioRecordingAppTitle(sID);
+                        recordingAppTitle = new AudioRecordingAppTitle(sID);
                         break;
                     case "discord":
                     case "soundcloud":
                     case "youtube":
                     case "youtubemusic":
-                        recordingAppID = new AudioRecordingAppTitle(sID, sID);
+                        recordingAppTitle = new AudioRecordingAppTitle(sID, sID);
                         break;
                     case "vlc":
-                        recordingAppID = new AudioRecordingAppTitle(sID,
+                        recordingAppTitle = new AudioRecordingAppTitle(sID,
                             MainWindowTitleParts.CurrentArtist,
                             MainWindowTitleParts.CurrentTitle);
-                        recordingAppID.MainWindowTitleAppAppendixToCutOff.Add("vlcmediaplayer");
-                        recordingAppID.MainWindowTitleAppAppendixToCutOff.Add("vlcplayer");
+                        recordingAppTitle.MainWindowTitleAppAppendixToCutOff.Add("vlcmediaplayer");
+                        recordingAppTitle.MainWindowTitleAppAppendixToCutOff.Add("vlcplayer");
                         break;
                     case "vlcmediaplayer":
                         sID = "vlc";
@@ -270,22 +270,22 @@ namespace MusicStudio.Classes
                     case "opera":
                         // Browsers are marked so their titles are searched for a named web app
                         // before any generic split.
-                        recordingAppID = new AudioRecordingAppTitle(sID, sID) { IsBrowser = true };
+                        recordingAppTitle = new AudioRecordingAppTitle(sID, sID) { IsBrowser = true };
                         break;
                     case "firefox":
-                        recordingAppID = new AudioRecordingAppTitle(sID, "mozillafirefox", "firefox") { IsBrowser = true };
+                        recordingAppTitle = new AudioRecordingAppTitle(sID, "mozillafirefox", "firefox") { IsBrowser = true };
                         break;
                     case "mozillafirefox":
                         sID = "firefox";
                         goto case "firefox";
                     case "msedge":
-                        recordingAppID = new AudioRecordingAppTitle(sID, new string[] { "microsoftedge", "microsoftedgeforbusiness" ,"geschäftlich" }) { IsBrowser = true };
+                        recordingAppTitle = new AudioRecordingAppTitle(sID, new string[] { "microsoftedge", "microsoftedgeforbusiness" ,"geschäftlich" }) { IsBrowser = true };
                         break;
                     case "microsoftedge":
                         sID = "msedge";
                         goto case "msedge";
                     case "chrome":
-                        recordingAppID = new AudioRecordingAppTitle("chrome", "googlechrome", "chrome") { IsBrowser = true };
+                        recordingAppTitle = new AudioRecordingAppTitle("chrome", "googlechrome", "chrome") { IsBrowser = true };
                         break;
                     case "googlechrome":
                         sID = "chrome";
@@ -295,12 +295,12 @@ namespace MusicStudio.Classes
                         // test whether a title part names a known app.
                         if (bReturnNullOnError)
                         {
-                            recordingAppID = null;
+                            recordingAppTitle = null;
                         }
                         else
                         {
                             log.Warning("AudioRecordingAppTitle - Unknown ID: " + sID);
-                            recordingAppID = new AudioRecordingAppTitle(sID);
+                            recordingAppTitle = new AudioRecordingAppTitle(sID);
                         }
                         break;
                 }
@@ -309,9 +309,9 @@ namespace MusicStudio.Classes
             {
                 log.Warning($"AudioRecordingAppTitle ({sID}) - Exception while creation");
                 log.Exception(e);
-                recordingAppID = bReturnNullOnError ? null : new AudioRecordingAppTitle(sID);
+                recordingAppTitle = bReturnNullOnError ? null : new AudioRecordingAppTitle(sID);
             }
-            return recordingAppID;
+            return recordingAppTitle;
         }
 
         public bool IsBrowserAudioAppWindowTitle(string sNewTitle)

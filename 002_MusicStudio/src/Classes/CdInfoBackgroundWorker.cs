@@ -460,8 +460,8 @@ namespace MusicStudio.Classes
             albumInfo.DiscNumber = cdInfo.DiscNumber;
 
             // Track list
-            IMusicTracks stationWgt = AppInfo.GetProjectAs<IMusicTracks>();
-            if (stationWgt == null)
+            IMusicTracks musicTracks = AppInfo.GetProjectAs<IMusicTracks>();
+            if (musicTracks == null)
             {
                 return;
             }
@@ -474,7 +474,7 @@ namespace MusicStudio.Classes
             {
                 TrackBase src = cdInfo.Tracks[i];
 
-                MusicTrack dst = stationWgt.Tracks[i];
+                MusicTrack dst = musicTracks.Tracks[i];
 
                 // Set values
                 dst.Artist = src.Artist;
@@ -517,11 +517,11 @@ namespace MusicStudio.Classes
         public void updateUnknownTracks()
         {
             // Update all tracks
-            IMusicTracks stationWgt = AppInfo.GetProjectAs<IMusicTracks>();
-            if (stationWgt != null && stationWgt.Tracks != null && stationWgt.Tracks.Count > 0)
+            IMusicTracks musicTracks = AppInfo.GetProjectAs<IMusicTracks>();
+            if (musicTracks != null && musicTracks.Tracks != null && musicTracks.Tracks.Count > 0)
             {
                 string theArtist = "";
-                foreach (MusicTrack trk in stationWgt.Tracks)
+                foreach (MusicTrack trk in musicTracks.Tracks)
                 {
                     // Tracks with no artist are ignored. One distinct artist across all tracks
                     // becomes the album artist, and two or more mark the album as a compilation.
@@ -565,7 +565,7 @@ namespace MusicStudio.Classes
                             albmInfo.Artist = theArtist;
                             albmInfo.IsCompilation = false;
                         }
-                        foreach (MusicTrack trk in stationWgt.Tracks)
+                        foreach (MusicTrack trk in musicTracks.Tracks)
                         {
                             // Tracks without an artist are given the shared album artist.
                             if (string.IsNullOrEmpty(trk.Artist))
@@ -583,8 +583,7 @@ namespace MusicStudio.Classes
         {
             if (m_trackData != null)
             {
-                AudioCDTrackMetaData? xxx = m_trackData.DiscMetaData;
-                if (xxx != null)
+                if (m_trackData.DiscMetaData != null)
                 {
                     // Builds the result from CD-TEXT alone. DiscMetaData is only set when the
                     // CD-TEXT has a non-empty title.

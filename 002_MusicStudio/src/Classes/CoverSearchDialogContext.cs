@@ -297,21 +297,21 @@ namespace MusicStudio.Classes
 			this.m_isLoadingReleases = false;
 
 			// A null result, from an empty search, leaves the list empty.
-			List<DiscogsResult> weatherForecast = e.Result as List<DiscogsResult>;
-			if (weatherForecast == null)
+			List<DiscogsResult> discogsResults = e.Result as List<DiscogsResult>;
+			if (discogsResults == null)
 			{
 				return;
 			}
 			this.m_searchResults.Clear();
-			foreach (DiscogsResult searchResults in weatherForecast)
+			foreach (DiscogsResult discogsResult in discogsResults)
 			{
 				// Null entries are skipped so the list holds only real releases.
-				if (searchResults != null)
+				if (discogsResult != null)
 				{
-					this.m_searchResults.Add(searchResults);
+					this.m_searchResults.Add(discogsResult);
 				}
 			}
-			weatherForecast = null;
+			discogsResults = null;
 
 			GC.Collect();
 			GC.WaitForPendingFinalizers();

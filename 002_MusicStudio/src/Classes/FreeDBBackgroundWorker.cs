@@ -217,10 +217,10 @@ namespace MusicStudio.Classes
         private void LoadCdInfo_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            var drive = (TrackData)e.Argument;
-            List<AdavHelper.TrackOnCd> trackList = drive.TrackList;
-            AdavHelper.TrackOnCd dataTrack = drive.DataTrack;
-            bool hasHiddenTrackInPregap = drive.HasHiddenAudioTrackInPregap;
+            var trackData = (TrackData)e.Argument;
+            List<AdavHelper.TrackOnCd> trackList = trackData.TrackList;
+            AdavHelper.TrackOnCd dataTrack = trackData.DataTrack;
+            bool hasHiddenTrackInPregap = trackData.HasHiddenAudioTrackInPregap;
 
             // Stays false on every early return, which the completed handler reports as a
             // cancellation.

@@ -307,19 +307,17 @@ namespace MusicStudio.Classes
 		{
 			string sFilter = string.Empty;
 
-			string sLangKey = "%FILTERNAME% Files";
-			string sLangValue = "MusicStudio.codecfactory.filter";
-			sLangKey = Lang.@_(sLangValue, sLangKey);
+			string sFilterNameFormat = Lang.@_("MusicStudio.codecfactory.filter", "%FILTERNAME% Files");
 
-			string sLangKeyWithName = sLangKey.Replace("%FILTERNAME%", "JPEG");
+			string sLangKeyWithName = sFilterNameFormat.Replace("%FILTERNAME%", "JPEG");
 			string[] jpegExtensions = new[]{ "*.jpg", "*.jpeg", "*.jpe" };
 			sFilter += sLangKeyWithName + "|" + string.Join(";", jpegExtensions) + "|";
 
-			string keyWithName = sLangKey.Replace("%FILTERNAME%", "PNG");
+			string keyWithName = sFilterNameFormat.Replace("%FILTERNAME%", "PNG");
 			string[] pngExtensions = new[] { "*.png" };
 			sFilter += keyWithName + "|" + string.Join(";", pngExtensions) + "|";
 
-			keyWithName = sLangKey.Replace("%FILTERNAME%", "BMP");
+			keyWithName = sFilterNameFormat.Replace("%FILTERNAME%", "BMP");
 			string[] bmpExtensions = new[] { "*.bmp" };
 			sFilter += keyWithName + "|" + string.Join(";", bmpExtensions) + "|";
 

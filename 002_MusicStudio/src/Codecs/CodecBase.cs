@@ -17,21 +17,21 @@ namespace MusicStudio.Codecs
 
         public MusicStudio.Interfaces.ICodec Clone()
         {
-            MusicStudio.Interfaces.ICodec clone = (MusicStudio.Interfaces.ICodec)this;
+            MusicStudio.Interfaces.ICodec source = (MusicStudio.Interfaces.ICodec)this;
             // The clone needs a public parameterless constructor and has the same concrete type,
             // so fixed values such as Name and ID come with the type.
             MusicStudio.Interfaces.ICodec newCodec = (MusicStudio.Interfaces.ICodec)Activator.CreateInstance(this.GetType());
 
-            newCodec.SampleRate = clone.SampleRate;
-            newCodec.Channels = clone.Channels;
-            newCodec.BytesPerSample = clone.BytesPerSample;
-            newCodec.AudioQuality = clone.AudioQuality;
-            newCodec.KBitRateNominal = clone.KBitRateNominal;
-            newCodec.KBitRateMin = clone.KBitRateMin;
-            newCodec.KBitRateMax = clone.KBitRateMax;
+            newCodec.SampleRate = source.SampleRate;
+            newCodec.Channels = source.Channels;
+            newCodec.BytesPerSample = source.BytesPerSample;
+            newCodec.AudioQuality = source.AudioQuality;
+            newCodec.KBitRateNominal = source.KBitRateNominal;
+            newCodec.KBitRateMin = source.KBitRateMin;
+            newCodec.KBitRateMax = source.KBitRateMax;
             // Dirty is copied, so a clone compares equal to its source only while both flags
             // agree.
-            newCodec.Dirty = clone.Dirty;
+            newCodec.Dirty = source.Dirty;
             return newCodec;
         }
 

@@ -469,23 +469,23 @@ namespace MusicStudio.Classes.Editor {
                     tracksToReplace.Add(track);
 
                     // get the length of the new track parts
-                    double rightLength = selectedRange.From - track.TrackStart;
-                    double betweenLength = selectedRange.To - track.TrackStart;
+                    double rangeStartOffset = selectedRange.From - track.TrackStart;
+                    double rangeEndOffset = selectedRange.To - track.TrackStart;
 
                     //create the track part before the two splits
                     Track beforeSplit = (Track)track.Clone();
-                    beforeSplit.SourceEndTime = track.SourceStartTime + rightLength;
+                    beforeSplit.SourceEndTime = track.SourceStartTime + rangeStartOffset;
 
                     //create the track part between the two splits
                     Track between = (Track)track.Clone();
-                    between.SourceStartTime = track.SourceStartTime + rightLength;
-                    between.SourceEndTime = track.SourceStartTime + betweenLength;
-                    between.TrackStart = track.TrackStart + rightLength;
+                    between.SourceStartTime = track.SourceStartTime + rangeStartOffset;
+                    between.SourceEndTime = track.SourceStartTime + rangeEndOffset;
+                    between.TrackStart = track.TrackStart + rangeStartOffset;
 
                     //create the track part after the two splits
                     Track afterSplit = (Track)track.Clone();
-                    afterSplit.SourceStartTime = track.SourceStartTime + betweenLength;
-                    afterSplit.TrackStart = track.TrackStart + betweenLength;
+                    afterSplit.SourceStartTime = track.SourceStartTime + rangeEndOffset;
+                    afterSplit.TrackStart = track.TrackStart + rangeEndOffset;
 
                     trackPartsBeforeSplits.Add(beforeSplit);
                     trackPartsBetweenSplits.Add(between);
@@ -504,16 +504,16 @@ namespace MusicStudio.Classes.Editor {
                     tracksToReplace.Add(track);
 
                     // get the length of the new track parts
-                    double rightLength = selectedRange.From - track.TrackStart;
+                    double rangeStartOffset = selectedRange.From - track.TrackStart;
 
                     //create the track part before the split
                     Track beforeSplit = (Track)track.Clone();
-                    beforeSplit.SourceEndTime = track.SourceStartTime + rightLength;
+                    beforeSplit.SourceEndTime = track.SourceStartTime + rangeStartOffset;
 
                     //create the track part after the split
                     Track between = (Track)track.Clone();
-                    between.SourceStartTime = track.SourceStartTime + rightLength;
-                    between.TrackStart = track.TrackStart + rightLength;
+                    between.SourceStartTime = track.SourceStartTime + rangeStartOffset;
+                    between.TrackStart = track.TrackStart + rangeStartOffset;
 
                     trackPartsBeforeSplits.Add(beforeSplit);
                     trackPartsBetweenSplits.Add(between);
@@ -522,16 +522,16 @@ namespace MusicStudio.Classes.Editor {
                     tracksToReplace.Add(track);
 
                     // get the length of the new track parts
-                    double betweenLength = selectedRange.To - track.TrackStart;
+                    double rangeEndOffset = selectedRange.To - track.TrackStart;
 
                     //create the track part before the split
                     Track between = (Track)track.Clone();
-                    between.SourceEndTime = track.SourceStartTime + betweenLength;
+                    between.SourceEndTime = track.SourceStartTime + rangeEndOffset;
 
                     //create the track part after the split
                     Track afterSplit = (Track)track.Clone();
-                    afterSplit.SourceStartTime = track.SourceStartTime + betweenLength;
-                    afterSplit.TrackStart = track.TrackStart + betweenLength;
+                    afterSplit.SourceStartTime = track.SourceStartTime + rangeEndOffset;
+                    afterSplit.TrackStart = track.TrackStart + rangeEndOffset;
 
                     trackPartsBetweenSplits.Add(between);
                     trackPartsAfterSplits.Add(afterSplit);

@@ -64,20 +64,20 @@ namespace MusicStudio.Classes.Editor
             if (Timestamp >= fAtTimeStamp || ((Timestamp + Duration) <= fAtTimeStamp))
                 return null;
            
-            var trackModifierFadeCut = (TrackModifierEqualizer)this.Clone();
-            trackModifierFadeCut.Timestamp = fAtTimeStamp;
+            var trackModifierCut = (TrackModifierEqualizer)this.Clone();
+            trackModifierCut.Timestamp = fAtTimeStamp;
 
             double fOldDuration = Duration;
             Duration = fAtTimeStamp - Timestamp;
-            trackModifierFadeCut.Duration = trackModifierFadeCut.Duration - Duration;
+            trackModifierCut.Duration = trackModifierCut.Duration - Duration;
 
             // Linear value at the cut point. Example: start 0, end 1, duration 4, cut 1 after
             // Timestamp gives end 0.25, and the second part then starts at 0.25.
             EndValue = (((double)Duration / fOldDuration) * (EndValue - StartValue)) + StartValue;
-            trackModifierFadeCut.StartValue = EndValue;
+            trackModifierCut.StartValue = EndValue;
 
 
-            return trackModifierFadeCut;
+            return trackModifierCut;
         }
         #region ITrackModifier Members
         public double Timestamp { get; set; }

@@ -35,16 +35,16 @@ namespace MusicStudio.Classes.Editor
             if (Timestamp >= fAtTimeStamp || ((Timestamp + Duration) <= fAtTimeStamp))
                 return null;
 
-            var trackModifierFadeCut = (TrackModifierNormalize )this.Clone();
-            trackModifierFadeCut.Timestamp = fAtTimeStamp;
+            var trackModifierCut = (TrackModifierNormalize )this.Clone();
+            trackModifierCut.Timestamp = fAtTimeStamp;
 
             double fOldDuration = Duration;
             // No value is interpolated here: both parts keep the same volume and damping.
             Duration = fAtTimeStamp - Timestamp;
-            trackModifierFadeCut.Duration = trackModifierFadeCut.Duration - Duration;
+            trackModifierCut.Duration = trackModifierCut.Duration - Duration;
 
             
-            return trackModifierFadeCut;
+            return trackModifierCut;
         }
 
 

@@ -11,7 +11,7 @@ namespace MusicStudio.Classes.Editor {
             PitchFactor = 1;
         }
 
-        public static TrackModifierPitch createSpeedModifier(double fPitchFactor, Track parentTrack) {
+        public static TrackModifierPitch createPitchModifier(double fPitchFactor, Track parentTrack) {
             var modifier = new TrackModifierPitch() {
                 PitchFactor = fPitchFactor,
                 Duration = parentTrack.SourceEndTime - parentTrack.SourceStartTime,
@@ -38,17 +38,17 @@ namespace MusicStudio.Classes.Editor {
             if (Timestamp >= fAtTimeStamp || ((Timestamp + Duration) <= fAtTimeStamp))
                 return null;
 
-            var trackModifierFadeCut = (TrackModifierPitch)this.Clone();
-            trackModifierFadeCut.Timestamp = fAtTimeStamp;
+            var trackModifierCut = (TrackModifierPitch)this.Clone();
+            trackModifierCut.Timestamp = fAtTimeStamp;
 
             double fOldDuration = Duration;
             Duration = fAtTimeStamp - Timestamp;
-            trackModifierFadeCut.Duration = trackModifierFadeCut.Duration - Duration;
+            trackModifierCut.Duration = trackModifierCut.Duration - Duration;
 
             // The clone already carries this factor; both parts keep the same constant pitch.
-            trackModifierFadeCut.PitchFactor = this.PitchFactor;
+            trackModifierCut.PitchFactor = this.PitchFactor;
 
-            return trackModifierFadeCut;
+            return trackModifierCut;
         }
 
 

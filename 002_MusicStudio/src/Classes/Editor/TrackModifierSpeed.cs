@@ -40,18 +40,18 @@ namespace MusicStudio.Classes.Editor {
             if (Timestamp >= fAtTimeStamp || ((Timestamp + Duration) <= fAtTimeStamp))
                 return null;
 
-            var trackModifierFadeCut = (TrackModifierSpeed)this.Clone();
-            trackModifierFadeCut.Timestamp = fAtTimeStamp;
+            var trackModifierCut = (TrackModifierSpeed)this.Clone();
+            trackModifierCut.Timestamp = fAtTimeStamp;
 
             double fOldDuration = Duration;
             // The first part ends at the cut and the clone covers the remainder, so the two
             // durations add up to the original.
             Duration = fAtTimeStamp - Timestamp;
-            trackModifierFadeCut.Duration = trackModifierFadeCut.Duration - Duration;
+            trackModifierCut.Duration = trackModifierCut.Duration - Duration;
 
-            trackModifierFadeCut.SpeedFactor = this.SpeedFactor;
+            trackModifierCut.SpeedFactor = this.SpeedFactor;
 
-            return trackModifierFadeCut;
+            return trackModifierCut;
         }
 
 

@@ -48,17 +48,17 @@ namespace MusicStudio.Classes.Editor {
             if (Timestamp >= fAtTimeStamp || ((Timestamp + Duration) <= fAtTimeStamp))
                 return null;
 
-            var trackModifierFadeCut = (TrackModifierTempo)this.Clone();
-            trackModifierFadeCut.Timestamp = fAtTimeStamp;
+            var trackModifierCut = (TrackModifierTempo)this.Clone();
+            trackModifierCut.Timestamp = fAtTimeStamp;
 
             double fOldDuration = Duration;
             Duration = fAtTimeStamp - Timestamp;
-            trackModifierFadeCut.Duration = trackModifierFadeCut.Duration - Duration;
+            trackModifierCut.Duration = trackModifierCut.Duration - Duration;
 
             // The speed stays constant, so both parts share the same factor.
-            trackModifierFadeCut.SpeedFactor = this.SpeedFactor;
+            trackModifierCut.SpeedFactor = this.SpeedFactor;
 
-            return trackModifierFadeCut;
+            return trackModifierCut;
         }
 
 

@@ -188,18 +188,18 @@ namespace MusicStudio.Classes.Projects
 
                         if (string.IsNullOrEmpty(_selectedDeviceID))
                         {
-                            AudioInDevice h = null;
+                            AudioInDevice defaultDevice = null;
 
                             if (m_bIsLoopBackProject) // Loopback project
                             {
-                                h = Peru.Media.System.AudioInDevices.DefaultLoopBackDevice;
+                                defaultDevice = Peru.Media.System.AudioInDevices.DefaultLoopBackDevice;
                             }
                             else // Normal project
                             {
-                                h = Peru.Media.System.AudioInDevices.SystemDefault;
+                                defaultDevice = Peru.Media.System.AudioInDevices.SystemDefault;
                             }
 
-                            doSelectDevice(h, true);
+                            doSelectDevice(defaultDevice, true);
                         }
                         else
                         {
@@ -979,17 +979,17 @@ namespace MusicStudio.Classes.Projects
         {
             if (!(m_selectedFolder?.IsFolder ?? false)) return false;
 
-            string sPossibleAudioFile = Utils.PeruUriToString(m_selectedFolder);
+            string sSelectedFolderPath = Utils.PeruUriToString(m_selectedFolder);
 
             try
             {
-                if (string.IsNullOrEmpty(sPossibleAudioFile) || !System.IO.Directory.Exists(sPossibleAudioFile))
+                if (string.IsNullOrEmpty(sSelectedFolderPath) || !System.IO.Directory.Exists(sSelectedFolderPath))
                 {
                     return false;
                 }
 
                 List<string> extensions = Utils.GetAllowedFileExtensions(false);
-                string[] filesInDirectory = System.IO.Directory.EnumerateFiles(sPossibleAudioFile, "*.*", DoReadSelectedSubFolders ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly).Where(file =>
+                string[] filesInDirectory = System.IO.Directory.EnumerateFiles(sSelectedFolderPath, "*.*", DoReadSelectedSubFolders ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly).Where(file =>
                 {
                     System.IO.FileAttributes attr = System.IO.FileAttributes.Normal;
 
@@ -1025,7 +1025,7 @@ namespace MusicStudio.Classes.Projects
 
                 if (filesInDirectory != null && filesInDirectory.Length > 0)
                 {
-                    AddFiles(sPossibleAudioFile, filesInDirectory);
+                    AddFiles(sSelectedFolderPath, filesInDirectory);
                     IsFillingTrackListFromSelectedFolder = true;
                 }
                 else
@@ -1038,7 +1038,7 @@ namespace MusicStudio.Classes.Projects
             }
             catch (Exception ex)
             {
-                log.Warning("Cannot fill track list from selected folder: " + sPossibleAudioFile);
+                log.Warning("Cannot fill track list from selected folder: " + sSelectedFolderPath);
                 log.Exception(ex);
             }
 

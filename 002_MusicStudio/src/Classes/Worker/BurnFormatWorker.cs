@@ -152,10 +152,10 @@ namespace MusicStudio.Classes.Worker
                 if ( hasToEncode == true )
                 {
                     // create tempfilename
-                    String tempFilename = encoderCodec.FileExtension[ 0 ];
+                    String tempFileExtension = encoderCodec.FileExtension[ 0 ];
                     // The temp file gets the codec's first file extension so the converter and the
                     // tag check see the right format.
-                    Peru.Uri tmpFileURI = Peru.System.CreateTempFile( "ms", tempFilename );
+                    Peru.Uri tmpFileURI = Peru.System.CreateTempFile( "ms", tempFileExtension );
 
                     // set target filename
                     musicTrack.TargetFilename = FilenameGenerator.Generate( musicTrack, "%FILENAME%" ) + encoderCodec.FileExtension[ 0 ];

@@ -23,7 +23,7 @@ namespace MusicStudio.Classes.Worker
 
         private NormalizeProject project = null;
         private int trackCount = 0;
-        private string currentTargetFile = "";
+        private string currentSourceFile = "";
         /// <summary>
         /// Starts at -1 and is incremented first in the loop, so the first track is index 0 and
         /// skipped tracks still advance it.
@@ -76,7 +76,7 @@ namespace MusicStudio.Classes.Worker
                     {
                         throw new ArgumentException("Track has no source file.");
                     }
-                    currentTargetFile = Common.Util.GetFilenameFromUriWithoutQuotes(track.SourceURI);
+                    currentSourceFile = Common.Util.GetFilenameFromUriWithoutQuotes(track.SourceURI);
 
                     // Opened at 44100 Hz, 2 channels, 2 bytes per sample for analysis regardless
                     // of the target codec.
@@ -356,7 +356,7 @@ namespace MusicStudio.Classes.Worker
         {
             if(HasProgressListener())
             {
-                string text = m_sAnalyzeProgressBase.Replace("%FILE%", currentTargetFile);
+                string text = m_sAnalyzeProgressBase.Replace("%FILE%", currentSourceFile);
 
                 double progress = fProgress;
                 if(double.IsNaN(fProgress))
@@ -383,7 +383,7 @@ namespace MusicStudio.Classes.Worker
         {
             if (HasProgressListener())
             {
-                string text = m_sNormalizeProgressBase.Replace("%FILE%", currentTargetFile);
+                string text = m_sNormalizeProgressBase.Replace("%FILE%", currentSourceFile);
 
                 double currentProgress = progress;
                 if (double.IsNaN(progress))

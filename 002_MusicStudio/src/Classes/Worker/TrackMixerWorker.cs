@@ -84,12 +84,9 @@ namespace MusicStudio.Classes.Worker
 
                     if (m_project.DoAdjustTrackSpeeds)
                     {
-                        // These names are reversed from their use: "previous" means a track
-                        // follows this one, so the end needs a beat, and "next" means a track
-                        // comes before, so the start needs a beat.
-                        bool bHasPreviousTrack = (nIndex + 1) < m_project.Tracks.Count;
-                        bool bHasNextTrack = (nIndex > 0);
-                        if (bHasPreviousTrack || bHasNextTrack)
+                        bool bHasFollowingTrack = (nIndex + 1) < m_project.Tracks.Count;
+                        bool bHasPrecedingTrack = (nIndex > 0);
+                        if (bHasFollowingTrack || bHasPrecedingTrack)
                         {
                             AudioSource audioSource = null;
                             try
@@ -115,7 +112,7 @@ namespace MusicStudio.Classes.Worker
                                     // the start of the crossfade rather than at the very end.
                                     dSourceEndTime -= dCrossfadeDuration;
 
-                                    if (bHasNextTrack)
+                                    if (bHasPrecedingTrack)
                                     {
                                         // The search window starts at the track start and is at
                                         // least m_fSearchBeatTimeStampInterval (10 s) long.
@@ -123,10 +120,10 @@ namespace MusicStudio.Classes.Worker
                                         {
                                             musicTrackData.SourceStartTime = finder.getDetectedBeatNear(musicTrackData.SourceStartTime);
                                         }
-                                        if (!bHasPreviousTrack) { audioSource.Close(); }
+                                        if (!bHasFollowingTrack) { audioSource.Close(); }
                                     }
 
-                                    if (bHasPreviousTrack)
+                                    if (bHasFollowingTrack)
                                     {
                                         using (BeatFinder finder = new BeatFinder(audioSource, null, Math.Max(0, dSourceEndTime - m_fSearchBeatTimeStampInterval), Math.Min(audioSource.Duration, dSourceEndTime + m_fSearchBeatTimeStampInterval) - Math.Max(0, dSourceEndTime - m_fSearchBeatTimeStampInterval), true))
                                         {
@@ -191,7 +188,7 @@ namespace MusicStudio.Classes.Worker
             string sCommonYear = null; // = Date/Recording time/creation time/encoding date/year
             /* start creating tracklist from project tracks
              */
-            double dTotalCrossfadeDuration = 0;
+            double dTrackCrossfadeDuration = 0;
             double dTotalMixDuration = 0;
             for (int nTrackIndex = 0; nTrackIndex < m_project.Tracks.Count; nTrackIndex++)
             {
@@ -256,9 +253,8 @@ namespace MusicStudio.Classes.Worker
                     }
                 }
 
-                // This holds the current track's crossfade, not a running total; each track uses
-                // its own fade length.
-                dTotalCrossfadeDuration = musicTrackDataList[nTrackIndex].CrossfadeDuration;
+                // Each track uses its own fade length.
+                dTrackCrossfadeDuration = musicTrackDataList[nTrackIndex].CrossfadeDuration;
 
                 // create tracklist used to write the intelligent mix
                 Editor.Track track2create = TrackUtils.createTrackFromUri(track.SourceURI, false, null);
@@ -290,7 +286,7 @@ namespace MusicStudio.Classes.Worker
                     modifierFadeIn.Timestamp = track2create.SourceStartTime; 
                     modifierFadeIn.StartValue = 0;
                     modifierFadeIn.EndValue = 1;
-                    modifierFadeIn.Duration = dTotalCrossfadeDuration;
+                    modifierFadeIn.Duration = dTrackCrossfadeDuration;
                     track2create.TrackModifier.Add(modifierFadeIn);
                 }
                 bool bFadedOut = false;
@@ -299,10 +295,10 @@ namespace MusicStudio.Classes.Worker
                 if (((nTrackIndex + 1) < m_project.Tracks.Count) || (m_project.DoLastFadeOut))
                 {
                     TrackModifierFade modifierFadeOut = new TrackModifierFade();
-                    modifierFadeOut.Timestamp = track2create.SourceStartTime + (track2create.Duration - dTotalCrossfadeDuration);
+                    modifierFadeOut.Timestamp = track2create.SourceStartTime + (track2create.Duration - dTrackCrossfadeDuration);
                     modifierFadeOut.StartValue = 1;
                     modifierFadeOut.EndValue = 0;
-                    modifierFadeOut.Duration = dTotalCrossfadeDuration;
+                    modifierFadeOut.Duration = dTrackCrossfadeDuration;
                     track2create.TrackModifier.Add(modifierFadeOut);
                     bFadedOut = true;
                 }
@@ -322,7 +318,7 @@ namespace MusicStudio.Classes.Worker
                 }
                 if (bFadedOut)
                 {
-                    dTotalMixDuration += track2create.Duration - dTotalCrossfadeDuration;
+                    dTotalMixDuration += track2create.Duration - dTrackCrossfadeDuration;
                 }
                 else
                 {
@@ -340,8 +336,8 @@ namespace MusicStudio.Classes.Worker
             if (trackList.Count < 1) { return; }
             
             // The first extension of the codec is appended to the project file name.
-            string sFileExtension = m_project.Filename + m_project.Codec.FileExtension[0];
-            Peru.Uri targetURI = FilenameGenerator.GenerateTargetUri(m_project.SelectedFolder, sFileExtension, true, null);
+            string sFilename = m_project.Filename + m_project.Codec.FileExtension[0];
+            Peru.Uri targetURI = FilenameGenerator.GenerateTargetUri(m_project.SelectedFolder, sFilename, true, null);
 
             try
             {

@@ -38,8 +38,8 @@ namespace MusicStudio.Classes.Worker
             Peru.Uri targetURI = null;
             try
             {
-                string fileExtension = m_project.Filename + m_project.Codec.FileExtension[0];
-                targetURI = FilenameGenerator.GenerateTargetUri(m_project.SelectedFolder, fileExtension, true, null);
+                string filename = m_project.Filename + m_project.Codec.FileExtension[0];
+                targetURI = FilenameGenerator.GenerateTargetUri(m_project.SelectedFolder, filename, true, null);
 
                 DoWriteXmlTrackListToFile(m_project.TrackXml, m_project.Codec, targetURI);
 

@@ -305,7 +305,7 @@ namespace MusicStudio.Pages.Editor
 				track.RemoveAllModifierOfType(typeof(TrackModifierPitch));
 				if (Track.isChangedSpeedOrPitchFactor(dlg.PitchFactor))
 				{
-					track.TrackModifier.Add(TrackModifierPitch.createSpeedModifier(dlg.PitchFactor, track));
+					track.TrackModifier.Add(TrackModifierPitch.createPitchModifier(dlg.PitchFactor, track));
 				}
 			}
 			finishEdit();
