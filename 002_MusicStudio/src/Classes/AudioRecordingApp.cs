@@ -588,7 +588,7 @@ namespace MusicStudio.Classes
                 {
                     if(mappedProcess != null)
                     {
-                        log.Debug("Map audio process: " + sAudioProcessExeName + " to " + ((Peru.ProcessInformation)mappedProcess).ExecutableName + " (PPID: " + ((Peru.ProcessInformation)mappedProcess).ProcessId + ")");
+                        log.Debug("Map audio process: " + sAudioProcessExeName + " to " + mappedProcess.ExecutableName + " (PPID: " + mappedProcess.ProcessId + ")");
 
                         var childs = "Child-Processes: \n";
                         using (var proChildren = mappedProcess.GetChildProcesses())
@@ -599,14 +599,14 @@ namespace MusicStudio.Classes
                                 {
                                     if (childProcess != null)
                                     {
-                                        childs += "- " + ((Peru.ProcessInformation)childProcess).ExecutableName + "(ID: " + ((Peru.ProcessInformation)childProcess).ProcessId + ", PPID: " + ((Peru.ProcessInformation)childProcess).ParentProcessId + ")\n";
+                                        childs += "- " + childProcess.ExecutableName + "(ID: " + childProcess.ProcessId + ", PPID: " + childProcess.ParentProcessId + ")\n";
                                     }
                                 }
                             }
                             log.Debug("\n" + childs);
                         }
 
-                        return ((Peru.ProcessInformation)mappedProcess).ProcessId;
+                        return mappedProcess.ProcessId;
                     }
                 }
             }

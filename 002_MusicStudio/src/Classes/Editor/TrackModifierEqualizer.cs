@@ -73,7 +73,7 @@ namespace MusicStudio.Classes.Editor
 
             // Linear value at the cut point. Example: start 0, end 1, duration 4, cut 1 after
             // Timestamp gives end 0.25, and the second part then starts at 0.25.
-            EndValue = (((double)Duration / fOldDuration) * (EndValue - StartValue)) + StartValue;
+            EndValue = ((Duration / fOldDuration) * (EndValue - StartValue)) + StartValue;
             trackModifierCut.StartValue = EndValue;
 
 

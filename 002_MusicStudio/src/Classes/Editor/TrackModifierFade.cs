@@ -45,7 +45,7 @@ namespace MusicStudio.Classes.Editor {
 
             // Must run before the clone's StartValue is set so that both parts meet at the same
             // gain and the ramp stays continuous.
-            EndValue = (((double)Duration / fOldDuration) * (EndValue - StartValue)) + StartValue;
+            EndValue = ((Duration / fOldDuration) * (EndValue - StartValue)) + StartValue;
             trackModifierFadeCut.StartValue = EndValue;
 
 
