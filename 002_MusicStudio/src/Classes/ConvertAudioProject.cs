@@ -76,8 +76,7 @@ namespace MusicStudio.Classes
             {
                 try
                 {
-                    Uri uri = new Uri(str);
-                    SelectedFolder = uri;
+                    SelectedFolder = new Uri(str);
                 }
                 catch (UriFormatException)
                 {

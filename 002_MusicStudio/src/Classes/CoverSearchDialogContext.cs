@@ -274,8 +274,7 @@ namespace MusicStudio.Classes
 				return;
 			}
 
-			List<DiscogsResult> discogsResults = QueryDiscogsForReleases(searchString);
-			e.Result = discogsResults;
+			e.Result = QueryDiscogsForReleases(searchString);
 
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
@@ -345,8 +344,7 @@ namespace MusicStudio.Classes
 
 			string coverUriToLoad = (string)e.Argument;
 
-			string sCoverCacheFilePath = DownloadCoverImageToCache(coverUriToLoad);
-			e.Result = sCoverCacheFilePath;
+			e.Result = DownloadCoverImageToCache(coverUriToLoad);
 
 			GC.Collect();
 			GC.WaitForPendingFinalizers();

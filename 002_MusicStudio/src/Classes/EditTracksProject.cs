@@ -75,8 +75,7 @@ namespace MusicStudio.Classes
             {
                 try
                 {
-                    Uri folderuri = new Uri(folder);
-                    SelectedFolder = folderuri;
+                    SelectedFolder = new Uri(folder);
                 }
                 catch (UriFormatException)
                 {

@@ -134,9 +134,7 @@ namespace MusicStudio.Classes
 
         public long GetDiscChecksum()
         {
-            var result = m_trackData.calcCheckSum();
-
-            return result;
+            return m_trackData.calcCheckSum();
         }
 
         public bool Start()

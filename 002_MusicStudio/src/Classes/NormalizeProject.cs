@@ -105,8 +105,7 @@ namespace MusicStudio.Classes
 			{
 				try
 				{
-					Uri p = new Uri(path);
-					this.SelectedFolder = p;
+					this.SelectedFolder = new Uri(path);
 				}
 				catch (System.UriFormatException)
 				{

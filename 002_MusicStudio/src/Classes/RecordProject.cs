@@ -175,8 +175,7 @@ namespace MusicStudio.Classes
             {
                 try
                 {
-                    Uri path = new Uri(pathStr);
-                    SelectedFolder = path;
+                    SelectedFolder = new Uri(pathStr);
                 }
                 catch (UriFormatException)
                 {

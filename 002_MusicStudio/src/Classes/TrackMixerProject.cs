@@ -79,8 +79,7 @@ namespace MusicStudio.Classes {
             {
                 try
                 {
-                    Uri uri = new Uri(v);
-                    SelectedFolder = uri;
+                    SelectedFolder = new Uri(v);
                 }
                 catch(UriFormatException)
                 {

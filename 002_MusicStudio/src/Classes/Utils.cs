@@ -38,8 +38,7 @@ namespace MusicStudio.Classes
 			if ((sUri == null) || (sUri.Length < 1))
 				return null;
 
-			Peru.Uri newUri = new Peru.Uri(sUri);
-			return newUri;
+			return new Peru.Uri(sUri);
 		}
 
 		/// <summary>
@@ -777,13 +776,11 @@ namespace MusicStudio.Classes
 			{
 				// Matches control/format characters except CR and LF, which are allowed for
 				// multi-line input.
-				bool b = Regex.IsMatch(sInput, @"[^\P{C}\r\n]");
-				return b;
+				return Regex.IsMatch(sInput, @"[^\P{C}\r\n]");
 			}
 			else
 			{
-				bool b = Regex.IsMatch(sInput, @"[\p{C}]");
-				return b;
+				return Regex.IsMatch(sInput, @"[\p{C}]");
 			}
 
 		}
@@ -795,13 +792,11 @@ namespace MusicStudio.Classes
 
 			if (allowMultiLine)
 			{
-				string s = Regex.Replace(sInput, @"[^\P{C}\r\n]", "");
-				return s;
+				return Regex.Replace(sInput, @"[^\P{C}\r\n]", "");
 			}
 			else
 			{
-				string s = Regex.Replace(sInput, @"[\p{C}]", "");
-				return s;
+				return Regex.Replace(sInput, @"[\p{C}]", "");
 			}
 		}
 

@@ -62,8 +62,7 @@ namespace MusicStudio.Classes {
             string v = AppInfo.ValueStore.LoadString(baseID.Replace("%SETTING%", Constants.Registry_Output_Setting_Path), "");
             if (v.Length > 0) {
                 try {
-                    Uri uri = new Uri(v);
-                    SelectedFolder = uri;
+                    SelectedFolder = new Uri(v);
                 }
                 catch (UriFormatException ) {
                     SelectedFolder = null;

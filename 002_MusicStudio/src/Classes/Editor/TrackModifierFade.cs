@@ -9,23 +9,19 @@ namespace MusicStudio.Classes.Editor {
     /// </summary>
     public class TrackModifierFade : ITrackModifier {
         public static TrackModifierFade createFadeInModifier(double fDuration, Track parentTrack) {
-            var modifier = new TrackModifierFade() {
+            return new TrackModifierFade() {
                 StartValue = 0, EndValue = 1, Duration = fDuration, Timestamp = parentTrack.SourceStartTime
             };
-
-            return modifier;
         }
 
         public static TrackModifierFade createFadeOutModifier(double fDuration, Track parentTrack) {
-            var modifier = new TrackModifierFade()
+            return new TrackModifierFade()
             {
                 StartValue = 1,
                 EndValue = 0,
                 Duration = fDuration,
                 Timestamp = parentTrack.SourceStartTime + (parentTrack.Duration - fDuration)
             };
-
-            return modifier;
         }
 
         public ITrackModifier CutAt(double fAtTimeStamp)

@@ -12,13 +12,11 @@ namespace MusicStudio.Classes.Editor {
         }
 
         public static TrackModifierPitch createPitchModifier(double fPitchFactor, Track parentTrack) {
-            var modifier = new TrackModifierPitch() {
+            return new TrackModifierPitch() {
                 PitchFactor = fPitchFactor,
                 Duration = parentTrack.SourceEndTime - parentTrack.SourceStartTime,
                 Timestamp = parentTrack.SourceStartTime
             };
-
-            return modifier;
         }
 
         #region ITrackModifier Members

@@ -14,13 +14,11 @@ namespace MusicStudio.Classes.Editor {
         //1 is normal speed
 
         public static TrackModifierSpeed createSpeedModifier(double fSpeedFactor, Track parentTrack) {
-            var modifier = new TrackModifierSpeed() {
+            return new TrackModifierSpeed() {
                 SpeedFactor = fSpeedFactor,
                 Duration = parentTrack.SourceEndTime - parentTrack.SourceStartTime,
                 Timestamp = parentTrack.SourceStartTime
             };
-
-            return modifier;
         }
 
 

@@ -15,13 +15,11 @@ namespace MusicStudio.Classes.Editor {
 
         //1 is normal speed
         public static TrackModifierTempo createSpeedModifier(double fSpeedFactor, Track parentTrack) {
-            var modifier = new TrackModifierTempo() {
+            return new TrackModifierTempo() {
                 SpeedFactor = fSpeedFactor,
                 Duration = parentTrack.SourceEndTime - parentTrack.SourceStartTime,
                 Timestamp = parentTrack.SourceStartTime
             };
-
-            return modifier;
         }
 
         #region ITrackModifier Members
