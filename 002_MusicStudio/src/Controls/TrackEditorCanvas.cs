@@ -22,7 +22,7 @@ namespace MusicStudio.Classes.Editor
         /// <summary>
         /// Rows the editor manages; saved projects hold row indices 0..2.
         /// </summary>
-        private const int MaxRowCount = 3;
+        internal const int MaxRowCount = 3;
         private const double MinViewDuration = 0.5;
         private const double MouseCatchDistance = 4;
         private const double TrackGripHeight = 12;

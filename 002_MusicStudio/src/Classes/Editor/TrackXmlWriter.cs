@@ -290,7 +290,7 @@ namespace MusicStudio.Classes.Editor
 
             // read xml
             var trackLists = new ObservableCollection<ObservableCollection<Track>>();
-            for(int i=0;i<3;i++)
+            for(int i=0;i<TrackEditorCanvas.MaxRowCount;i++)
             {
                 trackLists.Add(new ObservableCollection<Track>());
             }
@@ -317,7 +317,7 @@ namespace MusicStudio.Classes.Editor
                 int trackRowIndex = getIntValue(trackElement,"TracksEditorRowIndex",0);
 
                 // A missing or out-of-range row index puts the track in row 0.
-                if (trackRowIndex >= 3 || trackRowIndex < 0) 
+                if (trackRowIndex >= TrackEditorCanvas.MaxRowCount || trackRowIndex < 0) 
                     trackRowIndex = 0;
                 
                 trackLists[trackRowIndex].Add(track);
