@@ -309,16 +309,16 @@ namespace MusicStudio.Controls {
 
                     // This runs without taking AppInfo.PlayerLock, unlike ReleasePlayer just
                     // below.
-                    bool _bNeedsRelease = DisposePlayerNoLock();
+                    bool _bWasReleased = DisposePlayerNoLock();
 
                     PlayPauseButton.IsChecked = false; // so the user can restart again with a simple click
 
-                    _bNeedsRelease |= ReleasePlayer();
+                    _bWasReleased |= ReleasePlayer();
 
                     // Advancing only happens when a release actually took place, so a stop that
                     // already disposed the player (user stop, track change) does not also skip to
                     // the next track.
-                    if (PlayerProperties.HasTrack && _bNeedsRelease) { // we really need to proceed!
+                    if (PlayerProperties.HasTrack && _bWasReleased) { // we really need to proceed!
 
                         // we have stopped, because end has been reached (and not explicitely stopped by the user). playing the next track.
                         if (!DoGoToNextProjectTrack(true)) {

@@ -15,9 +15,9 @@ namespace MusicStudio.Controls {
         "Number",
         typeof(int),
         typeof(SingleDigit),
-        new FrameworkPropertyMetadata(0, OnTimeSecondsChanged));
+        new FrameworkPropertyMetadata(0, OnNumberChanged));
 
-        public static void OnTimeSecondsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        public static void OnNumberChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             SingleDigit tf = (SingleDigit)d;
             // Routes values set through the dependency property, such as from a binding, into the

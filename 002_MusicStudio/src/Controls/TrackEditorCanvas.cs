@@ -559,7 +559,7 @@ namespace MusicStudio.Classes.Editor
             while (getPixelPositionFromVirtual(fStep) > 160 && fStep > 0.01)
                 fStep /= 2;
 
-            double fTypeface = 10;
+            double fFontSize = 10;
             for (double fTime = Math.Floor(m_currentViewRange.From / fStep) * fStep; fTime <= m_currentViewRange.To; fTime += fStep)
             {
                 double fX = getPixelPositionFromVirtual(fTime - m_currentViewRange.From);
@@ -567,7 +567,7 @@ namespace MusicStudio.Classes.Editor
                 TimeSpan time = TimeSpan.FromSeconds(Math.Max(0, fTime));
                 string sLabel = (fStep < 1) ? time.ToString(@"m\:ss\.ff") : time.ToString(time.TotalHours >= 1 ? @"h\:mm\:ss" : @"m\:ss");
                 FormattedText text = new FormattedText(sLabel, CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
-                                                       new Typeface("Segoe UI"), fTypeface, TextBrush, 1.0);
+                                                       new Typeface("Segoe UI"), fFontSize, TextBrush, 1.0);
                 dc.DrawText(text, new Point(fX + 2, 4));
             }
         }

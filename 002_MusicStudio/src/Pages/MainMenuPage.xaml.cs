@@ -933,7 +933,7 @@ namespace MusicStudio.Pages
             }
             // Any pending hover-close is cancelled so it cannot hide the submenu that is about to
             // open.
-            StopShowSubMenuTimer();
+            StopCloseSubMenuTimer();
 
             // While another transition is running, the new check is undone so the toggle does not
             // stay highlighted with no submenu showing.
@@ -1176,34 +1176,34 @@ namespace MusicStudio.Pages
                 return;
             }
 
-            StopShowSubMenuTimer();
-            m_triggerShowSubMenuTimer = new System.Timers.Timer(300);
-            m_triggerShowSubMenuTimer.Elapsed += triggerShowSubMenuTimer_Elapsed;
-            m_triggerShowSubMenuTimer.Start();
+            StopCloseSubMenuTimer();
+            m_closeSubMenuTimer = new System.Timers.Timer(300);
+            m_closeSubMenuTimer.Elapsed += closeSubMenuTimer_Elapsed;
+            m_closeSubMenuTimer.Start();
         }
 
-        private void StopShowSubMenuTimer()
+        private void StopCloseSubMenuTimer()
         {
-            if (m_triggerShowSubMenuTimer != null && m_triggerShowSubMenuTimer.Enabled)
+            if (m_closeSubMenuTimer != null && m_closeSubMenuTimer.Enabled)
             {
-                m_triggerShowSubMenuTimer.Stop();
+                m_closeSubMenuTimer.Stop();
             }
-            m_triggerShowSubMenuTimer = null;
+            m_closeSubMenuTimer = null;
         }
 
-        private System.Timers.Timer m_triggerShowSubMenuTimer;
-        private void triggerShowSubMenuTimer_Elapsed(object sender, ElapsedEventArgs e)
+        private System.Timers.Timer m_closeSubMenuTimer;
+        private void closeSubMenuTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             ((System.Timers.Timer)sender).Stop();
             // Closing is skipped while another transition holds the block.
             if (m_bBlockEvents)
             {
-                StopShowSubMenuTimer();
+                StopCloseSubMenuTimer();
                 return;
             }
 
             m_bBlockEvents = true;
-            StopShowSubMenuTimer();
+            StopCloseSubMenuTimer();
             // Storyboards and toggle state have to be changed on the UI thread. Invoke blocks the
             // timer thread until this has run.
             Dispatcher.Invoke((Action)(() =>
@@ -1240,7 +1240,7 @@ namespace MusicStudio.Pages
         {
             // When the pointer enters a submenu, the pending hover-close is cancelled so the menu
             // the user is reaching for stays open.
-            StopShowSubMenuTimer();
+            StopCloseSubMenuTimer();
         }
 
         #endregion

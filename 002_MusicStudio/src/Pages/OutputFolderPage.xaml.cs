@@ -273,18 +273,18 @@ namespace MusicStudio.Pages
     /// <param name="e">See System.EventArgs.</param>
     private void SelectFolderButton_Click(object sender, EventArgs e)
     {
-      IOutputFormat encoderObj = AppInfo.GetProjectAs<IOutputFormat>();
-      if (encoderObj != null)
+      IOutputFormat outFormat = AppInfo.GetProjectAs<IOutputFormat>();
+      if (outFormat != null)
       {
         FolderBrowserDialog folderDlg = new FolderBrowserDialog();
         folderDlg.Description = Lang._("MusicStudio.pages.codecpage.dialogs.addfolder.select_folder.title",
                                        "Select Folder");
-        if ((encoderObj.SelectedFolder != null) &&
-            Peru.System.FolderExists(encoderObj.SelectedFolder))
+        if ((outFormat.SelectedFolder != null) &&
+            Peru.System.FolderExists(outFormat.SelectedFolder))
         {
           // The preset path is used only for an existing folder, so the dialog never starts at a
           // missing location.
-          folderDlg.SelectedPath = Peru.Pathes.UriToNativePath(encoderObj.SelectedFolder);
+          folderDlg.SelectedPath = Peru.Pathes.UriToNativePath(outFormat.SelectedFolder);
         }
 
         if (folderDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)

@@ -393,7 +393,7 @@ namespace MusicStudio.Pages
 			}
 
 			// create a valid folder uri to check the new folder details
-			bool bNewFolderIsValid = false;
+			bool bNewFolderIsInvalid = false;
 			bool bNewFolderAlreadyExists = false;
 			Uri validNewFolder = null;
 
@@ -401,11 +401,9 @@ namespace MusicStudio.Pages
 			{
 				// extend it to the target location
 				validNewFolder = new Uri(rootFolder, relativeNewFolder);
-				// In this method a true bNewFolderIsValid means the input is refused with the
-				// invalid-path message.
 				if (validNewFolder == null)
 				{
-					bNewFolderIsValid = true;
+					bNewFolderIsInvalid = true;
 				}
 				else
 				{
@@ -413,12 +411,12 @@ namespace MusicStudio.Pages
 					// is shown in the message.
 					if (validNewFolder.IsEmpty || (validNewFolder.IsFolder == false))
 					{
-						bNewFolderIsValid = true;
+						bNewFolderIsInvalid = true;
 						newFolderName = validNewFolder.ToString();
 					}
 					else
 					{
-						bNewFolderIsValid = false;
+						bNewFolderIsInvalid = false;
 						newFolderName = Utils.PeruUriToDisplayPath(validNewFolder, true, true);
 
 						// Existence is checked only for a well-formed folder URI; an existing
@@ -432,7 +430,7 @@ namespace MusicStudio.Pages
 				log.Info("inputFolderNameDlg_OnValidateInputText WARNING: " + ex.Message);
 				// Any failure while building the combined URI refuses the input instead of letting
 				// the dialog close.
-				bNewFolderIsValid = true;
+				bNewFolderIsInvalid = true;
 			}
 			finally
 			{
@@ -450,7 +448,7 @@ namespace MusicStudio.Pages
 			}
 
 			// check if the new folder is valid
-			if (bNewFolderIsValid == true)
+			if (bNewFolderIsInvalid == true)
 			{
 				string msg = Lang._("MusicStudio.Pages.OutputPage.Message.InvalidPath.text",
 					"Your input results in the invalid path '%FOLDER%' for the new folder. Please enter another folder name.");

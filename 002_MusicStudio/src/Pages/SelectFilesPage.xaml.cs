@@ -20,7 +20,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using File = Peru.System;
 using Utils = MusicStudio.Classes.Utils;
 
 namespace MusicStudio.Pages
@@ -649,7 +648,7 @@ namespace MusicStudio.Pages
             string lastFileDir = AppInfo.ValueStore.LoadString(Constants.Registry_Pages_SelectFilesPage_OpenFilePath, string.Empty);
             // The stored folder is reused only if it still exists. Otherwise the dialog opens at
             // its default place.
-            if (!string.IsNullOrWhiteSpace(lastFileDir) && File.FolderExists(Utils.PeruUriFromString(lastFileDir)))
+            if (!string.IsNullOrWhiteSpace(lastFileDir) && Peru.System.FolderExists(Utils.PeruUriFromString(lastFileDir)))
             {
                 dialog.InitialDirectory = Peru.Pathes.UriToNativePath(new Peru.Uri(lastFileDir));
             }
@@ -1368,13 +1367,13 @@ namespace MusicStudio.Pages
                                 for (int nFile = playListFiles.Count - 1; nFile >= 0; nFile--)
                                 {
                                     AddFileInfo playListFile = playListFiles[nFile];
-                                    string playListUri = playListFile.Uri.FileExtension;
-                                    if (playListUri != null && playListUri.Length >= 1)
+                                    string sTrackExtension = playListFile.Uri.FileExtension;
+                                    if (sTrackExtension != null && sTrackExtension.Length >= 1)
                                     {
                                         // A null allowedExtensions list accepts every track that
                                         // has an extension.
                                         if (allowedExtensions == null
-                                            || allowedExtensions.Contains(playListUri.ToLower()))
+                                            || allowedExtensions.Contains(sTrackExtension.ToLower()))
                                         {
                                             log.Debug("Add playlist file: " + playListFile.ToString());
 

@@ -494,7 +494,7 @@ namespace MusicStudio.Pages.Editor
 
 				// Checked before the rows are cleared, so it is true only when the editor was
 				// empty before this load.
-				bool bPlaySample = TracksEditor.TrackManager.TrackCount() == 0;
+				bool bWasEmpty = TracksEditor.TrackManager.TrackCount() == 0;
 
 				// Loading replaces the current track and discards the undo history, so undo cannot
 				// cross a load.
@@ -525,11 +525,11 @@ namespace MusicStudio.Pages.Editor
 					ISelectedFilename pSelectedFilename = AppInfo.GetProjectAs<ISelectedFilename>();
 					// The project's suggested output name is taken from the source file with "
 					// (1)" appended, unless that name is empty.
-					Uri pFirstTrack = TracksEditor.TrackManager.GetFileTagSourceUri();
-					if (pFirstTrack != null && pSelectedFilename != null)
+					Uri pFirstTrackUri = TracksEditor.TrackManager.GetFileTagSourceUri();
+					if (pFirstTrackUri != null && pSelectedFilename != null)
 					{
-						pSelectedFilename.SetSelectedFolder(pFirstTrack.FolderURI.ToString());
-						pSelectedFilename.Filename = Pathes.GetFileNameWithoutExtension(pFirstTrack);
+						pSelectedFilename.SetSelectedFolder(pFirstTrackUri.FolderURI.ToString());
+						pSelectedFilename.Filename = Pathes.GetFileNameWithoutExtension(pFirstTrackUri);
 						if (pSelectedFilename.Filename.Length > 0)
 						{
 							pSelectedFilename.Filename += " (1)";
@@ -537,7 +537,7 @@ namespace MusicStudio.Pages.Editor
 					}
 				}
 
-				if (bPlaySample)
+				if (bWasEmpty)
 				{
 					TracksEditor.Control.ZoomAll();
 				}
