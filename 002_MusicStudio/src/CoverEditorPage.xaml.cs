@@ -310,8 +310,8 @@ namespace MusicStudio
             bCanGotoNextPageDialogOpen = false;
 
             // nudge the width of the main window to force a relayout on every page enter
-            ((System.Windows.FrameworkElement)AppInfo.MainWindow).Width += 1.0;
-            ((System.Windows.FrameworkElement)AppInfo.MainWindow).Width -= 1.0;
+            AppInfo.MainWindow.Width += 1.0;
+            AppInfo.MainWindow.Width -= 1.0;
         }
 
         public override void OnLeave(bool nextPage)

@@ -478,16 +478,16 @@ namespace MusicStudio
 
             // Log files are attached only when forced or when crash logs exist; forcing sends all
             // logs, otherwise the current log plus crashes.
-            if (bForceAllFiles || ((AshApplication)(App)Application.Current).HasCrashLogs())
+            if (bForceAllFiles || ((App)Application.Current).HasCrashLogs())
             {
                 string[] logFiles = null;
                 if (bForceAllFiles)
                 {
-                    logFiles = ((AshApplication)(App)Application.Current).GetLogFileList_AllLogsAndAllCrashes();
+                    logFiles = ((App)Application.Current).GetLogFileList_AllLogsAndAllCrashes();
                 }
                 else
                 {
-                    logFiles = ((AshApplication)(App)Application.Current).GetLogFileList_ActualLogAndAllCrashes();
+                    logFiles = ((App)Application.Current).GetLogFileList_ActualLogAndAllCrashes();
                 }
 
                 foreach (var fileName in logFiles)

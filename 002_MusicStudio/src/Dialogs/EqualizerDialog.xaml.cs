@@ -194,7 +194,7 @@ namespace MusicStudio.Dialogs
                 {
                     this.m_IsAutoSet = true;
                     // Guarded so that this selection change does not reload a preset.
-                    PresetComboBox.SelectedIndex = (int)m_Factory.PresetAudioToolsCount;
+                    PresetComboBox.SelectedIndex = m_Factory.PresetAudioToolsCount;
                     this.m_IsAutoSet = false;
                 }
             }

@@ -46,7 +46,7 @@ namespace MusicStudio.Dialogs
 				if (this.playlistType.SelectedItem == null)
 				{
 					MusicStudioMessagebox.ShowMessage(
-						(Window)AppInfo.MainWindow,
+						AppInfo.MainWindow,
 						Ash_Lang2.Interop.Lang.@_("MusicStudio.Messages.Information.Caption", "Information"),
 						Ash_Lang2.Interop.Lang.@_("MusicStudio.RipAudioCdExtendedSettingsDialog.Error.EnterPlylistType", "Please select the playlist type to be created."),
 						false);
@@ -59,7 +59,7 @@ namespace MusicStudio.Dialogs
 				if ((this.playlistFileName.Text == null) || (this.playlistFileName.Text.Length < 1))
 				{
 					MusicStudioMessagebox.ShowMessage(
-						(Window)AppInfo.MainWindow,
+						AppInfo.MainWindow,
 						Ash_Lang2.Interop.Lang.@_("MusicStudio.Messages.Information.Caption", "Information"),
 						Ash_Lang2.Interop.Lang.@_("MusicStudio.RipAudioCdExtendedSettingsDialog.Error.EnterPlylistFileName", "Please enter a filename for the playlist."),
 						false);

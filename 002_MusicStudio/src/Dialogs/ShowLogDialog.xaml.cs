@@ -66,7 +66,7 @@ namespace MusicStudio.Dialogs
 
 					sError = sError.Replace("%ERROR_MESSAGE%", ex.Message);
 
-					MusicStudioMessagebox.ShowMessage((Window)AppInfo.MainWindow, Ash_Lang2.Interop.Lang.@_("MusicStudio.Messages.Information.Caption", "Information"), sError, false);
+					MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow, Ash_Lang2.Interop.Lang.@_("MusicStudio.Messages.Information.Caption", "Information"), sError, false);
 				}
 			}
 		}

@@ -79,7 +79,7 @@ namespace MusicStudio.Pages
         // Both null and an empty string count as no format, including a custom box left blank.
         if ((outFormat.OutputFileFormat == null) || (outFormat.OutputFileFormat.Length == 0))
         {
-          Dialogs.MusicStudioMessagebox.ShowMessage((Window)AppInfo.MainWindow,
+          Dialogs.MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow,
                                                     Lang.@_("MusicStudio.Messages.Information.Caption",
                                                                                 "Information"),
                                                     Lang.@_("MusicStudio.Pages.OutputFormatPage.Message.OutputFormatMissing.Text",

@@ -87,7 +87,7 @@ namespace MusicStudio.Pages
 
         if (outFormat.SelectedFolder == null)
         {
-          Dialogs.MusicStudioMessagebox.ShowMessage((Window)AppInfo.MainWindow,
+          Dialogs.MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow,
                                                     Lang.@_("MusicStudio.Messages.Information.Caption",
                                                                                 "Information"),
                                                     Lang.@_("MusicStudio.Pages.OutputPage.Message.FolderNotValid.Text",
@@ -98,7 +98,7 @@ namespace MusicStudio.Pages
         // The folder must exist already; this page never creates it.
         if (Peru.System.FolderExists(outFormat.SelectedFolder) == false)
         {
-          Dialogs.MusicStudioMessagebox.ShowMessage((Window)AppInfo.MainWindow,
+          Dialogs.MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow,
                                                     Lang.@_("MusicStudio.Messages.Information.Caption",
                                                                                 "Information"),
                                                     Lang.@_("MusicStudio.Pages.OutputPage.Message.FolderDoesNotExist.text",
@@ -124,7 +124,7 @@ namespace MusicStudio.Pages
              (Peru.System.FixInvalidCharsInPath(sCSF_Fix) != sCSF_Fix))
           {
             log.Info("Invalid Customsubfolder warning: '" + sCSF_Fix + "' (original value: '" + sCSF_Orig + "').");
-            Dialogs.MusicStudioMessagebox.ShowMessage((Window)AppInfo.MainWindow,
+            Dialogs.MusicStudioMessagebox.ShowMessage(AppInfo.MainWindow,
                                                       Lang.@_("MusicStudio.Messages.Information.Caption",
                                                                                   "Information"),
                                                       Lang.@_("MusicStudio.Pages.OutputPage.Message.FolderWithInvalidCharacters.text",

@@ -39,10 +39,9 @@ namespace MusicStudio.Controls.Progress
                 // The three terms add to at most 1.64, and halving keeps each target near -0.82 to
                 // 0.82, inside the half height used by OnRender.
                 this.m_aValueCache[i] =
-                    (double)(
                     (Math.Sin(pos * 2 * Math.PI) +
                     Math.Cos(pos * 6 * Math.PI) / 2 +
-                    Math.Sin(pos * 100) / 7) / 2d);
+                    Math.Sin(pos * 100) / 7) / 2d;
             }
 
             this.m_aFadeBrushes = new Brush[20];
