@@ -397,8 +397,7 @@ namespace MusicStudio.Controls
 		/// <param name="oldValue">Old value</param>
 		/// <param name="newValue">New value</param>
 		protected void RaiseSeekerPositionChangedEvent(double oldValue, double newValue) {
-			RoutedPropertyChangedEventArgs<double> args = new RoutedPropertyChangedEventArgs<double>(oldValue, newValue, SeekerPositionChangedEvent);
-			RaiseEvent(args);
+			RaiseEvent(new RoutedPropertyChangedEventArgs<double>(oldValue, newValue, SeekerPositionChangedEvent));
 		}
 
 		/// <summary>

@@ -37,10 +37,7 @@ namespace MusicStudio.Controls
 		/// <param name="newRecordingSource">Audio source to record</param>
 		protected void RaiseStartRecordingEvent(AudioRecordingDevice oldRecordingSource, AudioRecordingDevice newRecordingSource)
 		{
-			RoutedPropertyChangedEventArgs<AudioRecordingDevice> args =
-					new RoutedPropertyChangedEventArgs<AudioRecordingDevice>(oldRecordingSource, newRecordingSource, DoStartRecordingEvent);
-
-			RaiseEvent(args);
+			RaiseEvent(new RoutedPropertyChangedEventArgs<AudioRecordingDevice>(oldRecordingSource, newRecordingSource, DoStartRecordingEvent));
 		}
 		#endregion
 

@@ -29,9 +29,7 @@ namespace MusicStudio.Dialogs
         {
             MusicStudioMessagebox dialog = new MusicStudioMessagebox(owner, bShowAbortButton, false);
 
-            bool bRes = dialog.HandleShowModal(sCaption, sMessage);
-
-            return bRes;
+            return dialog.HandleShowModal(sCaption, sMessage);
         }
 
         /// <summary>
@@ -52,9 +50,7 @@ namespace MusicStudio.Dialogs
             dialog.SecondsToAutoClose = nSecondsToAutoClose;
             dialog.AutoCloseResult = bAutoCloseResult;
 
-            bool bRes = dialog.HandleShowModal(sCaption, sMessage);
-
-            return bRes;
+            return dialog.HandleShowModal(sCaption, sMessage);
         }
 
         /// <summary>
@@ -66,8 +62,7 @@ namespace MusicStudio.Dialogs
             MusicStudioMessagebox dialog = new MusicStudioMessagebox(owner, false, false);
             dialog.LogFileContent = sLogFileContent;
 
-            bool bRes = dialog.HandleShowModal(sCaption, sMessage);
-            return bRes;
+            return dialog.HandleShowModal(sCaption, sMessage);
         }
 
         public MusicStudioMessagebox(Window owner, bool bShowAbortButton, bool bShowDontAskAgain, string sHelpTopic = "") : base(sHelpTopic)

@@ -366,13 +366,7 @@ namespace MusicStudio.Pages
         private ToggleButton GetAvailableCodecButton(FrameworkElement parentPanel, String codecName) {
             // FindName resolves names within this page's XAML namescope, so only buttons declared
             // in the markup are found; buttons built in code have no name and are never returned.
-            ToggleButton button = parentPanel.FindName("CodecButton_" + codecName) as ToggleButton;
-
-            if( button != null ) {
-                return button;
-            }
-
-            return null;
+            return parentPanel.FindName("CodecButton_" + codecName) as ToggleButton;
         }
 
         private ToggleButton CreateNewCodecButton(string codecName)

@@ -83,8 +83,7 @@ namespace MusicStudio.Pages
                 BtnQuickRip.IsEnabled = false;
             }
 
-            String sVideoMusicText = Lang._("MusicStudio.MainWindow.Button.Video2Music", "Video-2-Music");
-            BtnVideo2Music.Content = sVideoMusicText;
+            BtnVideo2Music.Content = Lang._("MusicStudio.MainWindow.Button.Video2Music", "Video-2-Music");
         }
 
         /// <summary>

@@ -100,12 +100,7 @@ namespace MusicStudio.Pages
       {
         // The navigation helper decides the real next page from the stored neighbour, so the page
         // set by the wizard may be skipped or replaced.
-        Common.IWizardPage ret = OutputPageNavigationHelper.GetNextWizardPage(m_realNextPage);
-        if (ret == null)
-        {
-          return null;
-        }
-        return ret;
+        return OutputPageNavigationHelper.GetNextWizardPage(m_realNextPage);
       }
       set
       {
@@ -117,12 +112,7 @@ namespace MusicStudio.Pages
     {
       get
       {
-        Common.IWizardPage ret = OutputPageNavigationHelper.GetPrevWizardPage(m_realPrevPage);
-        if (ret == null)
-        {
-          return null;
-        }
-        return ret;
+        return OutputPageNavigationHelper.GetPrevWizardPage(m_realPrevPage);
       }
       set
       {

@@ -156,12 +156,7 @@ namespace MusicStudio.Pages
     {
       get
       {
-        Common.IWizardPage ret = OutputPageNavigationHelper.GetNextWizardPage(m_realNextPage);
-        if (ret == null)
-        {
-          return null;
-        }
-        return ret;
+        return OutputPageNavigationHelper.GetNextWizardPage(m_realNextPage);
       }
       set
       {
@@ -173,12 +168,7 @@ namespace MusicStudio.Pages
     {
       get
       {
-        Common.IWizardPage ret = OutputPageNavigationHelper.GetPrevWizardPage(m_realPrevPage);
-        if (ret == null)
-        {
-          return null;
-        }
-        return ret;
+        return OutputPageNavigationHelper.GetPrevWizardPage(m_realPrevPage);
       }
       set
       {

@@ -944,8 +944,7 @@ namespace MusicStudio.Pages
 
         private void TrackListView_OnFileDrop(object sender, TrackListView.FileDropRoutedEventArgs e)
         {
-            string[] aDroppedPaths = e.DroppedPaths;
-            StartAddFilesAndFoldersWorker(aDroppedPaths);
+            StartAddFilesAndFoldersWorker(e.DroppedPaths);
         }
 
         /// <summary>

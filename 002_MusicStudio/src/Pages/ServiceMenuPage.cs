@@ -28,8 +28,7 @@ namespace MusicStudio.Pages
 
       // The service background is applied as soon as the page is constructed, not when the page is
       // entered.
-      MusicStudio.MainWindow mainWindow = AppInfo.MainWindow;
-      mainWindow.setFunctionBackground(Application.Current.Resources["MusicStudio.ServiceBackground"] as ImageSource, false);
+      AppInfo.MainWindow.setFunctionBackground(Application.Current.Resources["MusicStudio.ServiceBackground"] as ImageSource, false);
     }
 
     ~ServiceMenuPage()

@@ -106,8 +106,7 @@ namespace MusicStudio.Pages
                 Interfaces.ISelectedPlaylistExtension proj = AppInfo.GetProjectAs<Interfaces.ISelectedPlaylistExtension>();
                 if(proj != null)
                 {
-                    Interfaces.IExtension plsExt = this.selectedButton.DataContext as Interfaces.IExtension;
-                    proj.PlaylistExtension = plsExt;
+                    proj.PlaylistExtension = this.selectedButton.DataContext as Interfaces.IExtension;
                 }
             }
         }
