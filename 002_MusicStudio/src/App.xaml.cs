@@ -33,7 +33,7 @@ namespace MusicStudio
         {
             OpenFile = e.Args?.FirstOrDefault(arg => !arg.StartsWith("/") && !arg.StartsWith("-")) ?? string.Empty;
 
-            if (Engine.InitStartup() == 0 || Engine.OnBeforeStartup() == 0)
+            if (Engine.InitStartup() == MusicStudio.Interop.Types.BOOL_FALSE || Engine.OnBeforeStartup() == MusicStudio.Interop.Types.BOOL_FALSE)
                 return false;
 
             return base.handleBeforeStartup(e);
@@ -50,7 +50,7 @@ namespace MusicStudio
             Engine.SetLanguageID(AshLangManager.CurrentLanguage);
 
             if (Engine.Init_GUI(Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, Codeman.IsBeta,
-                                Codeman.WindowsRegistryKey, AshLangManager.CurrentLanguage.FullID) == 0)
+                                Codeman.WindowsRegistryKey, AshLangManager.CurrentLanguage.FullID) == MusicStudio.Interop.Types.BOOL_FALSE)
                 return false;
 
             AppInfo.Features = Engine.Features;

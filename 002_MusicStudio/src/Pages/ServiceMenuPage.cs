@@ -104,7 +104,7 @@ namespace MusicStudio.Pages
       }
 
       // 21 More downloads
-      nFunctionMenuID = 21;
+      nFunctionMenuID = (int)Ash_Inet.Ash_Inet2.AinetMenuID.MoreDownloads;
       sFunctionMsg = Classes.AshInetHelper.GetMenuItemText(nFunctionMenuID);
       oButton = new ServiceMenuPageButton(nFunctionMenuID, sFunctionMsg, "", GetIconForMenuID(nFunctionMenuID), ServiceMenuButton_OnClick);
       this.ServiceMenuPanel.Children.Add(oButton);
@@ -170,7 +170,7 @@ namespace MusicStudio.Pages
       string sKey = null;
       if (id == 22)
         sKey = "MusicStudio.ServiceMenu.Icon.Marketplace";
-      else if (id == 21)
+      else if (id == (int)Ash_Inet.Ash_Inet2.AinetMenuID.MoreDownloads)
         sKey = "MusicStudio.ServiceMenu.Icon.MoreDownloads";
       else if (id == 11)
         sKey = "MusicStudio.ServiceMenu.Icon.CheckUpdate";
