@@ -192,7 +192,6 @@ namespace MusicStudio.Pages
 				return false;
 			}
 			
-			// The null test is redundant after the check above; it is kept as is.
 			if (drive != null && drive.IsLoading)
 			{
 				MusicStudioMessagebox.ShowMessage(
