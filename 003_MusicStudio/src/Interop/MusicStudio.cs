@@ -102,7 +102,7 @@ namespace MusicStudio.Interop
 
         private static Analytics            analytics    = null;
         private static BaseObject           m_mediaInfoDllHandle = null;
-        private static WindowInteropHelper  m_ixveNoWindowInteropHelper = null;
+        private static WindowInteropHelper  m_ashInetWindowInteropHelper = null;
         
         
         [DllImport("musicstudio_shared.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
@@ -147,7 +147,7 @@ namespace MusicStudio.Interop
             MUSICSTUDIO_DeInitAll();
             analytics?.Dispose();
             analytics = null;
-            m_ixveNoWindowInteropHelper = null;
+            m_ashInetWindowInteropHelper = null;
         }
 
         public static void ShowHelp(string sHelpTopic)
@@ -239,8 +239,8 @@ namespace MusicStudio.Interop
         /// </summary>
         public static Boolean OnWindowShown(WindowInteropHelper windowHelper)
         {
-            m_ixveNoWindowInteropHelper = windowHelper;
-            return MUSICSTUDIO_OnWindowShown(m_ixveNoWindowInteropHelper.EnsureHandle());
+            m_ashInetWindowInteropHelper = windowHelper;
+            return MUSICSTUDIO_OnWindowShown(m_ashInetWindowInteropHelper.EnsureHandle());
         }
 
         /// <summary>

@@ -239,9 +239,9 @@ namespace Common.FilesystemTreeview
 
 		public void ExpandItem(TreeViewItemEx item)
 		{
-			TreeViewItem parent = TreeView.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
-			if (null != parent) {
-				parent.IsExpanded = true;
+			TreeViewItem container = TreeView.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+			if (null != container) {
+				container.IsExpanded = true;
 			}
 		}
 

@@ -482,14 +482,14 @@ namespace Common.FilesystemTreeview
                 }
                 else
                 {
-                    var scheme = value.ToString();
-                    if (scheme == null || scheme.Length < 1)
+                    var uriString = value.ToString();
+                    if (uriString == null || uriString.Length < 1)
                     {
                         m_uri = null;
                     }
                     else
                     {
-                        m_uri = new Uri(scheme);
+                        m_uri = new Uri(uriString);
                     }
                 }
             }
