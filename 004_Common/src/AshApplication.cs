@@ -785,7 +785,7 @@ namespace Common
                             {
                                 // Paths are compared with forward slashes and in lower case, so
                                 // C:\App\X.exe matches a rule named c:/app/x.exe.
-                                myExe = ((string)UriToNativePath(myExeUri)).Replace("\\", "/").ToLower();
+                                myExe = UriToNativePath(myExeUri).Replace("\\", "/").ToLower();
                             }
 
                             TypedEnum<string> ruleEnum = exceptionList.GetValueNameEnum();

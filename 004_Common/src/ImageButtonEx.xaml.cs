@@ -167,7 +167,6 @@ namespace Common
 		public static void OnTextBorderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			ImageButtonEx button = (ImageButtonEx)d;
-			Thickness tb = (Thickness)e.NewValue;
 			HandleUpdateSize(button);
 		}
 
@@ -232,7 +231,6 @@ namespace Common
 		public static void OnTextColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			ImageButtonEx button = (ImageButtonEx)d;
-			Color c = (Color)e.NewValue;
 			// The brush is rebuilt from the property value, which already holds the new color when
 			// this callback runs.
 			button.Label.Foreground = new SolidColorBrush(button.TextColor);

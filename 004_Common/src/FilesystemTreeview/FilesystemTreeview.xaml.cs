@@ -110,7 +110,6 @@ namespace Common.FilesystemTreeview
 				return null;
 			}
 
-			string remote_path = uri.ToString();
 			string uri_scheme = uri.Scheme;
 			if (null == uri_scheme)
 				uri_scheme = "file";

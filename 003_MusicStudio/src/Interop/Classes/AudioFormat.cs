@@ -82,12 +82,12 @@ namespace MusicStudio.Interop.Classes
         /// </summary>
         public void Open()
         {
-            var ret = MUSICSTUDIO_AudioFormat_Open(this.instance);
+            MUSICSTUDIO_AudioFormat_Open(this.instance);
         }
 
         public void Close()
         {
-            var ret = MUSICSTUDIO_AudioFormat_Close(this.instance);
+            MUSICSTUDIO_AudioFormat_Close(this.instance);
         }
 
     }
