@@ -60,8 +60,7 @@ namespace Adav2.Interop
                         throw new ADAVException();
                     }
 
-                    Drive d = new Drive(driveHandle);
-                    drives.Add(d);
+                    drives.Add(new Drive(driveHandle));
                 }
 
                 #endregion

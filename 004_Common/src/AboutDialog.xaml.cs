@@ -215,8 +215,7 @@ namespace Common
         {
             // Always opens linkPelmerel's address, whichever hyperlink raised the event, so this
             // handler only suits that one link.
-            var startInfo = new ProcessStartInfo(linkPelmerel.NavigateUri.ToString()) { UseShellExecute = true };
-            Process.Start(startInfo);
+            Process.Start(new ProcessStartInfo(linkPelmerel.NavigateUri.ToString()) { UseShellExecute = true });
             // Marks the navigation as handled so WPF does not try to navigate the hyperlink inside
             // the window as well.
             e.Handled = true;

@@ -110,8 +110,7 @@ namespace Common
 		public static void OnIconBorderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var iconImageButton = (IconImageButton)d;
-			var iconBorder = (Thickness)e.NewValue;
-			iconImageButton.m_sIconBorder = iconBorder;
+			iconImageButton.m_sIconBorder = (Thickness)e.NewValue;
 
 			HandleUpdateSize(iconImageButton);
 		}
@@ -132,8 +131,7 @@ namespace Common
 		public static void OnNormalImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var iconImageButton = (IconImageButton)d;
-			var imageSource = (BitmapSource)e.NewValue;
-			iconImageButton.NormalImage.ImageSource = imageSource;
+			iconImageButton.NormalImage.ImageSource = (BitmapSource)e.NewValue;
 
 			HandleUpdateSize(iconImageButton);
 		}
@@ -145,8 +143,7 @@ namespace Common
 		public static void OnClickImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var iconImageButton = (IconImageButton)d;
-			var imageSource = (BitmapSource)e.NewValue;
-			iconImageButton.ClickImage.ImageSource = imageSource;
+			iconImageButton.ClickImage.ImageSource = (BitmapSource)e.NewValue;
 		}
 
 		public static void OnHoverImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -55,8 +55,7 @@ namespace Common
 		public static void OnClickImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var imageButton = (ImageButton)d;
-			var imageSource = (System.Windows.Media.ImageSource)e.NewValue;
-			imageButton.ClickImage.Source = imageSource;
+			imageButton.ClickImage.Source = (System.Windows.Media.ImageSource)e.NewValue;
 		}
 
 		public static void OnHoverImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -178,8 +178,7 @@ namespace Common
 		public static void OnFontSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			ImageButtonEx button = (ImageButtonEx)d;
-			double fs = (double)e.NewValue;
-			button.Label.FontSize = fs;
+			button.Label.FontSize = (double)e.NewValue;
 			// Text must be measured again before sizing because a new font size changes the
 			// caption size.
 			MeasureText(button);
@@ -282,8 +281,7 @@ namespace Common
 		public static void OnClickImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			ImageButtonEx button = (ImageButtonEx)d;
-			System.Windows.Media.Imaging.BitmapSource source = (System.Windows.Media.Imaging.BitmapSource)e.NewValue;
-			button.ClickImage.ImageSource = source;
+			button.ClickImage.ImageSource = (System.Windows.Media.Imaging.BitmapSource)e.NewValue;
 		}
 
 		/// <summary>
@@ -294,8 +292,7 @@ namespace Common
 		public static void OnHoverImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			ImageButtonEx button = (ImageButtonEx)d;
-			System.Windows.Media.Imaging.BitmapSource source = (System.Windows.Media.Imaging.BitmapSource)e.NewValue;
-			button.HoverImage.ImageSource = source;
+			button.HoverImage.ImageSource = (System.Windows.Media.Imaging.BitmapSource)e.NewValue;
 		}
 
 		/// <summary>

@@ -175,8 +175,7 @@ namespace Common
 			// The count is read again on every loop pass.
 			for ( int i = 0; i < AshLangManager.GetLanguageCount( this.appId ); i++ )
 			{
-				LanguageFile langFile = AshLangManager.GetLanguageFile( appId, i );
-				items.Add( new LanguageDialogListItem( langFile, this.skinpathUri ) );
+				items.Add( new LanguageDialogListItem( AshLangManager.GetLanguageFile( appId, i ), this.skinpathUri ) );
 			}
 			// Items are sorted by the English "language - country" text, using the current
 			// culture's string comparison.

@@ -29,8 +29,7 @@ namespace Common
         /// </summary>
         public void HideSplash()
         {
-            Storyboard fadeOutStoryboard = FadeOutStoryboard;
-            BeginStoryboard(fadeOutStoryboard);
+            BeginStoryboard(FadeOutStoryboard);
         }
 
         /// <summary>
@@ -83,8 +82,7 @@ namespace Common
             DependencyPropertyChangedEventArgs e)
         {
             SplashDialog splashScreen = (SplashDialog)d;
-            Storyboard fadeInStoryBoard = (Storyboard)e.NewValue;
-            fadeInStoryBoard.Completed += splashScreen.onFadeInCompleted;
+            ((Storyboard)e.NewValue).Completed += splashScreen.onFadeInCompleted;
         }
 
         /// <summary>
@@ -96,16 +94,14 @@ namespace Common
             DependencyPropertyChangedEventArgs e)
         {
             SplashDialog splashScreen = (SplashDialog)d;
-            Storyboard fadeOutStoryBoard = (Storyboard)e.NewValue;
-            fadeOutStoryBoard.Completed += splashScreen.onFadeOutCompleted;
+            ((Storyboard)e.NewValue).Completed += splashScreen.onFadeOutCompleted;
         }
 
         public static void OnSplashImageChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
             SplashDialog splashScreen = (SplashDialog)d;
-            ImageSource imageSource = (ImageSource)e.NewValue;
-            splashScreen.BackgroundImage.Source = imageSource;
+            splashScreen.BackgroundImage.Source = (ImageSource)e.NewValue;
         }
 
         public ImageSource SplashImage

@@ -194,8 +194,7 @@ namespace Common
                     return path;
                 }
 
-                string filename = path.Substring(lastDelimiter + 1);
-                return filename;
+                return path.Substring(lastDelimiter + 1);
 
             }
             catch (System.Exception)

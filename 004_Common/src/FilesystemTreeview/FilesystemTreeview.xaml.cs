@@ -320,8 +320,7 @@ namespace Common.FilesystemTreeview
 
             #region user interface event
 
-            RoutedEventArgs args = new RoutedEventArgs(Mouse.MouseUpEvent, item);
-            OnTreeViewSelectedItemChanged(this, args);
+            OnTreeViewSelectedItemChanged(this, new RoutedEventArgs(Mouse.MouseUpEvent, item));
 
 		    #endregion
         }

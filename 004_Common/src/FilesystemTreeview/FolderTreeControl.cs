@@ -357,8 +357,7 @@ namespace Common.FilesystemTreeview
             }
             else
             {
-                Uri userDocs = Peru.System.GetUserFilesFolder(m_refreshDefaultFolder);
-                SelectFolder(userDocs);
+                SelectFolder(Peru.System.GetUserFilesFolder(m_refreshDefaultFolder));
             }
 
             return 0;

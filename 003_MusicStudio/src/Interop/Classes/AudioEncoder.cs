@@ -93,8 +93,7 @@ namespace MusicStudio.Interop.Classes
         /// </summary>
         public void Encode()
         {
-            var value = MUSICSTUDIO_AudioEncoder_Encode(instance);
-            if (value != 0) {
+            if (MUSICSTUDIO_AudioEncoder_Encode(instance) != 0) {
                 throw MusicStudio.GetLastException();
             }
         }

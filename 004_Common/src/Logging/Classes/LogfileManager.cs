@@ -327,8 +327,7 @@ namespace Common.Logging.Classes
 
         public void LogException(Exception exception)
         {
-            string stringToLog = ExceptionLogger.getExceptionStringForLogging(exception);
-            LogException(stringToLog);
+            LogException(ExceptionLogger.getExceptionStringForLogging(exception));
 		}
 
         /// <summary>
