@@ -162,7 +162,7 @@ namespace MusicStudio.Tests
         public void CoverTypesAreSteppedThroughInOrderAndRoundTheEnd()
         {
             MusicTrack track = new MusicTrack();
-            Assert.Equal((CoverArtWork.Types)(-1), track.NextAvailableCoverType);
+            Assert.Equal(CoverArtWork.Types.COVERARTTYPE_ERROR, track.NextAvailableCoverType);
             track.CoverArts[CoverArtWork.Types.COVERARTTYPE_MEDIA] = null;
             track.CoverArts[CoverArtWork.Types.COVERARTTYPE_BACKCOVER] = null;
             // The front cover is shown but not there: the steps start at either end.
@@ -171,7 +171,7 @@ namespace MusicStudio.Tests
             track.CurrentCoverType = CoverArtWork.Types.COVERARTTYPE_MEDIA;
             Assert.Equal(CoverArtWork.Types.COVERARTTYPE_BACKCOVER, track.NextAvailableCoverType);
             track.CoverArts.Remove(CoverArtWork.Types.COVERARTTYPE_BACKCOVER);
-            Assert.Equal((CoverArtWork.Types)(-1), track.PrevAvailableCoverType);
+            Assert.Equal(CoverArtWork.Types.COVERARTTYPE_ERROR, track.PrevAvailableCoverType);
         }
 
         [Fact]

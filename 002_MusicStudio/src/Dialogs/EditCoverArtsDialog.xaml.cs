@@ -54,7 +54,7 @@ public partial class EditCoverArtsDialog : BaseDialog
         {
             // The value -1 stands for "no cover type selected"; the button handlers refuse to act
             // on it, and the caller can read it through CurrentCoverType.
-            m_track.CurrentCoverType = (CoverArtWork.Types)(-1);
+            m_track.CurrentCoverType = CoverArtWork.Types.COVERARTTYPE_ERROR;
         }
 
         // Bindings go to the copy, so the caller's track changes only if it takes the copy back.
@@ -70,7 +70,7 @@ public partial class EditCoverArtsDialog : BaseDialog
 
     //***************************************************************************
     public Dictionary<CoverArtWork.Types, TrackCoverArtWork> CoverArts { get { return m_track?.CoverArts; } }
-    public CoverArtWork.Types                                CurrentCoverType { get { return m_track?.CurrentCoverType ?? (CoverArtWork.Types)(-1); } }
+    public CoverArtWork.Types                                CurrentCoverType { get { return m_track?.CurrentCoverType ?? CoverArtWork.Types.COVERARTTYPE_ERROR; } }
 
 
     //***************************************************************************
@@ -81,7 +81,7 @@ public partial class EditCoverArtsDialog : BaseDialog
 
         // Every action writes into the slot of the current cover type, so with no type selected
         // the user is told to pick one and the focus moves to the combo box.
-        if (m_track.CurrentCoverType == (CoverArtWork.Types)(-1))
+        if (m_track.CurrentCoverType == CoverArtWork.Types.COVERARTTYPE_ERROR)
         {
             MusicStudioMessagebox.ShowMessage(this, Ash_Lang2.Interop.Lang._("MusicStudio.Messages.Information.Caption", "Information"),
                                                     Ash_Lang2.Interop.Lang._("MusicStudio.Dialogs.EditCoverArtsDialog.Message.NoCoverTypeSelected", "Please select the type of the cover artwork first."),
@@ -122,8 +122,8 @@ public partial class EditCoverArtsDialog : BaseDialog
     {
         // A result of -1 means there is no other available type, and then the selection stays as
         // it is.
-        CoverArtWork.Types oType = m_track?.PrevAvailableCoverType ?? (CoverArtWork.Types)(-1);
-        if (oType != (CoverArtWork.Types)(-1))
+        CoverArtWork.Types oType = m_track?.PrevAvailableCoverType ?? CoverArtWork.Types.COVERARTTYPE_ERROR;
+        if (oType != CoverArtWork.Types.COVERARTTYPE_ERROR)
         {
             m_track.CurrentCoverType = oType;
         }
@@ -132,8 +132,8 @@ public partial class EditCoverArtsDialog : BaseDialog
     //***************************************************************************
     private void NextCoverButton_Click(object sender, RoutedEventArgs e)
     {
-        CoverArtWork.Types oType = m_track?.NextAvailableCoverType ?? (CoverArtWork.Types)(-1);
-        if (oType != (CoverArtWork.Types)(-1))
+        CoverArtWork.Types oType = m_track?.NextAvailableCoverType ?? CoverArtWork.Types.COVERARTTYPE_ERROR;
+        if (oType != CoverArtWork.Types.COVERARTTYPE_ERROR)
         {
             m_track.CurrentCoverType = oType;
         }

@@ -225,7 +225,7 @@ namespace MusicStudio.Interop
         /// </summary>
         public static int Init_GUI(string sApplicationName, string sProductNumber, string sUpdateVersionShort, Boolean bIsBeta, string sWindowsRegistryKey, string sCurrentLanguageId) 
         {
-            return (MUSICSTUDIO_InitGui(sApplicationName, sProductNumber, sUpdateVersionShort, bIsBeta ? 1 : 0, sWindowsRegistryKey, sCurrentLanguageId));
+            return (MUSICSTUDIO_InitGui(sApplicationName, sProductNumber, sUpdateVersionShort, bIsBeta ? Types.BOOL_TRUE : Types.BOOL_FALSE, sWindowsRegistryKey, sCurrentLanguageId));
         }
 
         public static Boolean OnWindowShown(Window window)

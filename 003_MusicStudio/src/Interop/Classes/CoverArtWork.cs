@@ -87,7 +87,7 @@ namespace MusicStudio.Interop.Classes
             this.wasCorrected = wasCorrected;
         }
 
-        public bool WasCorrected { get { if (instance == IntPtr.Zero) return wasCorrected; if( MUSICSTUDIO_CoverArt_WasCorrected(instance) == 1 ) return true; else return false; } }
+        public bool WasCorrected { get { if (instance == IntPtr.Zero) return wasCorrected; if( MUSICSTUDIO_CoverArt_WasCorrected(instance) == Interop.Types.BOOL_TRUE ) return true; else return false; } }
         public String MimeType { get { if (instance == IntPtr.Zero) return mimeType; var ptrStr = MUSICSTUDIO_CoverArt_GetMimeType(instance);
                                  if( ptrStr == IntPtr.Zero ) return "";
                                  return Peru.String.getString( ptrStr ); } }
