@@ -3,7 +3,7 @@ using System;
 namespace CdInfo
 {
     /// <summary>
-    /// Static identity and version strings for this module; the shown code only declares them, and
+    /// Static identity and version strings for this module; nothing in this module reads them, and
     /// every value here is a fixed default.
     /// </summary>
     internal static class Codeman
