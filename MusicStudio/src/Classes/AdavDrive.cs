@@ -441,7 +441,6 @@ namespace MusicStudio.Classes
 					TrackList    = null;
 					// -1 is the "no capacity" marker, the same value used when no disc is found.
 					CapacityBytes = -1;
-					m_selectedDriveSpeed = null;
 
 					if (OnLoadingStart != null)
 					{
@@ -810,7 +809,7 @@ namespace MusicStudio.Classes
 			Name = drive.Name;
 			m_driveSpeeds.Clear();
 			// The old selection is read after Clear(), which works because m_selectedDriveSpeed is
-			// a separate field and is not reset when the collection changes.
+			// a separate field and is not reset when the collection changes or loading starts.
 			DriveSpeed oldDriveSpeed = this.SelectedDriveSpeed;
 			int nSpeedIndex = -1;
 
@@ -931,8 +930,10 @@ namespace MusicStudio.Classes
 		//
 		void worker_ReloadWorkerCompleted (object sender, RunWorkerCompletedEventArgs e)
 		{
-			if (m_bIsDisposed)  return;
-			ReloadWorkerResult result = e.Result as ReloadWorkerResult;
+			// A reload started after this one is still running: its result comes later.
+			if (m_bIsDisposed || this.reloadWorker != null)  return;
+			if (e.Error != null)  log.Exception (e.Error);
+			ReloadWorkerResult result = (e.Error == null)? e.Result as ReloadWorkerResult: null;
 			UpdateControls (result);
 			this.IsLoading = false;
 		}
@@ -947,57 +948,64 @@ namespace MusicStudio.Classes
 		/// </summary>
 		void worker_ReloadWorkerDoWork (object sender, DoWorkEventArgs e)
 		{
-			ReloadWorkerParameter workerParams = e.Argument as ReloadWorkerParameter;
-			e.Result = null;
-			if (workerParams != null && workerParams.Drive != null)
+			try
 			{
-				Drive drive = workerParams.Drive;
-				ReloadWorkerResult result = new ReloadWorkerResult (drive.Path);
-
-				if (workerParams.DoReloadDrive == true)
-					drive.Reload();
-				if (drive.HasDisc == true)
+				ReloadWorkerParameter workerParams = e.Argument as ReloadWorkerParameter;
+				e.Result = null;
+				if (workerParams != null && workerParams.Drive != null)
 				{
-					//Load speeds
-					ReadOnlyCollection<double> roSpeeds = null;
-					if (workerParams.DriveTypeSpeedToLoad == Types.DriveType.READ)
-						roSpeeds = drive.GetReadSpeeds (drive.Disc.MediumType, Adav2.Interop.Types.DriveSpeedUnits.X);
-					else if (workerParams.DriveTypeSpeedToLoad == Types.DriveType.WRITE)
-					{
-						// Write speeds are only asked for on writable or erasable media; other
-						// discs leave the list empty.
-						if (drive.Disc.IsWritable || drive.Disc.IsErasable)
-							roSpeeds = drive.Disc.GetWriteSpeeds (Adav2.Interop.Types.DriveSpeedUnits.X);
-					}
-					if (roSpeeds != null && roSpeeds.Count > 0)
-					{
-						result.DriveSpeeds.AddRange (roSpeeds);
-					}
+					Drive drive = workerParams.Drive;
+					ReloadWorkerResult result = new ReloadWorkerResult (drive.Path);
 
-					//Load TrackList
-					List<AdavHelper.TrackOnCd> tracks = AdavHelper.GetTrackListFromDrive (this);
-					if (tracks != null && tracks.Count > 0)
+					if (workerParams.DoReloadDrive == true)
+						drive.Reload();
+					if (drive.HasDisc == true)
 					{
-						List<MusicTrack> newTrackList = new List<MusicTrack>();
-						foreach (AdavHelper.TrackOnCd track in tracks)
+						//Load speeds
+						ReadOnlyCollection<double> roSpeeds = null;
+						if (workerParams.DriveTypeSpeedToLoad == Types.DriveType.READ)
+							roSpeeds = drive.GetReadSpeeds (drive.Disc.MediumType, Adav2.Interop.Types.DriveSpeedUnits.X);
+						else if (workerParams.DriveTypeSpeedToLoad == Types.DriveType.WRITE)
 						{
-							newTrackList.Add (new MusicTrack(track));
+							// Write speeds are only asked for on writable or erasable media; other
+							// discs leave the list empty.
+							if (drive.Disc.IsWritable || drive.Disc.IsErasable)
+								roSpeeds = drive.Disc.GetWriteSpeeds (Adav2.Interop.Types.DriveSpeedUnits.X);
 						}
-						result.TrackList = newTrackList;
+						if (roSpeeds != null && roSpeeds.Count > 0)
+						{
+							result.DriveSpeeds.AddRange (roSpeeds);
+						}
+
+						//Load TrackList
+						List<AdavHelper.TrackOnCd> tracks = AdavHelper.GetTrackListFromDrive (this);
+						if (tracks != null && tracks.Count > 0)
+						{
+							List<MusicTrack> newTrackList = new List<MusicTrack>();
+							foreach (AdavHelper.TrackOnCd track in tracks)
+							{
+								newTrackList.Add (new MusicTrack(track));
+							}
+							result.TrackList = newTrackList;
+						}
+						e.Result = result;
 					}
-					e.Result = result;
+				}
+				else
+				{
+					if (workerParams == null)
+						log.Warning ("AdavDrive.worker_DoWork: workerParams==null");
+					if (workerParams != null && workerParams.Drive == null)
+						log.Warning ("AdavDrive.worker_DoWork: workerParams.Drive = null");
 				}
 			}
-			else
+			finally
 			{
-				if (workerParams == null)
-					log.Warning ("AdavDrive.worker_DoWork: workerParams==null");
-				if (workerParams != null && workerParams.Drive == null)
-					log.Warning ("AdavDrive.worker_DoWork: workerParams.Drive = null");
+				// Clearing the worker reference is what lets the wait loop in DisposeInstance stop, so
+				// it is the last step of the work method, also when it throws. A reload started
+				// meanwhile keeps its own reference.
+				Interlocked.CompareExchange (ref this.reloadWorker, null, sender as BackgroundWorker);
 			}
-			// Clearing the worker reference is what lets the wait loop in DisposeInstance stop, so
-			// this assignment has to stay the last step of the work method.
-			this.reloadWorker = null;
 		}
 
 
