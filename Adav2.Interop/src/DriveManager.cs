@@ -30,13 +30,12 @@ namespace Adav2.Interop
             {
                 #region Enumerate drives
 
-                // Enumeration runs at most once: after it succeeds the flag stays set, and later
-                // calls do nothing.
+                // Enumeration runs at most once: after every drive is open the flag stays set, and
+                // later calls do nothing.
                 if (ADAV_EnumerateDrives(ADAV.ADAVObject) != (int)ADAVErrorCode.OK)
                 {
                     throw new ADAVException();
                 }
-                drivesEnumerated = true;
 
                 #endregion
 
@@ -62,6 +61,7 @@ namespace Adav2.Interop
 
                     drives.Add(new Drive(driveHandle));
                 }
+                drivesEnumerated = true;
 
                 #endregion
             }
