@@ -119,8 +119,8 @@ namespace MusicStudio.Classes.Editor {
 
         /// <summary>
         /// Tracks in the row that start at or after the timestamp move right by the silence length.
-        /// The selected track is taken out first, so it is not moved with them. It is cut and put
-        /// back only when the timestamp lies strictly inside it.
+        /// The selected track is taken out first and put back: cut at the timestamp when it lies
+        /// strictly inside it, else moved like the others.
         /// </summary>
         public void InsertSilence(Track selectedTrack, double fTimestamp, double fSilenceDuration) {
 
@@ -140,6 +140,11 @@ namespace MusicStudio.Classes.Editor {
                     if (aftertrack != null) {
                         InsertTrack(aftertrack, nSelectedTrackRow);
                     }
+                } else {
+                    if (selectedTrack.TrackStart >= fTimestamp) {
+                        selectedTrack.TrackStart += fSilenceDuration;
+                    }
+                    InsertTrack(selectedTrack, nSelectedTrackRow);
                 }
 
                 
