@@ -22,7 +22,8 @@ namespace MusicStudio.Classes
         /// <summary>
         /// Order matters: slashes are protected before invalid-char fixing, %TITLE_OR_FILENAME% is
         /// rewritten before %FILENAME% and %TITLE% are filled, and checkFormatString runs before
-        /// the tag placeholders so user text with '%' is cleaned but inserted tag values are not.
+        /// the file name and tag placeholders so user text with '%' is cleaned but inserted values
+        /// are not.
         /// With bReplaceSlashes, slashes inside tag values become '-' so a value cannot create
         /// subfolders.
         /// </summary>
@@ -69,6 +70,10 @@ namespace MusicStudio.Classes
                 }
             }
 
+            // Unknown or unmatched %...% tokens are stripped here. Every placeholder filled after
+            // this line has to be a known name, or it reaches the result as literal text.
+            nameFormat = checkFormatString(nameFormat);
+
             nameFormat = replacePlaceholder(nameFormat, "%FILENAME%", filenameWithoutExtension, filenameWithoutExtension, bReplaceSlashes);
             // "---" is the fallback when there is no target filename yet.
             nameFormat = replacePlaceholder(nameFormat, "%TARGETFILENAME%", track.TargetFilename, "---", bReplaceSlashes);
@@ -85,10 +90,6 @@ namespace MusicStudio.Classes
 
                 nameFormat = replacePlaceholder(nameFormat, "%DISC%", sDiscNo, "", bReplaceSlashes);
             }
-
-            // Unknown or unmatched %...% tokens are stripped here. Every placeholder filled after
-            // this line has to be a known name, or it reaches the result as literal text.
-            nameFormat = checkFormatString(nameFormat);
 			
 
             using (TrackFileTag tag = new TrackFileTag(track, track.SourceURI))
