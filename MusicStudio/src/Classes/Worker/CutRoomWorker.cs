@@ -187,6 +187,9 @@ namespace MusicStudio.Classes.Worker
                                     LastErrorUserMessage = Ash_Lang2.Interop.Lang._("MusicStudio.Error.CutRoomWorker.TrackFileTag.Source", "The metadata could not be saved.");
                                     LastError = ex;
                                 }
+
+                                // success:
+                                DoneFiles.Add(targetUri.ToString());
                             }
                         }
                         finally
@@ -201,9 +204,6 @@ namespace MusicStudio.Classes.Worker
                             GC.Collect();
                             GC.WaitForPendingFinalizers();
                         }
-
-                        // success:
-                        DoneFiles.Add(targetUri.ToString());
                     }
                     catch (Exception ex)
                     {
