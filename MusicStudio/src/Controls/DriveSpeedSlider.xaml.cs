@@ -191,7 +191,7 @@ namespace MusicStudio.Controls
                 // Right edge of the last labelled tick, used to keep labels from overlapping.
                 double previousRight = tick.ActualWidth;
 
-                if (count > 1)
+                if (count >= 1)
                 {
                     // Space kept free at the right for the last label, estimated from the first
                     // label's width.
