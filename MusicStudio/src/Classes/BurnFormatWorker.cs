@@ -187,10 +187,11 @@ namespace MusicStudio.Classes
 	        }
 	        catch (Adav2.Interop.ADAVException e)
 	        {
-	        	// A capacity error or a user abort is only logged, so Execute returns normally;
-	        	// any other disc error is logged and rethrown.
+	        	// A user abort is only logged, so Execute returns normally; a capacity error or any
+	        	// other disc error is logged and rethrown.
 	        	if (e.ErrorCode == Adav2.Interop.Types.Results.VRD_E_CAPACITY) { //there is not enough space on the destination disc
 		            log.Warning("BurnFormatWorker - There is not enough space on the destination disc. PLease remove one or more files.");
+		            throw;
 	        	} else if (e.ErrorCode == Adav2.Interop.Types.Results.ASPI_E_ABORTED)
 	            {
 	            	log.Info("BurnFormatWorker - Writing: aborted by user");
