@@ -191,31 +191,49 @@ namespace MusicStudio.Controls
                 // Right edge of the last labelled tick, used to keep labels from overlapping.
                 double previousRight = tick.ActualWidth;
 
-                if (count >= 1)
+                // Space kept free at the right for the last label, estimated from the first
+                // label's width.
+                double rightBorder = this.ActualWidth - tick.ActualWidth;
+
+                // Ticks are evenly spaced, e.g. width 300 with 5 speeds gives count 4 and step
+                // 75, so index 2 centres at 150.
+                double step = this.ActualWidth / count;
+                // Integer division happens before the conversion to double, so count 5 gives
+                // middle 2, not 2.5.
+                double middle = count / 2;
+
+                for (int i = 1; i < count; ++i)
                 {
-                    // Space kept free at the right for the last label, estimated from the first
-                    // label's width.
-                    double rightBorder = this.ActualWidth - tick.ActualWidth;
-
-                    // Ticks are evenly spaced, e.g. width 300 with 5 speeds gives count 4 and step
-                    // 75, so index 2 centres at 150.
-                    double step = this.ActualWidth / count;
-                    // Integer division happens before the conversion to double, so count 5 gives
-                    // middle 2, not 2.5.
-                    double middle = count / 2;
-
-                    for (int i = 1; i < count; ++i)
+                    DriveSpeed drvSpeed = Speeds[i];
+                    if (null != drvSpeed)
                     {
-                        DriveSpeed drvSpeed = Speeds[i];
-                        if (null != drvSpeed)
-                        {
-                            double center = i * step;
+                        double center = i * step;
 
-                            tick = CreateTick(drvSpeed.ToString(), SelectedIndex == i);
-                            double left = center - (tick.ActualWidth / 2);
-                            // Pulls labels towards the middle by one pixel per index of distance,
-                            // roughly matching the slider thumb's inset at both ends. With middle
-                            // 2, index 1 moves right by 1.
+                        tick = CreateTick(drvSpeed.ToString(), SelectedIndex == i);
+                        double left = center - (tick.ActualWidth / 2);
+                        // Pulls labels towards the middle by one pixel per index of distance,
+                        // roughly matching the slider thumb's inset at both ends. With middle
+                        // 2, index 1 moves right by 1.
+                        if (i < middle)
+                        {
+                            left += middle - i;
+                        }
+                        else if (i > middle)
+                        {
+                            left -= i - middle;
+                        }
+
+                        // A label is kept only if it starts strictly after the previous kept
+                        // label and ends inside rightBorder.
+                        bool goodTick = ((left > previousRight) && ((left + tick.ActualWidth) <= rightBorder));
+
+                        if (!goodTick)
+                        {
+                            // An empty label is re-centred with the same offset so the mark
+                            // still sits at its tick.
+                            tick = CreateTick("", SelectedIndex == i);
+
+                            left = center - (tick.ActualWidth / 2);
                             if (i < middle)
                             {
                                 left += middle - i;
@@ -224,49 +242,28 @@ namespace MusicStudio.Controls
                             {
                                 left -= i - middle;
                             }
-
-                            // A label is kept only if it starts strictly after the previous kept
-                            // label and ends inside rightBorder.
-                            bool goodTick = ((left > previousRight) && ((left + tick.ActualWidth) <= rightBorder));
-
-                            if (!goodTick)
-                            {
-                                // An empty label is re-centred with the same offset so the mark
-                                // still sits at its tick.
-                                tick = CreateTick("", SelectedIndex == i);
-
-                                left = center - (tick.ActualWidth / 2);
-                                if (i < middle)
-                                {
-                                    left += middle - i;
-                                }
-                                else if (i > middle)
-                                {
-                                    left -= i - middle;
-                                }
-                            }
-
-                            tick.SetValue(Canvas.LeftProperty, left);
-
-                            if (goodTick)
-                            {
-                                // Empty ticks do not advance previousRight, so the next label is
-                                // checked against the last label that actually shows text.
-                                previousRight = left + tick.ActualWidth;
-                            }
-
-                            bottomTicksCanvas.Children.Add(tick);
                         }
+
+                        tick.SetValue(Canvas.LeftProperty, left);
+
+                        if (goodTick)
+                        {
+                            // Empty ticks do not advance previousRight, so the next label is
+                            // checked against the last label that actually shows text.
+                            previousRight = left + tick.ActualWidth;
+                        }
+
+                        bottomTicksCanvas.Children.Add(tick);
                     }
-
-                    tick = CreateTick(Speeds[count].ToString(), SelectedIndex == count);
-
-                    // The last label is right-aligned to the control edge instead of centred on
-                    // its tick.
-                    tick.SetValue(Canvas.LeftProperty, this.ActualWidth - tick.ActualWidth);
-
-                    bottomTicksCanvas.Children.Add(tick);
                 }
+
+                tick = CreateTick(Speeds[count].ToString(), SelectedIndex == count);
+
+                // The last label is right-aligned to the control edge instead of centred on
+                // its tick.
+                tick.SetValue(Canvas.LeftProperty, this.ActualWidth - tick.ActualWidth);
+
+                bottomTicksCanvas.Children.Add(tick);
             }
         }
 
